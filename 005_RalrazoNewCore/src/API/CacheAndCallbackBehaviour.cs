@@ -1,0 +1,13 @@
+namespace Ralrazo.NewCore.API
+{
+    /// <summary>
+    /// Passed to IQuery.Execute, where CallWhenDifferent is the default.
+    /// </summary>
+    public enum CacheAndCallbackBehaviour
+    {
+        AlwaysCall,
+        DontCache,
+        DontCall,
+        CallWhenDifferent
+    }
+}

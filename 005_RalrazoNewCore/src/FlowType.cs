@@ -1,0 +1,11 @@
+namespace Ralrazo.NewCore
+{
+    /// <summary>
+    /// Distinguishes the registration flow from the settings flow.
+    /// </summary>
+    public enum FlowType
+    {
+        Register,
+        Settings,
+    }
+}

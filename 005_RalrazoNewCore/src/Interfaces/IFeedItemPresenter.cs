@@ -1,0 +1,10 @@
+namespace Ralrazo.NewCore.Interfaces
+{
+    /// <summary>
+    /// Passed to IUiOperations.ShowPhotoOfYouOptions.
+    /// </summary>
+    public interface IFeedItemPresenter
+    {
+        void UpdateTagUi();
+    }
+}

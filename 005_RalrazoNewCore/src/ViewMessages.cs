@@ -1,0 +1,38 @@
+namespace Ralrazo.NewCore
+{
+    /// <summary>
+    /// Severity paired with a DisplayMessages key. Validation failures use Error.
+    /// </summary>
+    public enum MessageDisplayType
+    {
+        Message,
+        Error,
+        Success
+    }
+
+    public enum ViewModelStatesEnum
+    {
+        Unloaded,
+        Loading,
+        Loaded,
+        AutoFocusInProgress,
+        PointFocusAndCaptureInProgress,
+        AutoFocusAndCaptureInProgress,
+        CaptureInProgress,
+        CropInProgress
+    }
+
+    /// <summary>
+    /// Life cycle of one upload item shown in the upload list.
+    /// </summary>
+    public enum UploadItemStateEnum
+    {
+        Initialised,
+        InProgress,
+        Success,
+        Fail,
+        Retrying,
+        Remove,
+        PreloadSuccess
+    }
+}

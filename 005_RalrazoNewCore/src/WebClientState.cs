@@ -1,0 +1,13 @@
+namespace Ralrazo.NewCore
+{
+    /// <summary>
+    /// State of an IWebClientHelper call, read through CallState.
+    /// </summary>
+    public enum WebClientState
+    {
+        Idle,
+        InProgress,
+        Success,
+        Error
+    }
+}
