@@ -25,6 +25,7 @@ namespace Ralrazo
     using NewCore.Logging;
     using NewCore.ViewModels;
     using Utilities;
+    using Ralrazo.NewCore.Navigation;
 
     public partial class App : Application
     {

@@ -2,7 +2,6 @@ using Ralrazo.NewCore.Contracts.DTOs;
 using Ralrazo.NewCore.Contracts.Responses;
 using Ralrazo.NewCore.Interfaces;
 using Ralrazo.NewCore.Logging;
-using Ralrazo.NewCore.Network;
 using Ralrazo.NewCore.ViewModels;
 using System;
 using System.Windows.Input;

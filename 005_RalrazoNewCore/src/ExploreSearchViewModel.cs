@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
 using Ralrazo.NewCore.Contracts.DTOs;
-using Ralrazo.NewCore.Helpers;
 using Ralrazo.NewCore.Interfaces;
 using Ralrazo.NewCore.ViewModels;
 

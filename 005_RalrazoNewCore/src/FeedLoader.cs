@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using Ralrazo.NewCore.API;
-using Ralrazo.NewCore.API.UriHelper;
+using static Ralrazo.NewCore.API.UriHelper;
 using Ralrazo.NewCore.Utilities;
 using Ralrazo.NewCore.ViewModels;
 

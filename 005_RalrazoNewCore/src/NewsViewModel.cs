@@ -6,7 +6,6 @@ using Ralrazo.NewCore.Interfaces;
 using Ralrazo.NewCore.Logging;
 using Ralrazo.NewCore.Model;
 using Ralrazo.NewCore.Navigation;
-using Ralrazo.NewCore.Services;
 using Ralrazo.NewCore.Utilities;
 using Ralrazo.NewCore.ViewModels;
 

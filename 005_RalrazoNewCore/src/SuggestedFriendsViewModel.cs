@@ -93,7 +93,7 @@ namespace Ralrazo.NewCore
 
 		private void GetRelationshipToUsers (List<SuggestedFriendItem> userList, List<long> userIdList)
 		{
-			this.ExecuteModelAction<string> (response => {
+			this.ExecuteModelAction (response => {
 				this.apiModel.GetRelationshipToUserMany (userIdList.ToArray (), this, response);
 			}, response => {
 				List<SuggestedFriendItemViewModel> suggestedFriendItemViewModelList = new List<SuggestedFriendItemViewModel> ();

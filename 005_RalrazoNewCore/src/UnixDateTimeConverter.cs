@@ -16,7 +16,7 @@ namespace Ralrazo.NewCore
             return epoch.AddSeconds(unixDateTime);
         }
 
-        public static long ToUnixTimeAsMilliseconds(DateTime dateTime)
+        public static long ToUnixTimeAsMilliseconds(this DateTime dateTime)
         {
             return (long)(dateTime - epoch).TotalMilliseconds;
         }

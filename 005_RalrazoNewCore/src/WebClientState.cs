@@ -8,6 +8,10 @@ namespace Ralrazo.NewCore
         Idle,
         InProgress,
         Success,
-        Error
+        Error,
+        NoneStarted = Idle,
+        PostingData = InProgress,
+        Completed = Error,
+        Succeeded = Success
     }
 }

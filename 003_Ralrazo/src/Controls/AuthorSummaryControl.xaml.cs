@@ -5,6 +5,7 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore;
 using Ralrazo.NewCore.Contracts.DTOs;
 using Ralrazo.NewCore.Interfaces;

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore;
 using Ralrazo.NewCore.Interfaces;
 

@@ -13,6 +13,7 @@ using Ralrazo.Utilities;
 using Ralrazo.Views;
 using Microsoft.Phone.Controls;
 using Windows.Phone.Apps;
+using Ralrazo.NewCore.Navigation;
 
 namespace Ralrazo.Controls
 {

@@ -14,6 +14,7 @@ using Ralrazo.NewCore.ViewModels;
 using Ralrazo.Helpers;
 using Newtonsoft.Json;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.Views;
 
 using ApplicationSettings = Ralrazo.NewCore.ApplicationSettings;

@@ -8,6 +8,7 @@ using System.Windows.Media.Animation;
 
 using Ralrazo.Helpers;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore;
 using Ralrazo.NewCore.Interfaces;
 using Ralrazo.NewCore.Logging;

@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.Views;
 using Ralrazo.Helpers;
 using Ralrazo.NewCore;

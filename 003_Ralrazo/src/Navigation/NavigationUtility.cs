@@ -4,12 +4,12 @@ using System.Linq;
 using System.Net;
 using System.Text;
 
-namespace Ralrazo.Navigation
+namespace Ralrazo.NewCore.Navigation
 {
     /// <summary>
     /// Builds relative navigation URIs and splits query strings into key-value pairs.
     /// </summary>
-    class NavigationUtility
+    public class NavigationUtility
     {
 
         public static Uri GetNavigationUri(string baseUrl)

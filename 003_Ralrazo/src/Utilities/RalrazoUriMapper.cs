@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Windows.Navigation;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 
 namespace Ralrazo.Utilities
 {

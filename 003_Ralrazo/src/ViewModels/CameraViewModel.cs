@@ -16,6 +16,7 @@ using Ralrazo.NewCore.Logging;
 using Ralrazo.NewCore.ViewModels;
 using Microsoft.Phone.Controls;
 using Windows.Phone.Media.Capture;
+using Ralrazo.NewCore.Navigation;
 
 namespace Ralrazo.ViewModels
 {

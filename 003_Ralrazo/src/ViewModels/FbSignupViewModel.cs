@@ -1,6 +1,7 @@
 using System;
 using Ralrazo.App;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore;
 using Ralrazo.NewCore.Contracts.Responses;
 using Ralrazo.NewCore.Interfaces;

@@ -3,6 +3,7 @@ using Ralrazo.NewCore;
 using Ralrazo.NewCore.Interfaces;
 using Ralrazo.NewCore.ViewModels;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 
 namespace Ralrazo.ViewModels
 {

@@ -10,6 +10,7 @@ using Ralrazo.NewCore;
 using Ralrazo.NewCore.Interfaces;
 using Ralrazo.NewCore.ViewModels;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore.Logging;
 using Ralrazo.Resources;
 using Ralrazo.NewCore.Serialization;

@@ -9,6 +9,7 @@ using Windows.System;
 using Ralrazo.Listeners;
 using Ralrazo.Models;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore;
 using Ralrazo.ViewModels;
 using Microsoft.Devices;

@@ -10,6 +10,7 @@ using Windows.Storage;
 using Ralrazo.ViewModels;
 using Ralrazo.Models;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.Localization;
 using System.Windows.Controls;
 using Ralrazo.Common;

@@ -8,6 +8,7 @@ using System.Windows.Navigation;
 using Microsoft.Phone.Shell;
 using Ralrazo.Localization;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.ViewModels;
 
 namespace Ralrazo.Views

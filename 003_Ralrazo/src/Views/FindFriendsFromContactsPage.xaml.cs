@@ -7,6 +7,7 @@ using Microsoft.Phone.Shell;
 using Ralrazo.Localization;
 using Ralrazo.NewCore;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.ViewModels;
 
 namespace Ralrazo.Views

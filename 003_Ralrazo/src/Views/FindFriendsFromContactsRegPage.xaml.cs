@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using Ralrazo.Localization;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using NavigationService = System.Windows.Navigation.NavigationService;
 
 namespace Ralrazo.Views

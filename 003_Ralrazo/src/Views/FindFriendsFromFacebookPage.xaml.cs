@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Windows;
 using Ralrazo.Localization;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using NavigationService = System.Windows.Navigation.NavigationService;
 
 namespace Ralrazo.Views

@@ -4,6 +4,7 @@ using System.Windows;
 using Ralrazo.Localization;
 using Ralrazo.NewCore;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.Utilities;
 
 namespace Ralrazo.Views

@@ -1,5 +1,6 @@
 using System.Windows.Navigation;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore;
 using System.Windows.Controls;
 

@@ -4,6 +4,7 @@ using Ralrazo.Localization;
 using Ralrazo.NewCore;
 using Ralrazo.NewCore.Interfaces;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using System.Windows.Input;
 
 namespace Ralrazo.Views

@@ -6,6 +6,7 @@ using Ralrazo.NewCore;
 using Ralrazo.NewCore.Interfaces;
 using Ralrazo.NewCore.Utilities;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.Utilities;
 using Microsoft.Phone.Controls;
 using System;

@@ -13,6 +13,7 @@ using Ralrazo.Utilities;
 using Ralrazo.ViewModels;
 using Loc = Ralrazo.Common.Telemetry.Location;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 
 namespace Ralrazo.Views
 {

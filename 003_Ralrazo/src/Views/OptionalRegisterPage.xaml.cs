@@ -9,6 +9,7 @@ using Microsoft.Phone.Shell;
 using Ralrazo.Analytics;
 using Ralrazo.Controls;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore.EventArguments;
 using Ralrazo.Utilities;
 using Ralrazo.ViewModels;

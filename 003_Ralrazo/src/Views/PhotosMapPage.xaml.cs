@@ -13,6 +13,7 @@ using Ralrazo.Common;
 using Ralrazo.Controls;
 using Ralrazo.Localization;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore;
 using Ralrazo.NewCore.Model;
 using Ralrazo.NewCore.Utilities;

@@ -9,6 +9,7 @@ using Ralrazo.Common;
 using Ralrazo.Controls;
 using Ralrazo.Localization;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore;
 using Ralrazo.NewCore.Contracts.DTOs;
 using Ralrazo.NewCore.Interfaces;

@@ -5,6 +5,7 @@ using Ralrazo.NewCore;
 using Ralrazo.NewCore.Contracts.DTOs;
 using Ralrazo.NewCore.Interfaces;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.Utilities;
 using System.Windows.Input;
 

@@ -7,6 +7,7 @@ using Ralrazo.Localization;
 using Ralrazo.NewCore;
 using Ralrazo.NewCore.Interfaces;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.Utilities;
 using Microsoft.Phone.Shell;
 using Hammock.Silverlight.Compat;

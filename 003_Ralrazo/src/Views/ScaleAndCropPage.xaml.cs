@@ -19,6 +19,7 @@ using Ralrazo.NewCore;
 using Ralrazo.NewCore.Logging;
 using Ralrazo.NewCore.Utilities;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.Utilities;
 using Ralrazo.ViewModels;
 using Microsoft.Phone.Shell;

@@ -1,6 +1,7 @@
 using Ralrazo.Helpers;
 using Ralrazo.Localization;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore.ViewModels;
 using Ralrazo.Utilities;
 using System;

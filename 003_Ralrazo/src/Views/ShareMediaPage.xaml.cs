@@ -9,6 +9,7 @@ using Microsoft.Phone.Shell;
 using Ralrazo.Controls;
 using Ralrazo.Localization;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore;
 using Ralrazo.NewCore.EventArguments;
 using Ralrazo.Utilities;

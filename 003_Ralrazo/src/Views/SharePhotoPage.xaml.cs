@@ -8,6 +8,7 @@ using System.Windows.Navigation;
 using Ralrazo.Localization;
 using Ralrazo.Models;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore;
 using Ralrazo.NewCore.Logging;
 using Ralrazo.Utilities;

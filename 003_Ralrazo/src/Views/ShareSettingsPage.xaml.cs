@@ -5,6 +5,7 @@ using System.Windows.Navigation;
 using Ralrazo.Common;
 using Ralrazo.Localization;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.ViewModels;
 using Microsoft.Phone.Shell;
 

@@ -2,6 +2,7 @@ using System.Windows.Input;
 using Ralrazo.Helpers;
 using Ralrazo.Localization;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore;
 using Ralrazo.NewCore.ViewModels;
 using Ralrazo.Utilities;

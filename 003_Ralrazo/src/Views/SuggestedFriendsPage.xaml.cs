@@ -2,6 +2,7 @@ using System;
 using Ralrazo.Helpers;
 using Ralrazo.Localization;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore;
 using Ralrazo.Utilities;
 using Microsoft.Phone.Shell;

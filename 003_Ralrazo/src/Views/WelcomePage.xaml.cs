@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Navigation;
 using Ralrazo.Navigation;
+using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore.Contracts.Responses;
 using Ralrazo.ViewModels;
 using Microsoft.Phone.Controls;

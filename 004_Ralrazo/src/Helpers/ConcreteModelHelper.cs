@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Net;
-using System.Runtime.InteropServices.WindowsRuntime;
 using System.Text;
 using Delay;
 using Ralrazo.NewCore;
-using Ralrazo.NewCore.Contracts.Methods.Axon;
 using LoginAssist;
-using Microsoft.Phone.Info;
 using NativeBridge;
 
 namespace Ralrazo.Helpers

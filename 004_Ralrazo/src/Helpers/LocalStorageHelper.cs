@@ -96,6 +96,7 @@ namespace Ralrazo.Helpers
 
         public Boolean DirectoryExists(String path)
         {
+            path = path.Replace('\\', '/').TrimStart('/');
             try
             {
                 lock (padlock)
@@ -120,6 +121,7 @@ namespace Ralrazo.Helpers
         /// </summary>
         public Boolean RemoveDirectory(String path)
         {
+            path = path.Replace('\\', '/').TrimStart('/');
             try
             {
                 lock (padlock)
@@ -170,6 +172,7 @@ namespace Ralrazo.Helpers
         /// </summary>
         public Boolean CreateDirectory(String path)
         {
+            path = path.Replace('\\', '/').TrimStart('/');
             var returnValue = true;
             try
             {
@@ -205,6 +208,7 @@ namespace Ralrazo.Helpers
         /// </summary>
         public String[] GetFileNames(String path)
         {
+            path = path.Replace('\\', '/').TrimStart('/');
             String[] returnValue = null;
             try
             {
@@ -240,6 +244,7 @@ namespace Ralrazo.Helpers
         /// </summary>
         public Stream ReadFile(String path, String filename)
         {
+            path = path.Replace('\\', '/').TrimStart('/');
             Stream returnValue = null;
 
             try
@@ -250,7 +255,7 @@ namespace Ralrazo.Helpers
                     {
                         try
                         {
-                            var filePath = String.Format("{0}\\{1}", path, filename);
+                            var filePath = String.Format("{0}/{1}", path, filename);
 
                             if (isolatedStorageFile.FileExists(filePath)) { returnValue = isolatedStorageFile.OpenFile(filePath, FileMode.Open); }
                         }
@@ -276,6 +281,7 @@ namespace Ralrazo.Helpers
         /// </summary>
         public Boolean WriteFile(String path, String filename, Stream data)
         {
+            path = path.Replace('\\', '/').TrimStart('/');
             var returnValue = true;
             try
             {
@@ -285,7 +291,7 @@ namespace Ralrazo.Helpers
                     {
                         try
                         {
-                            var filePath = String.Format("{0}\\{1}", path, filename);
+                            var filePath = String.Format("{0}/{1}", path, filename);
 
                             // The result is ignored; a failed create shows up as an
                             // IsolatedStorageException from OpenFile below, and false is returned.
@@ -319,6 +325,7 @@ namespace Ralrazo.Helpers
 
         public Boolean DeleteFile(String path, String filename)
         {
+            path = path.Replace('\\', '/').TrimStart('/');
             var returnValue = false;
             try
             {

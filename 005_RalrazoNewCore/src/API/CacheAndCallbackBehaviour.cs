@@ -8,6 +8,9 @@ namespace Ralrazo.NewCore.API
         AlwaysCall,
         DontCache,
         DontCall,
-        CallWhenDifferent
+        CallWhenDifferent,
+        IgnoreCache,
+        NetworkOnly,
+        RefreshIfNeededAndIgnoreCallbackIfExpired
     }
 }

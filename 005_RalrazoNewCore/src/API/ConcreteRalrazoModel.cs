@@ -11,11 +11,9 @@ namespace Ralrazo.NewCore.API
     using Ralrazo.NewCore.Contracts.DTOs;
     using Ralrazo.NewCore.Contracts.Requests;
     using Ralrazo.NewCore.Contracts.Responses;
-    using Ralrazo.NewCore.ErrorHandler;
     using Ralrazo.NewCore.Interfaces;
     using Ralrazo.NewCore.Logging;
     using Ralrazo.NewCore.Model;
-    using Ralrazo.NewCore.UserControls;
     using Ralrazo.NewCore.Utilities;
     using Ralrazo.NewCore.ViewModels;
 
@@ -30,9 +28,12 @@ namespace Ralrazo.NewCore.API
         private const string FormContentType = "application/x-www-form-urlencoded; charset=UTF-8";
 
         /// <summary>
-        /// base uri of the service
+        /// base uri of the service: the host the requests go to, or the one RALRAZO_API names
         /// </summary>
-        private const string ServiceBaseUri = "http://api.service.example";
+        private static string ServiceBaseUri
+        {
+            get { return Environment.GetEnvironmentVariable("RALRAZO_API") ?? "http://api.photoservice.example"; }
+        }
 
         /// <summary>
         /// format of the device id sent to the service
@@ -1858,7 +1859,7 @@ namespace Ralrazo.NewCore.API
 
             // Facebook signup goes through LoginAssist, so a successful response saves the session
             // and raises the login event.
-            this.LoginAssist(accessObject, loginPostBytes, NewUriHelper.GetFbSignupUri(), asyncCallback);
+            this.LoginAssist(accessObject, loginPostBytes, UriHelper.GetFbSignupUri(), asyncCallback);
         }
 
         public void EnableShareLikes(string fbToken, Action<ResponseBase, Exception> asyncCallback)
@@ -2070,7 +2071,7 @@ namespace Ralrazo.NewCore.API
         /// <param name="asyncCallback">the call back to call on completion</param>
         public void ShareMedia(string mediaId, string postData, Action<ResponseBase, Exception> asyncCallback)
         {
-            Uri uri = NewUriHelper.GetShareMediaUri(mediaId);
+            Uri uri = UriHelper.GetShareMediaUri(mediaId);
             AsyncHttpJson<ResponseBase> dataAccess = this.MakeJsonHelper<ResponseBase>(CoreConstants.ShareMedia, uri.OriginalString);
             dataAccess.Post(uri, postData, FormContentType, asyncCallback);
         }

@@ -7,7 +7,6 @@ using Ralrazo.NewCore.Navigation;
 using System.Windows.Input;
 using Ralrazo.NewCore.Logging;
 using System.Windows;
-using Ralrazo.NewCore.API.Resolver;
 using System.Threading.Tasks;
 
 namespace Ralrazo.NewCore.ViewModels
@@ -80,7 +79,7 @@ namespace Ralrazo.NewCore.ViewModels
         /// <param name="apiModel">The API model.</param>
         /// <param name="parent">The parent.</param>
         /// <param name="ownerComment">if set to <c>true</c> [owner comment].</param>
-        public CommentViewModel(Caption commentToDisplay, IRalrazoModel apiModel, ViewModelBase parent, bool ownerComment)
+        public CommentViewModel(Caption commentToDisplay, IRalrazoModel apiModel, ViewModelBase parent = null, bool ownerComment = false)
             : base()
         {
             // CanDelete is read each time the command is queried, so the enabled state follows the

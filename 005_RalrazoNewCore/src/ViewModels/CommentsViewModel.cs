@@ -7,11 +7,9 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Ralrazo.NewCore.Contracts.DTOs;
 using Ralrazo.NewCore.Contracts.Responses;
-using Ralrazo.NewCore.Enums;
 using Ralrazo.NewCore.Interfaces;
 using Ralrazo.NewCore.Logging;
 using Ralrazo.NewCore.Utilities;
-using Ralrazo.NewCore.Utilities.Converters;
 
 namespace Ralrazo.NewCore.ViewModels
 {

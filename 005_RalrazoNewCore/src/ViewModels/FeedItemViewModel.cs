@@ -534,7 +534,7 @@ namespace Ralrazo.NewCore.ViewModels
             // Set before the call so the view reflects the choice at once; it is turned back if
             // the request fails.
             Item.PhotoOfYou = approve;
-            ExecuteModelAction(
+            ExecuteModelAction<ResponseBase>(
                 response => this.apiModel.SetUserTagReview(approve, this.MediaId, response), 
                 result => Logger.Info("Successfully Updated"),
                 (result, exception) =>

@@ -2,7 +2,6 @@ using Ralrazo.NewCore.Contracts.DTOs;
 using Ralrazo.NewCore.Contracts.Requests;
 using Ralrazo.NewCore.Logging;
 using Ralrazo.NewCore.Model;
-using Ralrazo.NewCore.ToolKit;
 using Ralrazo.NewCore.Utilities;
 using System;
 using System.Collections.Generic;

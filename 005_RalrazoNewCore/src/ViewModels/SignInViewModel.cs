@@ -1,7 +1,6 @@
 using Ralrazo.NewCore.Contracts.Responses;
 using Ralrazo.NewCore.Interfaces;
 using Ralrazo.NewCore.Navigation;
-using Ralrazo.NewCore.ToolKit;
 using Ralrazo.NewCore.Utilities;
 using Ralrazo.NewCore.Logging;
 using System;

@@ -5,7 +5,6 @@ using System.Linq;
 using Ralrazo.NewCore.Contracts.Requests;
 using Ralrazo.NewCore.Interfaces;
 using Ralrazo.NewCore.Logging;
-using Ralrazo.NewCore.Utility;
 using System.Collections.ObjectModel;
 
 namespace Ralrazo.NewCore.ViewModels

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using System.Windows.Controls;
 
 namespace Ralrazo.NewCore.Contracts.Requests
 {

@@ -1,0 +1,161 @@
+// Stand-in for the app's API server: the answer, signed-body and session rules all endpoints share.
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Encodings.Web;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
+
+namespace Ralrazo.Server
+{
+    public static class Api
+    {
+        public const string Prefix = "/api/v1/";
+
+        /// <summary>
+        /// The key signed bodies are checked with: what the NativeBridge.KeyUtil stand-in returns for the
+        /// app's secret, an empty byte array, as lowercase hex, i.e. the empty string.
+        /// </summary>
+        public static string SigningKey { get; } = "";
+
+        public static Task Ok(HttpContext context, Action<Utf8JsonWriter> writeKeys)
+        {
+            return Write(context, 200, writer =>
+            {
+                writer.WriteString("status", "ok");
+                if (writeKeys != null)
+                {
+                    writeKeys(writer);
+                }
+            });
+        }
+
+        public static Task Fail(HttpContext context, string message)
+        {
+            return Write(context, 400, writer =>
+            {
+                writer.WriteString("status", "fail");
+                writer.WriteString("message", message);
+            });
+        }
+
+        public static Task LoginRequired(HttpContext context)
+        {
+            return Fail(context, "login_required");
+        }
+
+        private static async Task Write(HttpContext context, int statusCode, Action<Utf8JsonWriter> writeKeys)
+        {
+            MemoryStream stream = new MemoryStream();
+            using (Utf8JsonWriter writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
+            {
+                writer.WriteStartObject();
+                writeKeys(writer);
+                writer.WriteEndObject();
+            }
+
+            context.Response.StatusCode = statusCode;
+            context.Response.ContentType = "application/json";
+            context.Response.ContentLength = stream.Length;
+            await context.Response.Body.WriteAsync(stream.ToArray());
+        }
+
+        /// <summary>
+        /// Reads the form field signed_body = "hash.json" and checks the hash. Returns the JSON, or null
+        /// when it is missing or the signature does not match.
+        /// </summary>
+        public static async Task<JsonDocument> ReadSignedBody(HttpContext context)
+        {
+            if (!context.Request.HasFormContentType)
+            {
+                return null;
+            }
+
+            IFormCollection form = await context.Request.ReadFormAsync();
+            string signedBody = form["signed_body"];
+            if (string.IsNullOrEmpty(signedBody))
+            {
+                return null;
+            }
+
+            int dot = signedBody.IndexOf('.');
+            if (dot < 0)
+            {
+                return null;
+            }
+
+            string hash = signedBody.Substring(0, dot);
+            string json = signedBody.Substring(dot + 1);
+            if (hash != Sign(json))
+            {
+                return null;
+            }
+
+            try
+            {
+                return JsonDocument.Parse(json);
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+        }
+
+        public static string Sign(string text)
+        {
+            byte[] hash = HMACSHA256.HashData(Encoding.UTF8.GetBytes(SigningKey), Encoding.UTF8.GetBytes(text));
+            return Convert.ToHexStringLower(hash);
+        }
+
+        public static string GetString(JsonDocument body, string name)
+        {
+            JsonElement value;
+            if (body.RootElement.ValueKind == JsonValueKind.Object
+                && body.RootElement.TryGetProperty(name, out value)
+                && value.ValueKind == JsonValueKind.String)
+            {
+                return value.GetString();
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// The signed-in user of the request: the pk in the ds_user_id cookie, if that pk has a live session.
+        /// </summary>
+        public static UserRecord CurrentUser(HttpContext context, ServerState state)
+        {
+            long pk;
+            string cookie = context.Request.Cookies["ds_user_id"];
+            if (cookie == null || !long.TryParse(cookie, out pk) || !state.HasSession(pk))
+            {
+                return null;
+            }
+
+            return state.FindUser(pk);
+        }
+
+        public static void WriteUser(Utf8JsonWriter writer, string name, UserRecord user, ServerState state)
+        {
+            writer.WriteStartObject(name);
+            writer.WriteNumber("pk", user.Pk);
+            writer.WriteString("username", user.Username ?? "");
+            writer.WriteString("full_name", user.FullName ?? "");
+            writer.WriteString("first_name", user.FirstName ?? "");
+            writer.WriteString("email", user.Email ?? "");
+            writer.WriteNumber("gender", user.Gender);
+            writer.WriteString("profile_pic_url", user.ProfilePicUrl ?? "");
+            writer.WriteBoolean("is_private", user.IsPrivate);
+            // No media in the state yet.
+            writer.WriteNumber("media_count", 0);
+            writer.WriteNumber("following_count", state.FollowingCount(user.Pk));
+            writer.WriteNumber("follower_count", state.FollowerCount(user.Pk));
+            writer.WriteNumber("geo_media_count", 0);
+            writer.WriteNumber("usertags_count", 0);
+            writer.WriteBoolean("usertag_review_enabled", user.UsertagReviewEnabled);
+            writer.WriteEndObject();
+        }
+    }
+}

@@ -1,0 +1,61 @@
+using System;
+using System.IO.IsolatedStorage;
+using System.Reflection;
+using Ralrazo.Helpers;
+using Ralrazo.NewCore.API;
+using Ralrazo.NewCore.ViewModels;
+using Ralrazo.Server;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Ralrazo.Tests
+{
+    /// <summary>
+    /// Each test: the server stand-in on a free loopback port with fresh state, and a fresh phone store.
+    /// </summary>
+    public abstract class FreshPhone : IDisposable
+    {
+        protected FreshPhone()
+        {
+            this.Server = ApiServer.Start();
+            Environment.SetEnvironmentVariable("RALRAZO_API", this.Server.BaseUrl);
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                store.Remove();
+            }
+
+            NewStart();
+        }
+
+        protected ApiServer Server { get; private set; }
+
+        /// <summary>
+        /// What a new start of the app forgets: everything the process held, not the store.
+        /// </summary>
+        protected static void NewStart()
+        {
+            IsolatedStorageSettings.Reset();
+            typeof(ConcreteRalrazoModel).GetField("token", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(ConcreteRalrazoModel).GetField("localStorage", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(SettingsModel).GetProperty("Instance").SetValue(null, null);
+
+            // What App does at its start before the model is used.
+            new SettingsModel(new LocalStorageHelper());
+        }
+
+        /// <summary>
+        /// The model as the app builds it.
+        /// </summary>
+        protected static ConcreteRalrazoModel NewModel()
+        {
+            return new ConcreteRalrazoModel(new LocalStorageHelper(), new ConcreteModelHelper());
+        }
+
+        public void Dispose()
+        {
+            this.Server.Dispose();
+            Environment.SetEnvironmentVariable("RALRAZO_API", null);
+        }
+    }
+}
