@@ -45,6 +45,19 @@ namespace Ralrazo
         /// </summary>
         private static readonly Random Random = new Random(DateTime.Now.Millisecond);
 
+        /// <summary>
+        /// Gets the one upload view model of the app, made for the page that asks first.
+        /// </summary>
+        public static IUploadViewModel GetUploadViewModel(IUiOperations uiOperations)
+        {
+            if (UploadViewModel == null)
+            {
+                UploadViewModel = new UploadViewModel(uiOperations, ApiModel);
+            }
+
+            return UploadViewModel;
+        }
+
         public static int GetRandom()
         {
             return Random.Next();
@@ -168,7 +181,7 @@ namespace Ralrazo
         {
             // Navigation must start here. Setting RootVisual happens only after the first
             // Navigated event, so the splash screen stays up until this navigation finishes.
-            RootFrame.Navigate(ApiModel.IsAuthenticated ? Ralrazo.Navigation.NavigationUtility.GetNavigationUri("/views/mainpage.xaml") : Ralrazo.Navigation.NavigationUtility.GetNavigationUri("/views/welcomepage.xaml"));
+            RootFrame.Navigate(ApiModel.IsAuthenticated ? NavigationUtility.GetNavigationUri("/views/mainpage.xaml") : NavigationUtility.GetNavigationUri("/views/welcomepage.xaml"));
 
             // A fresh launch always reapplies the light theme and reloads autocomplete data.
             OnStartup(true);

@@ -33,5 +33,8 @@ namespace Ralrazo.NewCore
         NoInternetConnection,
         CouldntLoadSearchResults,
         PhotoLinkCopiedToClipboard,
+        Register_ServerError,
+        ServerErrorMessage,
+        InvalidPasswordLength,
     }
 }

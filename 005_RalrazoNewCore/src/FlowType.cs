@@ -7,5 +7,6 @@ namespace Ralrazo.NewCore
     {
         Register,
         Settings,
+        FromHome,
     }
 }

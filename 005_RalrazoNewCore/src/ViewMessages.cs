@@ -7,7 +7,8 @@ namespace Ralrazo.NewCore
     {
         Message,
         Error,
-        Success
+        Success,
+        SingleButtonMessage
     }
 
     public enum ViewModelStatesEnum

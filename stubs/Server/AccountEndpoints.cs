@@ -43,7 +43,7 @@ namespace Ralrazo.Server
             state.StartSession(user.Pk);
             context.Response.Headers.Append("Set-Cookie", "ds_user_id=" + user.Pk + "; Path=/");
             context.Response.Headers.Append("Set-Cookie", "ds_user=" + user.Username + "; Path=/");
-            await Api.Ok(context, writer => Api.WriteUser(writer, "logged_in_user", user, state));
+            await Api.Ok(context, writer => Api.WriteUser(writer, "logged_in_user", user, state, context));
         }
 
         private static Task Logout(HttpContext context, ServerState state)

@@ -1,5 +1,6 @@
 // Stand-in for the app's API server: the answer, signed-body and session rules all endpoints share.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -137,25 +138,77 @@ namespace Ralrazo.Server
             return state.FindUser(pk);
         }
 
-        public static void WriteUser(Utf8JsonWriter writer, string name, UserRecord user, ServerState state)
+        /// <summary>
+        /// Scheme, host and port the request was sent to, e.g. http://127.0.0.1:5080: the base of the
+        /// absolute image URLs in the answers, so the client fetches them from where it asked.
+        /// </summary>
+        public static string BaseUrl(HttpContext context)
+        {
+            return context.Request.Scheme + "://" + context.Request.Host.Value;
+        }
+
+        /// <summary>
+        /// The user's own picture URL, or the absolute URL of the one the server draws for them.
+        /// </summary>
+        public static string ProfilePicUrl(HttpContext context, UserRecord user)
+        {
+            if (!string.IsNullOrEmpty(user.ProfilePicUrl))
+            {
+                return user.ProfilePicUrl;
+            }
+
+            return BaseUrl(context) + "/profiles/" + user.Pk + ".jpg";
+        }
+
+        public static Task Html(HttpContext context, string html)
+        {
+            byte[] body = Encoding.UTF8.GetBytes(html);
+            context.Response.StatusCode = 200;
+            context.Response.ContentType = "text/html; charset=utf-8";
+            context.Response.ContentLength = body.Length;
+            return context.Response.Body.WriteAsync(body).AsTask();
+        }
+
+        public static void WriteUser(Utf8JsonWriter writer, string name, UserRecord user, ServerState state, HttpContext context)
         {
             writer.WriteStartObject(name);
+            WriteUserKeys(writer, user, state, context);
+            writer.WriteEndObject();
+        }
+
+        /// <summary>
+        /// An array of User objects.
+        /// </summary>
+        public static void WriteUsers(Utf8JsonWriter writer, string name, IEnumerable<UserRecord> users, ServerState state, HttpContext context)
+        {
+            writer.WriteStartArray(name);
+            foreach (UserRecord user in users)
+            {
+                writer.WriteStartObject();
+                WriteUserKeys(writer, user, state, context);
+                writer.WriteEndObject();
+            }
+
+            writer.WriteEndArray();
+        }
+
+        private static void WriteUserKeys(Utf8JsonWriter writer, UserRecord user, ServerState state, HttpContext context)
+        {
             writer.WriteNumber("pk", user.Pk);
             writer.WriteString("username", user.Username ?? "");
             writer.WriteString("full_name", user.FullName ?? "");
             writer.WriteString("first_name", user.FirstName ?? "");
             writer.WriteString("email", user.Email ?? "");
             writer.WriteNumber("gender", user.Gender);
-            writer.WriteString("profile_pic_url", user.ProfilePicUrl ?? "");
+            writer.WriteString("profile_pic_url", ProfilePicUrl(context, user));
             writer.WriteBoolean("is_private", user.IsPrivate);
-            // No media in the state yet.
-            writer.WriteNumber("media_count", 0);
+            writer.WriteNumber("media_count", state.MediaCount(user.Pk));
             writer.WriteNumber("following_count", state.FollowingCount(user.Pk));
             writer.WriteNumber("follower_count", state.FollowerCount(user.Pk));
+            // No geo media or user tags in the state yet.
             writer.WriteNumber("geo_media_count", 0);
             writer.WriteNumber("usertags_count", 0);
             writer.WriteBoolean("usertag_review_enabled", user.UsertagReviewEnabled);
-            writer.WriteEndObject();
         }
     }
 }

@@ -44,6 +44,10 @@ namespace Ralrazo.Server
             ServerState state = new ServerState();
             AccountEndpoints.Map(app, state);
             UserEndpoints.Map(app, state);
+            FeedEndpoints.Map(app, state);
+            FriendshipEndpoints.Map(app, state);
+            NewsEndpoints.Map(app, state);
+            PushEndpoints.Map(app, state);
             app.StartAsync().GetAwaiter().GetResult();
             return new ApiServer(app, state);
         }

@@ -23,25 +23,155 @@ namespace Ralrazo.Server
         public bool UsertagReviewEnabled { get; set; }
     }
 
+    /// <summary>
+    /// A photo. Id is "pk_ownerPk"; pk grows with every new photo, so ids of equal length sort by age.
+    /// </summary>
+    public class MediaRecord
+    {
+        public string Id { get; set; }
+        public long Pk { get; set; }
+        public long OwnerPk { get; set; }
+        public string CaptionText { get; set; }
+        public long CaptionPk { get; set; }
+
+        /// <summary>
+        /// Unix seconds.
+        /// </summary>
+        public long TakenAt { get; set; }
+        public int FilterType { get; set; }
+
+        /// <summary>
+        /// Widths of the versions the photo is served in (the images are square).
+        /// </summary>
+        public List<int> Widths { get; } = new List<int>();
+
+        /// <summary>
+        /// The JPEG files made so far, by width. Guarded by the state's lock.
+        /// </summary>
+        public Dictionary<int, byte[]> Images { get; } = new Dictionary<int, byte[]>();
+
+        /// <summary>
+        /// Draws the version of a width not in Images yet (the seeded photos are drawn when first
+        /// asked for, so a new server starts at once).
+        /// </summary>
+        public Func<int, byte[]> Draw { get; set; }
+    }
+
+    public class CommentRecord
+    {
+        public long Pk { get; set; }
+        public string MediaId { get; set; }
+        public long UserPk { get; set; }
+        public string Text { get; set; }
+        public long CreatedAt { get; set; }
+    }
+
+    public enum EventKind
+    {
+        Follow,
+        Like,
+        Comment,
+    }
+
+    /// <summary>
+    /// One entry of the activity log the news pages are built from. TargetPk is the followed user
+    /// or the owner of the liked/commented photo.
+    /// </summary>
+    public class EventRecord
+    {
+        public EventKind Kind { get; set; }
+        public long ActorPk { get; set; }
+        public long TargetPk { get; set; }
+        public string MediaId { get; set; }
+        public string Text { get; set; }
+        public long Time { get; set; }
+    }
+
     public class ServerState
     {
+        /// <summary>
+        /// Widths of the square versions every photo is served in.
+        /// </summary>
+        public static readonly int[] ImageWidths = { 640, 320, 150 };
+
         private readonly Dictionary<long, UserRecord> users = new Dictionary<long, UserRecord>();
         private readonly HashSet<long> sessions = new HashSet<long>();
 
         // (follower, followed)
         private readonly HashSet<Tuple<long, long>> follows = new HashSet<Tuple<long, long>>();
 
+        // (requester, private user asked)
+        private readonly HashSet<Tuple<long, long>> followRequests = new HashSet<Tuple<long, long>>();
+
+        // (blocker, blocked)
+        private readonly HashSet<Tuple<long, long>> blocks = new HashSet<Tuple<long, long>>();
+
+        private readonly List<MediaRecord> media = new List<MediaRecord>();
+
+        // (user pk, media id)
+        private readonly HashSet<Tuple<long, string>> likes = new HashSet<Tuple<long, string>>();
+        private readonly List<CommentRecord> comments = new List<CommentRecord>();
+        private readonly List<EventRecord> events = new List<EventRecord>();
+
+        // user pk -> (device type, device token) pairs registered for push
+        private readonly Dictionary<long, List<Tuple<string, string>>> pushDevices = new Dictionary<long, List<Tuple<string, string>>>();
+
+        // user pk -> push preference key -> value
+        private readonly Dictionary<long, Dictionary<string, string>> pushPreferences = new Dictionary<long, Dictionary<string, string>>();
+
+        // user pk -> unix seconds of the last news inbox read
+        private readonly Dictionary<long, long> newsSeen = new Dictionary<long, long>();
+        private readonly Dictionary<long, byte[]> avatars = new Dictionary<long, byte[]>();
+
+        private long nextMediaPk = 1000000001;
+        private long nextCommentPk = 2000000001;
+
         public ServerState()
         {
+            long now = Now();
+            const long hour = 3600;
+            const long day = 24 * hour;
+
             AddUser(new UserRecord { Pk = 1001, Username = "alice", Password = "alice123", FullName = "Alice Example", FirstName = "Alice", Email = "alice@example.com", Gender = 2, ProfilePicUrl = "" });
             AddUser(new UserRecord { Pk = 1002, Username = "bob", Password = "bob12345", FullName = "Bob Example", FirstName = "Bob", Email = "bob@example.com", Gender = 1, ProfilePicUrl = "" });
             AddUser(new UserRecord { Pk = 1003, Username = "carol", Password = "carol123", FullName = "Carol Example", FirstName = "Carol", Email = "carol@example.com", Gender = 3, ProfilePicUrl = "" });
-            Follow(1001, 1002);
-            Follow(1002, 1001);
-            Follow(1003, 1001);
+            Follow(1001, 1002, now - 9 * day);
+            Follow(1002, 1001, now - 8 * day);
+            Follow(1003, 1001, now - 6 * day);
+
+            // Photos, oldest first so the pks grow with time.
+            MediaRecord carol1 = AddMedia(1003, "Harbour at dawn", now - 7 * day);
+            MediaRecord alice1 = AddMedia(1001, "First roll of the summer", now - 5 * day);
+            MediaRecord bob1 = AddMedia(1002, "Bike ride #weekend", now - 4 * day);
+            MediaRecord carol2 = AddMedia(1003, "Market colours", now - 3 * day);
+            MediaRecord alice2 = AddMedia(1001, "Lunch in the park", now - 2 * day);
+            MediaRecord bob2 = AddMedia(1002, "Old bridge", now - 30 * hour);
+            MediaRecord carol3 = AddMedia(1003, "Night lights", now - 20 * hour);
+            MediaRecord bob3 = AddMedia(1002, "Coffee and a good book", now - 10 * hour);
+            MediaRecord alice3 = AddMedia(1001, "Sunset from the roof #sky", now - 3 * hour);
+
+            Like(1002, alice1.Id, now - 4 * day);
+            Like(1003, alice1.Id, now - 4 * day + hour);
+            Like(1001, bob1.Id, now - 3 * day);
+            Like(1002, carol2.Id, now - 2 * day);
+            Like(1002, carol3.Id, now - 19 * hour);
+            Like(1002, carol1.Id, now - 19 * hour + 60);
+            Like(1001, bob2.Id, now - 20 * hour);
+            Like(1002, alice3.Id, now - 2 * hour);
+            Like(1003, alice3.Id, now - 90 * 60);
+            AddComment(alice2.Id, 1002, "Looks delicious!", now - 40 * hour);
+            AddComment(carol3.Id, 1002, "Great shot @carol", now - 18 * hour);
+            AddComment(alice3.Id, 1003, "Wow, what colours @alice", now - 60 * 60);
+            AddComment(alice3.Id, 1001, "Thanks!", now - 30 * 60);
+            AddComment(bob3.Id, 1003, "@alice you would like this one", now - 8 * hour);
         }
 
         public object Lock { get; } = new object();
+
+        public static long Now()
+        {
+            return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
 
         public void AddUser(UserRecord user)
         {
@@ -65,6 +195,27 @@ namespace Ralrazo.Server
             lock (Lock)
             {
                 return users.Values.FirstOrDefault(u => string.Equals(u.Username, username, StringComparison.OrdinalIgnoreCase));
+            }
+        }
+
+        /// <summary>
+        /// Users whose username or a word of whose full name starts with the query, by username.
+        /// </summary>
+        public List<UserRecord> SearchUsers(string query)
+        {
+            query = (query ?? "").Trim();
+            lock (Lock)
+            {
+                if (query.Length == 0)
+                {
+                    return new List<UserRecord>();
+                }
+
+                return users.Values
+                    .Where(u => (u.Username ?? "").StartsWith(query, StringComparison.OrdinalIgnoreCase)
+                        || (u.FullName ?? "").Split(' ').Any(w => w.StartsWith(query, StringComparison.OrdinalIgnoreCase)))
+                    .OrderBy(u => u.Username, StringComparer.OrdinalIgnoreCase)
+                    .ToList();
             }
         }
 
@@ -94,9 +245,53 @@ namespace Ralrazo.Server
 
         public void Follow(long follower, long followed)
         {
+            Follow(follower, followed, Now());
+        }
+
+        public void Follow(long follower, long followed, long time)
+        {
             lock (Lock)
             {
-                follows.Add(Tuple.Create(follower, followed));
+                followRequests.Remove(Tuple.Create(follower, followed));
+                if (follows.Add(Tuple.Create(follower, followed)))
+                {
+                    events.Add(new EventRecord { Kind = EventKind.Follow, ActorPk = follower, TargetPk = followed, Time = time });
+                }
+            }
+        }
+
+        public bool IsFollowing(long follower, long followed)
+        {
+            lock (Lock)
+            {
+                return follows.Contains(Tuple.Create(follower, followed));
+            }
+        }
+
+        public bool HasRequestedFollow(long requester, long asked)
+        {
+            lock (Lock)
+            {
+                return followRequests.Contains(Tuple.Create(requester, asked));
+            }
+        }
+
+        /// <summary>
+        /// Users who asked to follow the private user pk and are waiting for an answer.
+        /// </summary>
+        public List<UserRecord> FollowRequestsTo(long pk)
+        {
+            lock (Lock)
+            {
+                return followRequests.Where(r => r.Item2 == pk).Select(r => FindUser(r.Item1)).Where(u => u != null).ToList();
+            }
+        }
+
+        public bool IsBlocking(long blocker, long blocked)
+        {
+            lock (Lock)
+            {
+                return blocks.Contains(Tuple.Create(blocker, blocked));
             }
         }
 
@@ -113,6 +308,342 @@ namespace Ralrazo.Server
             lock (Lock)
             {
                 return follows.Count(f => f.Item1 == pk);
+            }
+        }
+
+        /// <summary>
+        /// The users pk follows, by username.
+        /// </summary>
+        public List<UserRecord> Following(long pk)
+        {
+            lock (Lock)
+            {
+                return follows.Where(f => f.Item1 == pk).Select(f => FindUser(f.Item2)).Where(u => u != null)
+                    .OrderBy(u => u.Username, StringComparer.OrdinalIgnoreCase).ToList();
+            }
+        }
+
+        /// <summary>
+        /// The users who follow pk, by username.
+        /// </summary>
+        public List<UserRecord> Followers(long pk)
+        {
+            lock (Lock)
+            {
+                return follows.Where(f => f.Item2 == pk).Select(f => FindUser(f.Item1)).Where(u => u != null)
+                    .OrderBy(u => u.Username, StringComparer.OrdinalIgnoreCase).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Whether viewer (0 when signed out) may see owner's photos and follow lists: the account is
+        /// public, or it is the viewer's own, or the viewer follows it.
+        /// </summary>
+        public bool CanSee(long viewer, UserRecord owner)
+        {
+            lock (Lock)
+            {
+                return !owner.IsPrivate || viewer == owner.Pk || follows.Contains(Tuple.Create(viewer, owner.Pk));
+            }
+        }
+
+        /// <summary>
+        /// Adds a photo by ownerPk taken at takenAt (unix seconds), with drawn image files.
+        /// </summary>
+        public MediaRecord AddMedia(long ownerPk, string captionText, long takenAt)
+        {
+            MediaRecord record;
+            lock (Lock)
+            {
+                long pk = nextMediaPk++;
+                record = new MediaRecord
+                {
+                    Id = pk + "_" + ownerPk,
+                    Pk = pk,
+                    OwnerPk = ownerPk,
+                    CaptionText = captionText,
+                    CaptionPk = string.IsNullOrEmpty(captionText) ? 0 : nextCommentPk++,
+                    TakenAt = takenAt,
+                };
+            }
+
+            record.Widths.AddRange(ImageWidths);
+            record.Draw = width => Images.Photo(record.Pk, width);
+            lock (Lock)
+            {
+                media.Add(record);
+            }
+
+            return record;
+        }
+
+        /// <summary>
+        /// The photo with this id ("pk_owner"), or with this pk alone.
+        /// </summary>
+        public MediaRecord FindMedia(string id)
+        {
+            if (string.IsNullOrEmpty(id))
+            {
+                return null;
+            }
+
+            lock (Lock)
+            {
+                return media.FirstOrDefault(m => m.Id == id || m.Pk.ToString() == id);
+            }
+        }
+
+        /// <summary>
+        /// The JPEG file of the photo's version of this width, drawn on first use; null if the
+        /// photo has no such version.
+        /// </summary>
+        public byte[] MediaImage(MediaRecord record, int width)
+        {
+            lock (Lock)
+            {
+                byte[] jpeg;
+                if (record.Images.TryGetValue(width, out jpeg))
+                {
+                    return jpeg;
+                }
+
+                if (!record.Widths.Contains(width) || record.Draw == null)
+                {
+                    return null;
+                }
+            }
+
+            // Drawn outside the lock; two first requests at once may both draw, the same bytes.
+            byte[] drawn = record.Draw(width);
+            lock (Lock)
+            {
+                record.Images[width] = drawn;
+                return drawn;
+            }
+        }
+
+        public int MediaCount(long ownerPk)
+        {
+            lock (Lock)
+            {
+                return media.Count(m => m.OwnerPk == ownerPk);
+            }
+        }
+
+        /// <summary>
+        /// Photos whose owner is one of ownerPks (all photos when null), newest first.
+        /// </summary>
+        public List<MediaRecord> MediaBy(ICollection<long> ownerPks)
+        {
+            lock (Lock)
+            {
+                return media.Where(m => ownerPks == null || ownerPks.Contains(m.OwnerPk)).OrderByDescending(m => m.Pk).ToList();
+            }
+        }
+
+        /// <summary>
+        /// The signed-in user's home feed: their photos and those of the users they follow, newest first.
+        /// </summary>
+        public List<MediaRecord> Timeline(long pk)
+        {
+            lock (Lock)
+            {
+                HashSet<long> owners = new HashSet<long>(follows.Where(f => f.Item1 == pk).Select(f => f.Item2));
+                owners.Add(pk);
+                return MediaBy(owners);
+            }
+        }
+
+        public bool Like(long userPk, string mediaId)
+        {
+            return Like(userPk, mediaId, Now());
+        }
+
+        public bool Like(long userPk, string mediaId, long time)
+        {
+            lock (Lock)
+            {
+                MediaRecord record = FindMedia(mediaId);
+                if (record == null)
+                {
+                    return false;
+                }
+
+                if (likes.Add(Tuple.Create(userPk, record.Id)))
+                {
+                    events.Add(new EventRecord { Kind = EventKind.Like, ActorPk = userPk, TargetPk = record.OwnerPk, MediaId = record.Id, Time = time });
+                }
+
+                return true;
+            }
+        }
+
+        public bool HasLiked(long userPk, string mediaId)
+        {
+            lock (Lock)
+            {
+                return likes.Contains(Tuple.Create(userPk, mediaId));
+            }
+        }
+
+        public int LikeCount(string mediaId)
+        {
+            lock (Lock)
+            {
+                return likes.Count(l => l.Item2 == mediaId);
+            }
+        }
+
+        /// <summary>
+        /// The users who liked the photo, most recent like first.
+        /// </summary>
+        public List<UserRecord> Likers(string mediaId)
+        {
+            lock (Lock)
+            {
+                Dictionary<long, long> likedAt = new Dictionary<long, long>();
+                foreach (EventRecord e in events.Where(e => e.Kind == EventKind.Like && e.MediaId == mediaId))
+                {
+                    likedAt[e.ActorPk] = e.Time;
+                }
+
+                return likes.Where(l => l.Item2 == mediaId)
+                    .OrderByDescending(l => likedAt.ContainsKey(l.Item1) ? likedAt[l.Item1] : 0)
+                    .Select(l => FindUser(l.Item1)).Where(u => u != null).ToList();
+            }
+        }
+
+        public CommentRecord AddComment(string mediaId, long userPk, string text)
+        {
+            return AddComment(mediaId, userPk, text, Now());
+        }
+
+        public CommentRecord AddComment(string mediaId, long userPk, string text, long time)
+        {
+            lock (Lock)
+            {
+                MediaRecord record = FindMedia(mediaId);
+                if (record == null)
+                {
+                    return null;
+                }
+
+                CommentRecord comment = new CommentRecord { Pk = nextCommentPk++, MediaId = record.Id, UserPk = userPk, Text = text, CreatedAt = time };
+                comments.Add(comment);
+                events.Add(new EventRecord { Kind = EventKind.Comment, ActorPk = userPk, TargetPk = record.OwnerPk, MediaId = record.Id, Text = text, Time = time });
+                return comment;
+            }
+        }
+
+        /// <summary>
+        /// The photo's comments, oldest first.
+        /// </summary>
+        public List<CommentRecord> Comments(string mediaId)
+        {
+            lock (Lock)
+            {
+                return comments.Where(c => c.MediaId == mediaId).OrderBy(c => c.CreatedAt).ThenBy(c => c.Pk).ToList();
+            }
+        }
+
+        /// <summary>
+        /// The activity log, newest first.
+        /// </summary>
+        public List<EventRecord> Events()
+        {
+            lock (Lock)
+            {
+                return events.OrderByDescending(e => e.Time).ToList();
+            }
+        }
+
+        /// <summary>
+        /// When pk last read the news inbox (0 if never), and records now as the new value.
+        /// </summary>
+        public long MarkNewsSeen(long pk, long now)
+        {
+            lock (Lock)
+            {
+                long seen;
+                newsSeen.TryGetValue(pk, out seen);
+                newsSeen[pk] = now;
+                return seen;
+            }
+        }
+
+        public void RegisterPushDevice(long pk, string deviceType, string deviceToken)
+        {
+            lock (Lock)
+            {
+                List<Tuple<string, string>> devices;
+                if (!pushDevices.TryGetValue(pk, out devices))
+                {
+                    devices = new List<Tuple<string, string>>();
+                    pushDevices[pk] = devices;
+                }
+
+                devices.RemoveAll(d => d.Item2 == deviceToken);
+                devices.Add(Tuple.Create(deviceType, deviceToken));
+            }
+        }
+
+        public List<Tuple<string, string>> PushDevices(long pk)
+        {
+            lock (Lock)
+            {
+                List<Tuple<string, string>> devices;
+                return pushDevices.TryGetValue(pk, out devices) ? devices.ToList() : new List<Tuple<string, string>>();
+            }
+        }
+
+        /// <summary>
+        /// The user's push preference for key, or fallback when never set.
+        /// </summary>
+        public string PushPreference(long pk, string key, string fallback)
+        {
+            lock (Lock)
+            {
+                Dictionary<string, string> preferences;
+                string value;
+                if (pushPreferences.TryGetValue(pk, out preferences) && preferences.TryGetValue(key, out value))
+                {
+                    return value;
+                }
+
+                return fallback;
+            }
+        }
+
+        public void SetPushPreference(long pk, string key, string value)
+        {
+            lock (Lock)
+            {
+                Dictionary<string, string> preferences;
+                if (!pushPreferences.TryGetValue(pk, out preferences))
+                {
+                    preferences = new Dictionary<string, string>();
+                    pushPreferences[pk] = preferences;
+                }
+
+                preferences[key] = value;
+            }
+        }
+
+        /// <summary>
+        /// The generated profile picture of a user with no picture of their own.
+        /// </summary>
+        public byte[] Avatar(long pk)
+        {
+            lock (Lock)
+            {
+                byte[] jpeg;
+                if (!avatars.TryGetValue(pk, out jpeg))
+                {
+                    jpeg = Images.Avatar(pk, 150);
+                    avatars[pk] = jpeg;
+                }
+
+                return jpeg;
             }
         }
     }

@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Reflection;
-using Ralrazo.Common.Phone.Extensions;
 using Ralrazo.NewCore;
 using System.Collections.Specialized;
 

@@ -1,8 +1,4 @@
-using Ralrazo.NewCore.Common.Constants;
 using Ralrazo.NewCore.Interfaces;
-using Ralrazo.NewCore.Managers;
-using Ralrazo.NewCore.Models;
-using Ralrazo.NewCore.Models.ClassExtensions;
 using Ralrazo.NewCore.ViewModels;
 using System.IO.IsolatedStorage;
 using System.Windows;

@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Ralrazo.Extensions;
+using System.Windows.Controls.Primitives;
 using Ralrazo.NewCore;
 using Ralrazo.NewCore.Interfaces;
 using Ralrazo.NewCore.Logging;
-using Ralrazo.NewCore.Tracking;
 using Ralrazo.NewCore.ViewModels;
 using Ralrazo.Utilities;
 using Ralrazo.Views;
@@ -258,7 +257,7 @@ namespace Ralrazo.Controls
 
         FindFriendsFlow.SetCurrentFlow(FlowType.FromHome);
 
-        ViewModel.UiOperations.NavigateTo(Navigation.NavigationUtility.GetNavigationUri("/views/findfriendspage.xaml"), null, null);
+        ViewModel.UiOperations.NavigateTo(NavigationUtility.GetNavigationUri("/views/findfriendspage.xaml"), null, null);
     }
   }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
@@ -9,7 +8,6 @@ using Ralrazo.NewCore;
 using Ralrazo.NewCore.Interfaces;
 using Ralrazo.NewCore.Logging;
 using Ralrazo.NewCore.Model;
-using Ralrazo.NewCore.Serialization;
 using Ralrazo.NewCore.ViewModels;
 using Ralrazo.Helpers;
 using Newtonsoft.Json;
@@ -17,7 +15,6 @@ using Ralrazo.Navigation;
 using Ralrazo.NewCore.Navigation;
 using Ralrazo.Views;
 
-using ApplicationSettings = Ralrazo.NewCore.ApplicationSettings;
 
 namespace Ralrazo.Controls
 {

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Ralrazo.NewCore.Model;
 
-using ApplicationSettings = Ralrazo.NewCore.ApplicationSettings;
 
 namespace Ralrazo.Controls
 {

@@ -1,11 +1,8 @@
 using System.Windows.Media.Animation;
-using Ralrazo.Common.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using Ralrazo.NewCore.Common;
 using System.Device.Location;
 using Ralrazo.NewCore.Interfaces;
-using Ralrazo.NewCore.Resources;
 
 namespace Ralrazo.Controls
 {

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Globalization;
 
-using ApplicationSettings = Ralrazo.NewCore.ApplicationSettings;
 
 namespace Ralrazo.Controls
 {

@@ -2,7 +2,7 @@ using System;
 using System.IO.IsolatedStorage;
 using Windows.Phone.System.UserProfile;
 using Ralrazo.Common.Phone;
-using Ralrazo.App;
+using static Ralrazo.App;
 using Ralrazo.NewCore.Logging;
 using Microsoft.Phone.Scheduler;
 

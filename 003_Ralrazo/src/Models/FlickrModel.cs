@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Web;
 using System.Windows;
 using Hammock;
 using Hammock.Authentication.OAuth;

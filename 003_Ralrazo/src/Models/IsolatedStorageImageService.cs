@@ -123,6 +123,30 @@ namespace Ralrazo.Models
         }
 
         /// <summary>
+        /// Copies the whole stream into the JPEG file named by the given id and returns that name.
+        /// </summary>
+        public string SetImage(System.IO.Stream image, string uniqueId)
+        {
+            var fileName = String.Format("{0}_{1}.jpg", "RalrazoCapture", uniqueId);
+            using (var file = IsolatedStorageFile.GetUserStoreForApplication())
+            using (var outStream = file.CreateFile(fileName))
+            {
+                image.Seek(0, SeekOrigin.Begin);
+                image.CopyTo(outStream);
+            }
+
+            return fileName;
+        }
+
+        /// <summary>
+        /// The picture of the phone's media library that has this name, or null.
+        /// </summary>
+        public Picture GetImageAsPicture(string fileName)
+        {
+            return new MediaLibrary().Pictures.FirstOrDefault(picture => picture.Name == fileName);
+        }
+
+        /// <summary>
         /// Encodes the bitmap as a quality-100 JPEG at its own pixel size. Only the file name is
         /// returned, without the directory.
         /// </summary>

@@ -5,7 +5,6 @@ using Hammock.Authentication.OAuth;
 using Hammock.Silverlight.Compat;
 using Hammock.Web;
 using Hammock;
-using Hammock.Serialization;
 using NativeBridge;
 
 namespace Ralrazo.Models

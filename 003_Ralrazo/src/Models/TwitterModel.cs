@@ -1,6 +1,5 @@
 using Hammock;
 using Hammock.Authentication.OAuth;
-using Hammock.Serialization;
 using Hammock.Web;
 using TweetSharp;
 using System;

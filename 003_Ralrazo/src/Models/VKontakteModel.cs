@@ -4,7 +4,6 @@ using Hammock.Authentication.OAuth;
 using Hammock.Silverlight.Compat;
 using Hammock.Web;
 using Hammock;
-using Hammock.Serialization;
 
 namespace Ralrazo.Models
 {

@@ -13,9 +13,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using Ralrazo.Models;
 using Ralrazo.NewCore;
-using Ralrazo.NewCore.Context.SQLLite;
-using Ralrazo.NewNetworking;
-using JeffWilcox.Utilities.WindowsPhone;
 using Microsoft.Phone.Shell;
 
 namespace Ralrazo.Utilities

@@ -1,5 +1,4 @@
 using Ralrazo.Helpers;
-using Ralrazo.Model;
 using Ralrazo.NewCore.Contracts.Responses;
 using Ralrazo.NewCore.Interfaces;
 using Ralrazo.NewCore.ViewModels;

@@ -1,6 +1,4 @@
 using Facebook;
-using Ralrazo.CommonCode.Enums;
-using Ralrazo.CommonCode.Models;
 using Ralrazo.Helpers;
 using Ralrazo.Localization;
 using Ralrazo.Models;
@@ -8,7 +6,6 @@ using Ralrazo.NewCore;
 using Ralrazo.NewCore.Contracts.Requests;
 using Ralrazo.NewCore.Contracts.Responses;
 using Ralrazo.NewCore.Logging;
-using Ralrazo.NewCore.Repositories;
 using Ralrazo.NewCore.Utilities;
 using Ralrazo.NewCore.ViewModels;
 using Ralrazo.Views;

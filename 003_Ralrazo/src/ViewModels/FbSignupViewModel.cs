@@ -1,5 +1,5 @@
 using System;
-using Ralrazo.App;
+using static Ralrazo.App;
 using Ralrazo.Navigation;
 using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore;
@@ -34,7 +34,7 @@ namespace Ralrazo.ViewModels
         {
             NavigatingToFacebook = false;
 
-            string facebookAccessToken = SettingsModel.FacebookAccessToken;
+            string facebookAccessToken = App.SettingsModel.FacebookAccessToken;
             // An empty token means the login was cancelled or failed; only the loading flag is
             // cleared and nothing is sent.
             if (String.IsNullOrEmpty(facebookAccessToken))
@@ -43,7 +43,7 @@ namespace Ralrazo.ViewModels
                 return;
             }
 
-            ExecuteModelAction(response => ApiModel.FbSignup(new WebClientHelper(), facebookAccessToken, response),
+            ExecuteModelAction<LoginResponse>(response => ApiModel.FbSignup(new WebClientHelper(), facebookAccessToken, response),
                 FacebookLoginComplete, HandleSignInError);
         }
 

@@ -4,13 +4,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
-using Ralrazo.Common.HelperClasses;
-using Ralrazo.Launchers;
 using Ralrazo.Localization;
 using Ralrazo.Models;
 using Ralrazo.NewCore;
 using Ralrazo.NewCore.Contracts.DTOs;
-using Ralrazo.NewCore.Contracts.Notifications;
 using Ralrazo.NewCore.Contracts.Requests;
 using Ralrazo.NewCore.Contracts.Responses;
 using Ralrazo.NewCore.ViewModels;
@@ -22,7 +19,6 @@ using System.Xml.Serialization;
 using Ralrazo.Helpers;
 using Ralrazo.Common;
 using Facebook;
-using Ralrazo.Popups;
 using Microsoft.Phone.Controls;
 
 #endregion

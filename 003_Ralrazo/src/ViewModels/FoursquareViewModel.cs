@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Ralrazo.Model;
 using Ralrazo.Models;
 using Ralrazo.NewCore.ViewModels;
 using Ralrazo.Localization;

@@ -5,15 +5,11 @@ using System.Linq;
 using System.Windows;
 using Microsoft.Xna.Framework.Media;
 
-using Ralrazo.CacheManager;
-using Ralrazo.Commands;
 using Ralrazo.Common;
 using Ralrazo.Models;
 using Ralrazo.NewCore;
 using Ralrazo.NewCore.Contracts.Responses;
 using Ralrazo.NewCore.ViewModels;
-using Ralrazo.Tasks;
-using Ralrazo.Common.UserInterfaces;
 using Ralrazo.NewCore.Interfaces;
 using Ralrazo.Localization;
 

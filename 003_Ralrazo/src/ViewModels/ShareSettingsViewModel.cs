@@ -1,7 +1,6 @@
 using Ralrazo.NewCore.Contracts.Requests;
 using Ralrazo.Localization;
 using Ralrazo.NewCore.ViewModels;
-using Ralrazo.Common.Telemetry;
 
 namespace Ralrazo.ViewModels
 {

@@ -1,6 +1,4 @@
-using Ralrazo.Model;
 using Ralrazo.NewCore.ViewModels;
-using Ralrazo.Services;
 using Microsoft.Phone.Shell;
 using System;
 

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using Windows.ApplicationModel.Store;
 using Windows.System;
-using Ralrazo.Listeners;
 using Ralrazo.Models;
 using Ralrazo.Navigation;
 using Ralrazo.NewCore.Navigation;

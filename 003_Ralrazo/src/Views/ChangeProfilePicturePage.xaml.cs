@@ -1,7 +1,6 @@
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using Ralrazo.Configuration;
 using Ralrazo.Controls;
 using Ralrazo.Helpers;
 using Ralrazo.Localization;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -17,7 +16,6 @@ using Ralrazo.Controls;
 using Ralrazo.ViewModels;
 using Ralrazo.NewCore.ViewModels;
 using Ralrazo.Localization;
-using Ralrazo.Network;
 using Ralrazo.Utilities;
 using Hammock;
 using Ralrazo.NewCore;
@@ -25,7 +23,6 @@ using System.Collections;
 using Ralrazo.Models;
 using Ralrazo.Navigation;
 using Ralrazo.NewCore.Interfaces;
-using Ralrazo.NewCore.UI;
 using Ralrazo.NewCore.Logging;
 
 namespace Ralrazo.Views

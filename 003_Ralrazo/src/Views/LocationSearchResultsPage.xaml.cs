@@ -20,7 +20,6 @@ using Ralrazo.Navigation;
 using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore;
 using Ralrazo.NewCore.Interfaces;
-using Ralrazo.NewCore.Models;
 using Ralrazo.Utilities;
 using Ralrazo.ViewModels;
 

@@ -11,7 +11,6 @@ using Ralrazo.Localization;
 using Ralrazo.NewCore;
 using Ralrazo.Utilities;
 using Ralrazo.ViewModels;
-using Loc = Ralrazo.Common.Telemetry.Location;
 using Ralrazo.Navigation;
 using Ralrazo.NewCore.Navigation;
 

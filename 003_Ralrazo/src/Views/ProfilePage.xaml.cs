@@ -3,24 +3,16 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
-using Ralrazo.Common.Extensions;
 using Ralrazo.NewCore;
 using Newtonsoft.Json;
 using Microsoft.Phone.Tasks;
 using Newtonsoft.Json.Linq;
 using System.Windows.Media.Animation;
 using Ralrazo.Common;
-using Windows.Phone.Management.AppCertification;
-using Ralrazo.Common.Messaging;
 using Ralrazo.NewCore.Interfaces;
-using Ralrazo.Common.Phone.Utils;
-using Ralrazo.Common.Phone.Helpers;
-using Ralrazo.Common.Phone.Utils.Extensions;
-using Ralrazo.Common.Phone.Services;
 
 using Ralrazo.Controls;
 using Ralrazo.ViewModels;
-using Ralrazo.Controls.FeedItems;
 
 namespace Ralrazo.Views
 {

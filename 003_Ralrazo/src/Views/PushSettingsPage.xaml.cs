@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
 
@@ -9,9 +8,7 @@ using Core.Contracts.Enums;
 using Ralrazo.NewCore.ViewModels;
 using Ralrazo.Localization;
 using Ralrazo.Controls;
-using Ralrazo.Analytics;
 using Ralrazo.Navigation;
-using Ralrazo.NewCore.EventArguments;
 
 namespace Ralrazo.Views
 {

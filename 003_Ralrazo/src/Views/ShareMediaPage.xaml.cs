@@ -11,7 +11,6 @@ using Ralrazo.Localization;
 using Ralrazo.Navigation;
 using Ralrazo.NewCore.Navigation;
 using Ralrazo.NewCore;
-using Ralrazo.NewCore.EventArguments;
 using Ralrazo.Utilities;
 using Ralrazo.ViewModels;
 

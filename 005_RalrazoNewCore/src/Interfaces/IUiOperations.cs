@@ -78,7 +78,11 @@ namespace Ralrazo.NewCore.Interfaces
         Explore,
         News,
         Profile,
-        None
+        None,
+        Me,
+        All,
+        LocationSearchResults,
+        Photos
     }
 
     
@@ -86,6 +90,8 @@ namespace Ralrazo.NewCore.Interfaces
     {
         Error,
         Notification,
-        Confirm
+        Confirm,
+        InfoMessage,
+        ReportPageMessage
     }
 }

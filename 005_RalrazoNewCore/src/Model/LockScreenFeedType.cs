@@ -8,6 +8,11 @@ namespace Ralrazo.NewCore.Model
         HomeFeed,
         UserFeed,
         CurrentUserFeed,
-        Hashtag
+        Hashtag,
+        Global = HomeFeed,
+        Feed = HomeFeed,
+        Self = CurrentUserFeed,
+        Popular = CurrentUserFeed,
+        Tag = Hashtag
     }
 }

@@ -27,6 +27,11 @@ namespace Ralrazo.NewCore.Utilities
         /// </summary>
         public static readonly TimeSpan RefreshInterval = TimeSpan.FromMinutes(5);
 
+        /// <summary>
+        /// The app's Facebook id, handed to KeyUtil. No value of it is in the sources.
+        /// </summary>
+        public static readonly byte[] FacebookAppId = new byte[0];
+
         public const string TaggingSettings = "TaggingSettings";
         public const string TaggingUpdate = "TaggingUpdate";
         public const string ShareMedia = "ShareMedia";

@@ -12,6 +12,7 @@ namespace Ralrazo.NewCore.ViewModels
         /// <summary>
         /// Activity from the accounts the user follows.
         /// </summary>
-        FollowingNews
+        FollowingNews,
+        Activity = UserNews
     }
 }

@@ -9,7 +9,7 @@ namespace Ralrazo.Common.Phone
     /// <summary>
     /// WXGA and HD720p share a 1280 height; they are told apart by width and scale.
     /// </summary>
-    public enum Resolutions { WVGA, WXGA, HD720p }        //hides the fact that HD720 is also WXGA
+    public enum Resolutions { WVGA, WXGA, HD720p, HD = HD720p }        //hides the fact that HD720 is also WXGA
 
     public static class ResolutionHelper
     {

@@ -1,0 +1,509 @@
+// The phone's part of a run: starts the server stand-in (unless RALRAZO_API names one), starts the app
+// as the phone does, and gives it a text screen and a finger. The Host's command loop and the tests
+// both drive the app through this class.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Media;
+using System.Windows.Threading;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+using Microsoft.Phone.Tasks;
+using Ralrazo.Server;
+
+namespace Ralrazo.Host
+{
+    public sealed class PhoneDriver : IDisposable
+    {
+        private static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(300);
+        private readonly object messageLock = new object();
+        private readonly List<string> messages = new List<string>();
+        private readonly List<string> errors = new List<string>();
+        private PendingMessage pending;
+        private ApiServer server;
+
+        private PhoneDriver()
+        {
+        }
+
+        /// <summary>
+        /// Gets or sets the answer every message box gets at once; null leaves a box open until
+        /// <see cref="Answer"/> is called (the Host's ok / cancel).
+        /// </summary>
+        public MessageBoxResult? AutoAnswer { get; set; }
+
+        /// <summary>Gets the texts of every message box shown so far, oldest first.</summary>
+        public IList<string> Messages
+        {
+            get
+            {
+                lock (this.messageLock)
+                {
+                    return this.messages.ToArray();
+                }
+            }
+        }
+
+        /// <summary>Gets the exceptions the app did not handle.</summary>
+        public IList<string> Errors
+        {
+            get
+            {
+                lock (this.messageLock)
+                {
+                    return this.errors.ToArray();
+                }
+            }
+        }
+
+        public ApiServer Server
+        {
+            get { return this.server; }
+        }
+
+        private static Dispatcher UI
+        {
+            get { return Deployment.Current.Dispatcher; }
+        }
+
+        /// <summary>
+        /// Removes this phone's store: a fresh phone.
+        /// </summary>
+        public static void WipeStore()
+        {
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                store.Remove();
+            }
+
+            IsolatedStorageSettings.Reset();
+        }
+
+        /// <summary>
+        /// Starts the server stand-in in-process (unless RALRAZO_API is set) and the app.
+        /// </summary>
+        public static PhoneDriver Start(MessageBoxResult? autoAnswer = null)
+        {
+            PhoneDriver driver = new PhoneDriver { AutoAnswer = autoAnswer };
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("RALRAZO_API")))
+            {
+                driver.server = ApiServer.Start();
+                Environment.SetEnvironmentVariable("RALRAZO_API", driver.server.BaseUrl);
+            }
+
+            // The app reads its manifest from its own folder, as on the phone.
+            Environment.CurrentDirectory = AppContext.BaseDirectory;
+            MessageBox.Ask = driver.Ask;
+            CustomMessageBox.Ask = box => driver.Ask(box.Message, box.Caption, MessageBoxButton.OKCancel) == MessageBoxResult.OK
+                ? CustomMessageBoxResult.LeftButton
+                : CustomMessageBoxResult.RightButton;
+
+            UI.Invoke(() =>
+            {
+                new App();
+                Application.Current.UnhandledException += (sender, e) =>
+                {
+                    lock (driver.messageLock)
+                    {
+                        driver.errors.Add(e.ExceptionObject.ToString());
+                    }
+                };
+                PhoneApplicationService.Current.RaiseLaunching();
+            });
+            driver.Wait();
+            return driver;
+        }
+
+        /// <summary>
+        /// Lets pending network and UI work finish: until the app is idle (or waits for an answer).
+        /// </summary>
+        public void Wait(double seconds = 30)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+            int idleRounds = 0;
+            while (DateTime.UtcNow < end && idleRounds < 2)
+            {
+                if (this.PendingMessage != null)
+                {
+                    return;
+                }
+
+                idleRounds = UI.WaitForIdle(Quiet, TimeSpan.FromSeconds(1)) ? idleRounds + 1 : 0;
+            }
+        }
+
+        /// <summary>Gets the text of the message box waiting for an answer, or null.</summary>
+        public string PendingMessage
+        {
+            get
+            {
+                PendingMessage box = this.pending;
+                return box == null ? null : box.Text;
+            }
+        }
+
+        /// <summary>Answers the message box that waits.</summary>
+        public void Answer(MessageBoxResult result)
+        {
+            PendingMessage box = this.pending;
+            if (box == null)
+            {
+                throw new InvalidOperationException("no message box is open");
+            }
+
+            this.pending = null;
+            box.Result = result;
+            box.Answered.Set();
+            this.Wait();
+        }
+
+        public PhoneApplicationFrame Frame
+        {
+            get { return this.OnUI(() => Application.Current.RootVisual as PhoneApplicationFrame ?? Ralrazo.App.RootFrame); }
+        }
+
+        /// <summary>Gets the page shown now.</summary>
+        public PhoneApplicationPage Page
+        {
+            get { return this.OnUI(() => this.Frame.Content as PhoneApplicationPage); }
+        }
+
+        public void Tap(string name, int? index = null, string child = null)
+        {
+            this.Do(() => this.FindTarget(name, index, child).PerformTap());
+        }
+
+        public void Type(string name, string text)
+        {
+            this.Do(() =>
+            {
+                FrameworkElement element = this.Find(name);
+                if (element is PasswordBox)
+                {
+                    ((PasswordBox)element).Password = text;
+                }
+                else
+                {
+                    ((TextBox)element).Text = text;
+                }
+            });
+        }
+
+        public void Check(string name, bool isChecked)
+        {
+            this.Do(() => ((ToggleButton)this.Find(name)).IsChecked = isChecked);
+        }
+
+        public void Select(string name, int index)
+        {
+            this.Do(() => ((Selector)this.Find(name)).SelectedIndex = index);
+        }
+
+        public void AppBar(string text)
+        {
+            this.Do(() =>
+            {
+                IApplicationBar bar = this.Page.ApplicationBar;
+                ApplicationBarMenuItem item = bar == null ? null : bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>())
+                    .FirstOrDefault(i => string.Equals(i.Text, text, StringComparison.OrdinalIgnoreCase));
+                if (item == null)
+                {
+                    throw new InvalidOperationException("no app bar item " + text);
+                }
+
+                item.PerformClick();
+            });
+        }
+
+        public void Browse(string name, string url)
+        {
+            this.Do(() => ((WebBrowser)this.Find(name)).Navigate(new Uri(url, UriKind.RelativeOrAbsolute)));
+        }
+
+        /// <summary>The phone opens the app with this URI (a deep link, a share from Photos).</summary>
+        public void Open(string uri)
+        {
+            string target = uri.StartsWith("/", StringComparison.Ordinal) ? uri : "/Protocol?encodedLaunchUri=" + Uri.EscapeDataString(uri);
+            this.Do(() => this.Frame.Navigate(new Uri(target, UriKind.Relative)));
+        }
+
+        /// <summary>The hardware back key; false when the app closed.</summary>
+        public bool Back()
+        {
+            bool open = true;
+            this.Do(() => open = this.Frame.PressBack());
+            return open;
+        }
+
+        /// <summary>The app is closed by the user.</summary>
+        public void Close()
+        {
+            if (this.pending != null)
+            {
+                this.Answer(MessageBoxResult.Cancel);
+            }
+
+            UI.Invoke(() => PhoneApplicationService.Current.RaiseClosing());
+        }
+
+        /// <summary>Gets the screen as text.</summary>
+        public string Screen()
+        {
+            return this.OnUI(() =>
+            {
+                StringBuilder text = new StringBuilder();
+                PhoneApplicationPage page = this.Frame.Content as PhoneApplicationPage;
+                text.AppendLine("== " + (page == null ? "(no page)" : page.GetType().Name));
+                if (page != null)
+                {
+                    Describe(page, text, "  ");
+                    IApplicationBar bar = page.ApplicationBar;
+                    if (bar != null && (bar.Buttons.Count > 0 || bar.MenuItems.Count > 0))
+                    {
+                        text.AppendLine("  app bar: " + string.Join(" | ", bar.Buttons.Cast<ApplicationBarMenuItem>().Select(ItemText))
+                            + (bar.MenuItems.Count > 0 ? "  menu: " + string.Join(" | ", bar.MenuItems.Cast<ApplicationBarMenuItem>().Select(ItemText)) : string.Empty));
+                    }
+                }
+
+                if (this.pending != null)
+                {
+                    text.AppendLine("  message box: \"" + this.pending.Text + "\" (ok / cancel)");
+                }
+
+                foreach (object task in LaunchedTasks.All)
+                {
+                    text.AppendLine("  launched: " + task);
+                }
+
+                return text.ToString();
+            });
+        }
+
+        public void Dispose()
+        {
+            MessageBox.Ask = null;
+            CustomMessageBox.Ask = null;
+            if (this.server != null)
+            {
+                this.server.Dispose();
+                Environment.SetEnvironmentVariable("RALRAZO_API", null);
+            }
+        }
+
+        private static string ItemText(ApplicationBarMenuItem item)
+        {
+            return "[" + item.Text + "]" + (item.IsEnabled ? string.Empty : " (disabled)");
+        }
+
+        private static void Describe(DependencyObject node, StringBuilder text, string indent)
+        {
+            int count = VisualTreeHelper.GetChildrenCount(node);
+            for (int i = 0; i < count; i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(node, i);
+                UIElement element = child as UIElement;
+                if (element != null && element.Visibility != Visibility.Visible)
+                {
+                    continue;
+                }
+
+                FrameworkElement named = child as FrameworkElement;
+                if (named != null && !string.IsNullOrEmpty(named.Name) && !(child is Panel && State(child) == null))
+                {
+                    text.AppendLine(indent + named.Name + " [" + child.GetType().Name + "]" + State(child));
+                }
+
+                ItemsControl list = child as ItemsControl;
+                if (list != null && !(child is Selector && child is Pivot))
+                {
+                    for (int n = 0; n < list.Items.Count; n++)
+                    {
+                        DependencyObject container = list.ItemContainerGenerator.ContainerFromIndex(n);
+                        text.AppendLine(indent + "  [" + n + "] " + (container == null ? Convert.ToString(list.Items[n]) : string.Join(" ", Texts(container))));
+                    }
+
+                    continue;
+                }
+
+                Describe(child, text, indent);
+            }
+        }
+
+        private static string State(DependencyObject element)
+        {
+            if (element is TextBlock)
+            {
+                return ": " + ((TextBlock)element).Text;
+            }
+
+            if (element is TextBox)
+            {
+                return ": \"" + ((TextBox)element).Text + "\"";
+            }
+
+            if (element is PasswordBox)
+            {
+                return ": " + new string('*', (((PasswordBox)element).Password ?? string.Empty).Length);
+            }
+
+            if (element is ToggleButton)
+            {
+                return (((ToggleButton)element).IsChecked == true ? " (checked)" : " (unchecked)") + ContentText((ContentControl)element);
+            }
+
+            if (element is Selector)
+            {
+                return " (selected " + ((Selector)element).SelectedIndex + ")";
+            }
+
+            if (element is ContentControl)
+            {
+                return ContentText((ContentControl)element);
+            }
+
+            return null;
+        }
+
+        private static string ContentText(ContentControl control)
+        {
+            return control.Content is string ? ": " + control.Content : string.Empty;
+        }
+
+        private static IEnumerable<string> Texts(DependencyObject node)
+        {
+            if (node is UIElement && ((UIElement)node).Visibility != Visibility.Visible)
+            {
+                yield break;
+            }
+
+            string own = node is TextBlock ? ((TextBlock)node).Text : node is ContentControl && ((ContentControl)node).Content is string ? (string)((ContentControl)node).Content : null;
+            if (!string.IsNullOrEmpty(own))
+            {
+                yield return own;
+            }
+
+            int count = VisualTreeHelper.GetChildrenCount(node);
+            for (int i = 0; i < count; i++)
+            {
+                foreach (string inner in Texts(VisualTreeHelper.GetChild(node, i)))
+                {
+                    yield return inner;
+                }
+            }
+        }
+
+        private MessageBoxResult Ask(string text, string caption, MessageBoxButton buttons)
+        {
+            lock (this.messageLock)
+            {
+                this.messages.Add(text);
+            }
+
+            if (this.AutoAnswer.HasValue)
+            {
+                return buttons == MessageBoxButton.OK ? MessageBoxResult.OK : this.AutoAnswer.Value;
+            }
+
+            PendingMessage box = new PendingMessage { Text = string.IsNullOrEmpty(caption) ? text : caption + ": " + text };
+            this.pending = box;
+            box.Answered.Wait();
+            return buttons == MessageBoxButton.OK ? MessageBoxResult.OK : box.Result;
+        }
+
+        /// <summary>
+        /// Runs on the UI thread; while that thread waits for a message box answer, on this one.
+        /// </summary>
+        private T OnUI<T>(Func<T> function)
+        {
+            return this.pending != null ? function() : UI.Invoke(function);
+        }
+
+        private void Do(Action action)
+        {
+            UI.Invoke(action);
+            this.Wait();
+        }
+
+        private FrameworkElement Find(string name)
+        {
+            FrameworkElement found = Find(this.Frame.Content as DependencyObject, name);
+            if (found == null)
+            {
+                throw new InvalidOperationException("nothing named " + name + " on the screen");
+            }
+
+            return found;
+        }
+
+        private static FrameworkElement Find(DependencyObject node, string name)
+        {
+            if (node == null)
+            {
+                return null;
+            }
+
+            FrameworkElement element = node as FrameworkElement;
+            if (element != null && element.Name == name)
+            {
+                return element;
+            }
+
+            int count = VisualTreeHelper.GetChildrenCount(node);
+            for (int i = 0; i < count; i++)
+            {
+                FrameworkElement found = Find(VisualTreeHelper.GetChild(node, i), name);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+
+            return null;
+        }
+
+        private UIElement FindTarget(string name, int? index, string child)
+        {
+            FrameworkElement element = this.Find(name);
+            if (index == null)
+            {
+                return element;
+            }
+
+            ItemsControl list = (ItemsControl)element;
+            DependencyObject container = list.ItemContainerGenerator.ContainerFromIndex(index.Value);
+            if (container == null)
+            {
+                throw new InvalidOperationException(name + " has no item " + index);
+            }
+
+            UIElement target = child == null ? (UIElement)container : Find(container, child);
+            if (target == null)
+            {
+                throw new InvalidOperationException("item " + index + " of " + name + " has nothing named " + child);
+            }
+
+            return target;
+        }
+    }
+
+    internal sealed class PendingMessage
+    {
+        public PendingMessage()
+        {
+            this.Answered = new ManualResetEventSlim(false);
+        }
+
+        public string Text { get; set; }
+
+        public ManualResetEventSlim Answered { get; private set; }
+
+        public MessageBoxResult Result { get; set; }
+    }
+}
