@@ -1,6 +1,8 @@
 using System;
 using System.IO.IsolatedStorage;
 using System.Reflection;
+using System.Threading;
+using Ralrazo.Host;
 using Ralrazo.Helpers;
 using Ralrazo.NewCore.API;
 using Ralrazo.NewCore.ViewModels;
@@ -20,9 +22,18 @@ namespace Ralrazo.Tests
         {
             this.Server = ApiServer.Start();
             Environment.SetEnvironmentVariable("RALRAZO_API", this.Server.BaseUrl);
-            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            // The last test's app may still be finishing work in the store.
+            for (int attempt = 0; ; attempt++)
             {
-                store.Remove();
+                try
+                {
+                    PhoneDriver.WipeStore();
+                    break;
+                }
+                catch (IsolatedStorageException) when (attempt < 20)
+                {
+                    Thread.Sleep(200);
+                }
             }
 
             NewStart();
