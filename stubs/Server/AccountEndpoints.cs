@@ -40,7 +40,6 @@ namespace Ralrazo.Server
                 }
             }
 
-            state.StartSession(user.Pk);
             context.Response.Headers.Append("Set-Cookie", "ds_user_id=" + user.Pk + "; Path=/");
             context.Response.Headers.Append("Set-Cookie", "ds_user=" + user.Username + "; Path=/");
             await Api.Ok(context, writer => Api.WriteUser(writer, "logged_in_user", user, state, context));
@@ -48,12 +47,6 @@ namespace Ralrazo.Server
 
         private static Task Logout(HttpContext context, ServerState state)
         {
-            UserRecord user = Api.CurrentUser(context, state);
-            if (user != null)
-            {
-                state.EndSession(user.Pk);
-            }
-
             context.Response.Headers.Append("Set-Cookie", "ds_user_id=; Path=/; Expires=Thu, 01 Jan 1970 00:00:00 GMT");
             context.Response.Headers.Append("Set-Cookie", "ds_user=; Path=/; Expires=Thu, 01 Jan 1970 00:00:00 GMT");
             return Api.Ok(context, null);

@@ -128,14 +128,17 @@ namespace Ralrazo.Server
         /// </summary>
         public static UserRecord CurrentUser(HttpContext context, ServerState state)
         {
+            // The session is the cookie pair the server set at sign-in: it names the user by id and
+            // name, and survives a restart of this server as the phone keeps it.
             long pk;
             string cookie = context.Request.Cookies["ds_user_id"];
-            if (cookie == null || !long.TryParse(cookie, out pk) || !state.HasSession(pk))
+            if (cookie == null || !long.TryParse(cookie, out pk))
             {
                 return null;
             }
 
-            return state.FindUser(pk);
+            UserRecord user = state.FindUser(pk);
+            return user != null && string.Equals(user.Username, context.Request.Cookies["ds_user"], StringComparison.OrdinalIgnoreCase) ? user : null;
         }
 
         /// <summary>

@@ -95,7 +95,6 @@ namespace Ralrazo.Server
         public static readonly int[] ImageWidths = { 640, 320, 150 };
 
         private readonly Dictionary<long, UserRecord> users = new Dictionary<long, UserRecord>();
-        private readonly HashSet<long> sessions = new HashSet<long>();
 
         // (follower, followed)
         private readonly HashSet<Tuple<long, long>> follows = new HashSet<Tuple<long, long>>();
@@ -219,29 +218,8 @@ namespace Ralrazo.Server
             }
         }
 
-        public void StartSession(long pk)
-        {
-            lock (Lock)
-            {
-                sessions.Add(pk);
-            }
-        }
 
-        public void EndSession(long pk)
-        {
-            lock (Lock)
-            {
-                sessions.Remove(pk);
-            }
-        }
 
-        public bool HasSession(long pk)
-        {
-            lock (Lock)
-            {
-                return sessions.Contains(pk);
-            }
-        }
 
         public void Follow(long follower, long followed)
         {
