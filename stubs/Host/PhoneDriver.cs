@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Text;
@@ -28,6 +29,10 @@ namespace Ralrazo.Host
         private readonly List<string> errors = new List<string>();
         private PendingMessage pending;
         private ApiServer server;
+
+        private static int requestsInFlight;
+        private static long lastAnswer;
+        private static IDisposable httpWatch;
 
         private PhoneDriver()
         {
@@ -92,6 +97,7 @@ namespace Ralrazo.Host
         public static PhoneDriver Start(MessageBoxResult? autoAnswer = null)
         {
             PhoneDriver driver = new PhoneDriver { AutoAnswer = autoAnswer };
+            WatchHttp();
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("RALRAZO_API")))
             {
                 driver.server = ApiServer.Start();
@@ -128,6 +134,7 @@ namespace Ralrazo.Host
         {
             DateTime end = DateTime.UtcNow.AddSeconds(seconds);
             int idleRounds = 0;
+            int ownPoolThread = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
             while (DateTime.UtcNow < end && idleRounds < 2)
             {
                 if (this.PendingMessage != null)
@@ -135,7 +142,10 @@ namespace Ralrazo.Host
                     return;
                 }
 
-                idleRounds = UI.WaitForIdle(Quiet, TimeSpan.FromSeconds(1)) ? idleRounds + 1 : 0;
+                // An answer's body is read and handled on pool threads after its headers arrive.
+                bool idle = UI.WaitForIdle(Quiet, TimeSpan.FromSeconds(1)) && Volatile.Read(ref requestsInFlight) == 0
+                    && Stopwatch.GetElapsedTime(Interlocked.Read(ref lastAnswer)) > Quiet && BusyPoolThreads() <= ownPoolThread;
+                idleRounds = idle ? idleRounds + 1 : 0;
             }
         }
 
@@ -295,6 +305,45 @@ namespace Ralrazo.Host
                 this.server.Dispose();
                 Environment.SetEnvironmentVariable("RALRAZO_API", null);
             }
+        }
+
+        /// <summary>
+        /// Counts the app's HTTP requests in flight (they run off the UI thread), from the events
+        /// .NET's HTTP stack reports.
+        /// </summary>
+        private static void WatchHttp()
+        {
+            if (httpWatch != null)
+            {
+                return;
+            }
+
+            httpWatch = DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                {
+                    listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
+                    {
+                        if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+                        {
+                            Interlocked.Increment(ref requestsInFlight);
+                        }
+                        else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+                        {
+                            Interlocked.Decrement(ref requestsInFlight);
+                            Interlocked.Exchange(ref lastAnswer, Stopwatch.GetTimestamp());
+                        }
+                    }));
+                }
+            }));
+        }
+
+        private static int BusyPoolThreads()
+        {
+            int available, availableIo, max, maxIo;
+            ThreadPool.GetAvailableThreads(out available, out availableIo);
+            ThreadPool.GetMaxThreads(out max, out maxIo);
+            return max - available;
         }
 
         private static string ItemText(ApplicationBarMenuItem item)
@@ -490,6 +539,29 @@ namespace Ralrazo.Host
             }
 
             return target;
+        }
+    }
+
+    internal sealed class Observer<T> : IObserver<T>
+    {
+        private readonly Action<T> onNext;
+
+        public Observer(Action<T> onNext)
+        {
+            this.onNext = onNext;
+        }
+
+        public void OnCompleted()
+        {
+        }
+
+        public void OnError(Exception error)
+        {
+        }
+
+        public void OnNext(T value)
+        {
+            this.onNext(value);
         }
     }
 
