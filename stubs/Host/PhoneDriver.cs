@@ -28,6 +28,7 @@ namespace Ralrazo.Host
         private readonly List<string> messages = new List<string>();
         private readonly List<string> errors = new List<string>();
         private PendingMessage pending;
+        private int quietPoolThreads;
         private ApiServer server;
 
         private static int requestsInFlight;
@@ -96,7 +97,8 @@ namespace Ralrazo.Host
         /// </summary>
         public static PhoneDriver Start(MessageBoxResult? autoAnswer = null)
         {
-            PhoneDriver driver = new PhoneDriver { AutoAnswer = autoAnswer };
+            // Pool threads busy before the app starts (a test runner's own) are not the app's work.
+            PhoneDriver driver = new PhoneDriver { AutoAnswer = autoAnswer, quietPoolThreads = BusyPoolThreads() };
             WatchHttp();
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("RALRAZO_API")))
             {
@@ -134,7 +136,6 @@ namespace Ralrazo.Host
         {
             DateTime end = DateTime.UtcNow.AddSeconds(seconds);
             int idleRounds = 0;
-            int ownPoolThread = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
             while (DateTime.UtcNow < end && idleRounds < 2)
             {
                 if (this.PendingMessage != null)
@@ -144,7 +145,7 @@ namespace Ralrazo.Host
 
                 // An answer's body is read and handled on pool threads after its headers arrive.
                 bool idle = UI.WaitForIdle(Quiet, TimeSpan.FromSeconds(1)) && Volatile.Read(ref requestsInFlight) == 0
-                    && Stopwatch.GetElapsedTime(Interlocked.Read(ref lastAnswer)) > Quiet && BusyPoolThreads() <= ownPoolThread;
+                    && Stopwatch.GetElapsedTime(Interlocked.Read(ref lastAnswer)) > Quiet && BusyPoolThreads() <= this.quietPoolThreads;
                 idleRounds = idle ? idleRounds + 1 : 0;
             }
         }
