@@ -196,6 +196,12 @@ namespace Ralrazo.Host
             this.Do(() =>
             {
                 FrameworkElement element = this.Find(name);
+                if (!(element is TextBox) && !(element is PasswordBox))
+                {
+                    // A text control of the app's own: its visible text or password box.
+                    element = FindInput(element) ?? element;
+                }
+
                 if (element is PasswordBox)
                 {
                     ((PasswordBox)element).Password = text;
@@ -509,6 +515,32 @@ namespace Ralrazo.Host
             for (int i = 0; i < count; i++)
             {
                 FrameworkElement found = Find(VisualTreeHelper.GetChild(node, i), name);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+
+            return null;
+        }
+
+        private static FrameworkElement FindInput(DependencyObject node)
+        {
+            int count = VisualTreeHelper.GetChildrenCount(node);
+            for (int i = 0; i < count; i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(node, i);
+                if (child is UIElement && ((UIElement)child).Visibility != Visibility.Visible)
+                {
+                    continue;
+                }
+
+                if (child is TextBox || child is PasswordBox)
+                {
+                    return (FrameworkElement)child;
+                }
+
+                FrameworkElement found = FindInput(child);
                 if (found != null)
                 {
                     return found;

@@ -75,7 +75,15 @@ namespace Ralrazo.Server
             }
 
             IFormCollection form = await context.Request.ReadFormAsync();
-            string signedBody = form["signed_body"];
+            return VerifySignedBody(form["signed_body"]);
+        }
+
+        /// <summary>
+        /// Checks a signed body "hash.json" as sent (the hash is over the JSON text exactly as it
+        /// follows the first dot). Returns the JSON, or null when the signature does not match.
+        /// </summary>
+        public static JsonDocument VerifySignedBody(string signedBody)
+        {
             if (string.IsNullOrEmpty(signedBody))
             {
                 return null;
@@ -124,6 +132,54 @@ namespace Ralrazo.Server
         }
 
         /// <summary>
+        /// A number sent as a JSON number or as a string of digits; null when absent or not a number.
+        /// </summary>
+        public static long? GetLong(JsonDocument body, string name)
+        {
+            JsonElement value;
+            long number;
+            if (body.RootElement.ValueKind == JsonValueKind.Object && body.RootElement.TryGetProperty(name, out value))
+            {
+                if (value.ValueKind == JsonValueKind.Number && value.TryGetInt64(out number))
+                {
+                    return number;
+                }
+
+                if (value.ValueKind == JsonValueKind.String && long.TryParse(value.GetString(), out number))
+                {
+                    return number;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Starts the user's session: the ds_user_id/ds_user cookie pair CurrentUser reads.
+        /// </summary>
+        public static void SignIn(HttpContext context, UserRecord user)
+        {
+            context.Response.Headers.Append("Set-Cookie", "ds_user_id=" + user.Pk + "; Path=/");
+            context.Response.Headers.Append("Set-Cookie", "ds_user=" + user.Username + "; Path=/");
+        }
+
+        /// <summary>
+        /// The answer to a call of a user held at a checkpoint: checkpoint_required with the absolute
+        /// URL of the checkpoint page, whose next= names the call.
+        /// </summary>
+        public static Task CheckpointRequired(HttpContext context)
+        {
+            string next = context.Request.Path.Value + context.Request.QueryString.Value;
+            string url = BaseUrl(context) + CheckpointEndpoints.Path + "?next=" + Uri.EscapeDataString(next);
+            return Write(context, 400, writer =>
+            {
+                writer.WriteString("status", "fail");
+                writer.WriteString("message", "checkpoint_required");
+                writer.WriteString("checkpoint_url", url);
+            });
+        }
+
+        /// <summary>
         /// The signed-in user of the request: the pk in the ds_user_id cookie, if that pk has a live session.
         /// </summary>
         public static UserRecord CurrentUser(HttpContext context, ServerState state)
@@ -165,9 +221,14 @@ namespace Ralrazo.Server
 
         public static Task Html(HttpContext context, string html)
         {
-            byte[] body = Encoding.UTF8.GetBytes(html);
+            return Text(context, html, "text/html; charset=utf-8");
+        }
+
+        public static Task Text(HttpContext context, string text, string contentType)
+        {
+            byte[] body = Encoding.UTF8.GetBytes(text);
             context.Response.StatusCode = 200;
-            context.Response.ContentType = "text/html; charset=utf-8";
+            context.Response.ContentType = contentType;
             context.Response.ContentLength = body.Length;
             return context.Response.Body.WriteAsync(body).AsTask();
         }

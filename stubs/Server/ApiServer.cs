@@ -42,12 +42,14 @@ namespace Ralrazo.Server
 
             WebApplication app = builder.Build();
             ServerState state = new ServerState();
+            CheckpointEndpoints.UseGate(app, state);
             AccountEndpoints.Map(app, state);
             UserEndpoints.Map(app, state);
             FeedEndpoints.Map(app, state);
             FriendshipEndpoints.Map(app, state);
             NewsEndpoints.Map(app, state);
             PushEndpoints.Map(app, state);
+            CheckpointEndpoints.Map(app, state);
             app.StartAsync().GetAwaiter().GetResult();
             return new ApiServer(app, state);
         }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
 
 namespace Ralrazo.Server
 {
@@ -87,6 +88,23 @@ namespace Ralrazo.Server
         public long Time { get; set; }
     }
 
+    /// <summary>
+    /// A password-reset e-mail the server "sent": kept instead of mailed, so the Host and the tests can
+    /// read the link the user would open.
+    /// </summary>
+    public class ResetEmailRecord
+    {
+        public long UserPk { get; set; }
+        public string Email { get; set; }
+        public string Token { get; set; }
+        public string Link { get; set; }
+
+        /// <summary>
+        /// Unix seconds.
+        /// </summary>
+        public long SentAt { get; set; }
+    }
+
     public class ServerState
     {
         /// <summary>
@@ -121,6 +139,13 @@ namespace Ralrazo.Server
         // user pk -> unix seconds of the last news inbox read
         private readonly Dictionary<long, long> newsSeen = new Dictionary<long, long>();
         private readonly Dictionary<long, byte[]> avatars = new Dictionary<long, byte[]>();
+
+        // password reset token -> user pk
+        private readonly Dictionary<string, long> resetTokens = new Dictionary<string, long>();
+        private readonly List<ResetEmailRecord> resetEmails = new List<ResetEmailRecord>();
+
+        // user pk -> the code the checkpoint page asks for, while the user is held at a checkpoint
+        private readonly Dictionary<long, string> checkpoints = new Dictionary<long, string>();
 
         private long nextMediaPk = 1000000001;
         private long nextCommentPk = 2000000001;
@@ -195,6 +220,261 @@ namespace Ralrazo.Server
             {
                 return users.Values.FirstOrDefault(u => string.Equals(u.Username, username, StringComparison.OrdinalIgnoreCase));
             }
+        }
+
+        public UserRecord FindUserByEmail(string email)
+        {
+            email = (email ?? "").Trim();
+            lock (Lock)
+            {
+                if (email.Length == 0)
+                {
+                    return null;
+                }
+
+                return users.Values.FirstOrDefault(u => string.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase));
+            }
+        }
+
+        /// <summary>
+        /// Adds a new user with the next free pk, unless the username is taken (then null).
+        /// </summary>
+        public UserRecord CreateUser(string username, string password, string email, string fullName)
+        {
+            lock (Lock)
+            {
+                if (FindUserByName(username) != null)
+                {
+                    return null;
+                }
+
+                string name = (fullName ?? "").Trim();
+                UserRecord user = new UserRecord
+                {
+                    Pk = users.Count == 0 ? 1001 : users.Keys.Max() + 1,
+                    Username = username,
+                    Password = password,
+                    Email = (email ?? "").Trim(),
+                    FullName = name,
+                    FirstName = name.Split(' ')[0],
+                    Gender = 3,
+                    ProfilePicUrl = "",
+                };
+                users[user.Pk] = user;
+                return user;
+            }
+        }
+
+        public void SetPassword(long pk, string password)
+        {
+            lock (Lock)
+            {
+                UserRecord user;
+                if (users.TryGetValue(pk, out user))
+                {
+                    user.Password = password;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Keeps the picture the user sent as their profile picture (served at /profiles/pk.jpg).
+        /// </summary>
+        public void SetProfilePicture(long pk, byte[] jpeg)
+        {
+            lock (Lock)
+            {
+                avatars[pk] = jpeg;
+            }
+        }
+
+        /// <summary>
+        /// Makes a new reset token for the user and records the e-mail with the link the app opens:
+        /// ralrazo://reset_password?u=(pk in base 36)&t=(token).
+        /// </summary>
+        public ResetEmailRecord SendPasswordReset(long pk)
+        {
+            lock (Lock)
+            {
+                UserRecord user;
+                if (!users.TryGetValue(pk, out user))
+                {
+                    return null;
+                }
+
+                string token = RandomText(24);
+                resetTokens[token] = pk;
+                ResetEmailRecord email = new ResetEmailRecord
+                {
+                    UserPk = pk,
+                    Email = user.Email,
+                    Token = token,
+                    Link = "ralrazo://reset_password?u=" + ToBase36(pk) + "&t=" + token,
+                    SentAt = Now(),
+                };
+                resetEmails.Add(email);
+                return email;
+            }
+        }
+
+        /// <summary>
+        /// The link of the last reset e-mail sent to the user, or null if none was.
+        /// </summary>
+        public string LastResetLink(string username)
+        {
+            lock (Lock)
+            {
+                UserRecord user = FindUserByName(username);
+                if (user == null)
+                {
+                    return null;
+                }
+
+                ResetEmailRecord email = resetEmails.LastOrDefault(e => e.UserPk == user.Pk);
+                return email == null ? null : email.Link;
+            }
+        }
+
+        /// <summary>
+        /// The reset e-mails sent so far, oldest first.
+        /// </summary>
+        public List<ResetEmailRecord> ResetEmails()
+        {
+            lock (Lock)
+            {
+                return resetEmails.ToList();
+            }
+        }
+
+        public bool IsResetTokenFor(string token, long pk)
+        {
+            lock (Lock)
+            {
+                long owner;
+                return !string.IsNullOrEmpty(token) && resetTokens.TryGetValue(token, out owner) && owner == pk;
+            }
+        }
+
+        /// <summary>
+        /// Sets the password of the token's user and drops all of that user's reset tokens.
+        /// False when the token is not the user's.
+        /// </summary>
+        public bool ResetPassword(string token, long pk, string password)
+        {
+            lock (Lock)
+            {
+                if (!IsResetTokenFor(token, pk))
+                {
+                    return false;
+                }
+
+                foreach (string used in resetTokens.Where(t => t.Value == pk).Select(t => t.Key).ToList())
+                {
+                    resetTokens.Remove(used);
+                }
+
+                SetPassword(pk, password);
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Holds the user at a checkpoint: their signed-in API calls answer checkpoint_required until
+        /// they type the code the checkpoint page shows. False if there is no such user.
+        /// </summary>
+        public bool MarkCheckpoint(string username)
+        {
+            lock (Lock)
+            {
+                UserRecord user = FindUserByName(username);
+                if (user == null)
+                {
+                    return false;
+                }
+
+                if (!checkpoints.ContainsKey(user.Pk))
+                {
+                    checkpoints[user.Pk] = RandomText(6, "0123456789");
+                }
+
+                return true;
+            }
+        }
+
+        public bool IsAtCheckpoint(long pk)
+        {
+            lock (Lock)
+            {
+                return checkpoints.ContainsKey(pk);
+            }
+        }
+
+        /// <summary>
+        /// The code the checkpoint page asks the user for, or null when the user is not held.
+        /// </summary>
+        public string CheckpointCode(long pk)
+        {
+            lock (Lock)
+            {
+                string code;
+                return checkpoints.TryGetValue(pk, out code) ? code : null;
+            }
+        }
+
+        /// <summary>
+        /// Lets the user through when the answer is their code (or they are not held). False on a
+        /// wrong answer.
+        /// </summary>
+        public bool PassCheckpoint(long pk, string answer)
+        {
+            lock (Lock)
+            {
+                string code;
+                if (!checkpoints.TryGetValue(pk, out code))
+                {
+                    return true;
+                }
+
+                if ((answer ?? "").Trim() != code)
+                {
+                    return false;
+                }
+
+                checkpoints.Remove(pk);
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Lowercase base 36, digits then letters, as the app's reset page reads the user id: 71 is "1z".
+        /// </summary>
+        public static string ToBase36(long value)
+        {
+            const string digits = "0123456789abcdefghijklmnopqrstuvwxyz";
+            if (value <= 0)
+            {
+                return "0";
+            }
+
+            string text = "";
+            while (value > 0)
+            {
+                text = digits[(int)(value % 36)] + text;
+                value /= 36;
+            }
+
+            return text;
+        }
+
+        private static string RandomText(int length, string alphabet = "0123456789abcdefghijklmnopqrstuvwxyz")
+        {
+            char[] text = new char[length];
+            for (int i = 0; i < length; i++)
+            {
+                text[i] = alphabet[RandomNumberGenerator.GetInt32(alphabet.Length)];
+            }
+
+            return new string(text);
         }
 
         /// <summary>

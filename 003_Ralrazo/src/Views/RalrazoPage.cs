@@ -342,6 +342,7 @@ namespace Ralrazo.Views
                 case DisplayMessages.ChangePasswordNewPasswordMatchesOld:
                     return StringLibrary.ERROR_ChangePassword_NewPasswordMatchesOld;
                 case DisplayMessages.ChangePasswordPasswordTooShort:
+                case DisplayMessages.InvalidPasswordLength:
                     return StringLibrary.ERROR_ChangePassword_PasswordTooShort;
                 case DisplayMessages.ChangePasswordPasswordsDoNotMatch:
                     return StringLibrary.ERROR_ChangePassword_PasswordsDoNotMatch;
@@ -381,6 +382,9 @@ namespace Ralrazo.Views
                     return StringLibrary.ERROR_NoInternetConnection;
                 case DisplayMessages.CouldntLoadSearchResults:
                     return StringLibrary.ERROR_Explore_Search_Error;
+                case DisplayMessages.Register_ServerError:
+                case DisplayMessages.ServerErrorMessage:
+                    return StringLibrary.ERROR_RequestFailed;
                 default:
                     return StringLibrary.ERROR_Default_Message;
             }

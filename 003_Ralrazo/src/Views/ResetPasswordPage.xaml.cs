@@ -10,7 +10,7 @@ using Ralrazo.Navigation;
 using Ralrazo.NewCore.Navigation;
 using Ralrazo.Utilities;
 using Microsoft.Phone.Shell;
-using Hammock.Silverlight.Compat;
+using System.Collections.Specialized;
 
 namespace Ralrazo.Views
 {

@@ -19,5 +19,8 @@ namespace Ralrazo.NewCore.Contracts.DTOs
 
         [DataMember(Name = "gender")]
         public int Gender { get; set; }
+
+        [DataMember(Name = "phone_number")]
+        public string PhoneNumber { get; set; }
     }
 }
