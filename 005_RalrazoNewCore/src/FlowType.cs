@@ -8,5 +8,6 @@ namespace Ralrazo.NewCore
         Register,
         Settings,
         FromHome,
+        Registration = Register,
     }
 }

@@ -483,8 +483,35 @@ namespace Ralrazo.Host
 
         private void Do(Action action)
         {
-            UI.Invoke(action);
+            // Queued, not waited for: the action may open a message box that waits for an answer.
+            Exception failure = null;
+            using (ManualResetEventSlim done = new ManualResetEventSlim(false))
+            {
+                UI.BeginInvoke(() =>
+                {
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception e)
+                    {
+                        failure = e;
+                    }
+                    finally
+                    {
+                        done.Set();
+                    }
+                });
+                while (!done.Wait(50) && this.pending == null)
+                {
+                }
+            }
+
             this.Wait();
+            if (failure != null)
+            {
+                throw failure;
+            }
         }
 
         private FrameworkElement Find(string name)

@@ -26,6 +26,7 @@ namespace Ralrazo.Server
             routes.MapPost(Api.Prefix + "accounts/create/", context => Create(context, state));
             routes.MapPost(Api.Prefix + "accounts/send_password_reset/", context => SendPasswordReset(context, state));
             routes.MapPost(Api.Prefix + "accounts/change_password/", context => ChangePassword(context, state));
+            routes.MapPost(Api.Prefix + "accounts/edit_profile/", context => EditProfile(context, state));
             routes.MapGet("/test/reset_link/{username}", context => ResetLink(context, state));
         }
 
@@ -250,6 +251,45 @@ namespace Ralrazo.Server
         /// new_password2}: sets the password, drops the token and signs the user in (a LoginResponse).
         /// Signed in {old_password, new_password1, new_password2}: checks the old password first.
         /// </summary>
+        private static async Task EditProfile(HttpContext context, ServerState state)
+        {
+            UserRecord user = Api.CurrentUser(context, state);
+            if (user == null)
+            {
+                await Api.LoginRequired(context);
+                return;
+            }
+
+            using (JsonDocument body = await Api.ReadSignedBody(context))
+            {
+                if (body == null)
+                {
+                    await Api.Fail(context, "invalid signature");
+                    return;
+                }
+
+                string username = Api.GetString(body, "username");
+                UserRecord other = string.IsNullOrEmpty(username) ? null : state.FindUserByName(username);
+                if (other != null && other.Pk != user.Pk)
+                {
+                    await Api.Fail(context, "This username isn't available.");
+                    return;
+                }
+
+                lock (state.Lock)
+                {
+                    user.Username = string.IsNullOrEmpty(username) ? user.Username : username;
+                    user.FirstName = Api.GetString(body, "first_name");
+                    user.FullName = user.FirstName;
+                    user.Email = Api.GetString(body, "email") ?? user.Email;
+                    user.PhoneNumber = Api.GetString(body, "phone_number");
+                    user.Gender = (int)(Api.GetLong(body, "gender") ?? user.Gender);
+                }
+            }
+
+            await Api.Ok(context, writer => Api.WriteUser(writer, "user", user, state, context));
+        }
+
         private static async Task ChangePassword(HttpContext context, ServerState state)
         {
             string token;

@@ -264,6 +264,7 @@ namespace Ralrazo.Server
             writer.WriteString("first_name", user.FirstName ?? "");
             writer.WriteString("email", user.Email ?? "");
             writer.WriteNumber("gender", user.Gender);
+            writer.WriteString("phone_number", user.PhoneNumber ?? "");
             writer.WriteString("profile_pic_url", ProfilePicUrl(context, user));
             writer.WriteBoolean("is_private", user.IsPrivate);
             writer.WriteNumber("media_count", state.MediaCount(user.Pk));

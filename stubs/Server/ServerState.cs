@@ -19,6 +19,7 @@ namespace Ralrazo.Server
         /// 1 male, 2 female, 3 unspecified.
         /// </summary>
         public int Gender { get; set; }
+        public string PhoneNumber { get; set; }
         public bool IsPrivate { get; set; }
         public string ProfilePicUrl { get; set; }
         public bool UsertagReviewEnabled { get; set; }

@@ -130,7 +130,7 @@ namespace Ralrazo.ViewModels
             this.IsLoading = false;
             if (error != null)
             {
-                UiOperations.ShowMessage(error.Message, MessageType.Error);
+                UiOperations.ShowMessage(error.Message, NewCore.Interfaces.MessageType.Error);
                 var page = this.UiOperations as NuxFindFriendsPage;
                 if (page != null)
                 {
