@@ -334,6 +334,9 @@ namespace Ralrazo.Navigation
                 navigationParams.Add(new PageParamObject(currentParam, page, uri));
             }
 
+            // The pending param now belongs to this page; a later page must not get it again.
+            paramAdded = false;
+
             CheckAndClearMemory();
         }
 
