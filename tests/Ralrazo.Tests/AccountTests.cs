@@ -78,9 +78,15 @@ namespace Ralrazo.Tests
                 phone.Tap("SendEmailButton");
                 Assert.Equal(StringLibrary.ResetPassword_Button_ResetEmailSentDescription, phone.Messages.Last());
                 Assert.Equal("WelcomePage", PageOf(phone));
-                string link = this.Server.State.LastResetLink("alice");
-                Assert.NotNull(link);
+                phone.Close();
+            }
 
+            // The link is opened from the e-mail: the phone starts the app and hands it the link.
+            string link = this.Server.State.LastResetLink("alice");
+            Assert.NotNull(link);
+            NewStart();
+            using (PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK))
+            {
                 phone.Open(link);
                 Assert.Equal("ResetPasswordPage", PageOf(phone));
                 phone.Type("NewPasswordTextInputControl", "newpass1");
