@@ -63,7 +63,7 @@ namespace Ralrazo.NewCore
                     {
                         nextID = response.Items.Last().Id;
                     }
-                    else if (string.IsNullOrEmpty(nextID) || itemListResponse.NextMaxId.CompareTo(nextID) < 0)
+                    else if (string.IsNullOrEmpty(nextID) || IdNumber(itemListResponse.NextMaxId) < IdNumber(nextID))
                     {
                         nextID = itemListResponse.NextMaxId;
                     }
@@ -71,6 +71,16 @@ namespace Ralrazo.NewCore
 
                 asyncCallback(itemListResponse, e);
             });
+        }
+
+        /// <summary>
+        /// The number a media id ("pk_owner") leads with, so that "999_1" comes before "1000_1".
+        /// </summary>
+        private static long IdNumber(string id)
+        {
+            long number;
+            long.TryParse(id.Split('_')[0], out number);
+            return number;
         }
     }
 }

@@ -339,10 +339,11 @@ namespace Ralrazo.NewCore
                 return;
             }
 
-            // A null or invalid response leaves the list, AllItemsLoaded and the loading indicator
-            // as they were.
+            // A null or invalid response leaves the list and AllItemsLoaded as they were; the
+            // loading still finishes, so the next scroll asks again.
             if (response == null || !response.IsValid)
             {
+                UiOperations.FeedLoadingFinished(MainPageFeeds.Home);
                 return;
             }
 

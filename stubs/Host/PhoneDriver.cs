@@ -8,6 +8,7 @@ using System.Diagnostics;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -191,6 +192,11 @@ namespace Ralrazo.Host
             this.Do(() => this.FindTarget(name, index, child).PerformTap());
         }
 
+        public void DoubleTap(string name, int? index = null, string child = null)
+        {
+            this.Do(() => this.FindTarget(name, index, child).PerformDoubleTap());
+        }
+
         public void Type(string name, string text)
         {
             this.Do(() =>
@@ -248,7 +254,7 @@ namespace Ralrazo.Host
         public void Open(string uri)
         {
             string target = uri.StartsWith("/", StringComparison.Ordinal) ? uri : "/Protocol?encodedLaunchUri=" + Uri.EscapeDataString(uri);
-            this.Do(() => this.Frame.Navigate(new Uri(target, UriKind.Relative)));
+            this.Do(() => this.Frame.NavigateFromOutside(new Uri(target, UriKind.Relative)));
         }
 
         /// <summary>The hardware back key; false when the app closed.</summary>
@@ -424,6 +430,16 @@ namespace Ralrazo.Host
                 return ContentText((ContentControl)element);
             }
 
+            if (element is WebBrowser)
+            {
+                // The page's text, with each form field shown as [name=value].
+                string page = ((WebBrowser)element).SaveToString() ?? string.Empty;
+                page = Regex.Replace(page, "<(script|style)[^>]*>.*?</\\1>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+                page = Regex.Replace(page, "<input[^>]*name=\"([^\"]*)\"[^>]*value=\"([^\"]*)\"[^>]*>", " [$1=$2] ");
+                page = Regex.Replace(Regex.Replace(page, "<[^>]*>", " "), "\\s+", " ").Trim();
+                return page.Length == 0 ? null : ": " + System.Net.WebUtility.HtmlDecode(page);
+            }
+
             return null;
         }
 
@@ -548,7 +564,8 @@ namespace Ralrazo.Host
                 }
             }
 
-            return null;
+            // A long press opens an element's context menu: its items can be tapped too.
+            return node is UIElement ? Find(ContextMenuService.GetContextMenu(node), name) : null;
         }
 
         private static FrameworkElement FindInput(DependencyObject node)

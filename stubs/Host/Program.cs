@@ -83,6 +83,7 @@ namespace Ralrazo.Host
                 case "show":
                     break;
                 case "tap":
+                case "doubletap":
                     string name = words[0];
                     int? index = null;
                     int open = name.IndexOf('[');
@@ -92,7 +93,15 @@ namespace Ralrazo.Host
                         name = name.Substring(0, open);
                     }
 
-                    phone.Tap(name, index, words.Length > 1 ? words[1] : null);
+                    if (verb == "tap")
+                    {
+                        phone.Tap(name, index, words.Length > 1 ? words[1] : null);
+                    }
+                    else
+                    {
+                        phone.DoubleTap(name, index, words.Length > 1 ? words[1] : null);
+                    }
+
                     break;
                 case "type":
                     phone.Type(words[0], words.Length > 1 ? words[1] : string.Empty);

@@ -46,6 +46,7 @@ namespace Ralrazo.Server
             AccountEndpoints.Map(app, state);
             UserEndpoints.Map(app, state);
             FeedEndpoints.Map(app, state);
+            MediaEndpoints.Map(app, state);
             FriendshipEndpoints.Map(app, state);
             NewsEndpoints.Map(app, state);
             PushEndpoints.Map(app, state);

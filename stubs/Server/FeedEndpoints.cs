@@ -181,7 +181,7 @@ namespace Ralrazo.Server
             writer.WriteStartObject();
             writer.WriteString("id", item.Id);
             writer.WriteNumber("pk", item.Pk);
-            writer.WriteString("code", "p" + item.Pk);
+            writer.WriteString("code", item.Code);
             writer.WriteNumber("media_type", 1);
             writer.WriteNumber("taken_at", item.TakenAt);
             writer.WriteNumber("device_timestamp", item.TakenAt);

@@ -43,6 +43,14 @@ namespace Ralrazo.Server
         public int FilterType { get; set; }
 
         /// <summary>
+        /// The short code of the photo's permalink.
+        /// </summary>
+        public string Code
+        {
+            get { return "p" + Pk; }
+        }
+
+        /// <summary>
         /// Widths of the versions the photo is served in (the images are square).
         /// </summary>
         public List<int> Widths { get; } = new List<int>();
@@ -66,6 +74,18 @@ namespace Ralrazo.Server
         public long UserPk { get; set; }
         public string Text { get; set; }
         public long CreatedAt { get; set; }
+    }
+
+    /// <summary>
+    /// A report of a photo (CommentPk 0) or of one of its comments, sent from the report form.
+    /// </summary>
+    public class ReportRecord
+    {
+        public long ReporterPk { get; set; }
+        public string MediaId { get; set; }
+        public long CommentPk { get; set; }
+        public string Reason { get; set; }
+        public long Time { get; set; }
     }
 
     public enum EventKind
@@ -128,8 +148,12 @@ namespace Ralrazo.Server
 
         // (user pk, media id)
         private readonly HashSet<Tuple<long, string>> likes = new HashSet<Tuple<long, string>>();
+
+        // (user pk, media id) -> where the like was made ("dtap": a double tap), for likes that said
+        private readonly Dictionary<Tuple<long, string>, string> likeSources = new Dictionary<Tuple<long, string>, string>();
         private readonly List<CommentRecord> comments = new List<CommentRecord>();
         private readonly List<EventRecord> events = new List<EventRecord>();
+        private readonly List<ReportRecord> reports = new List<ReportRecord>();
 
         // user pk -> (device type, device token) pairs registered for push
         private readonly Dictionary<long, List<Tuple<string, string>>> pushDevices = new Dictionary<long, List<Tuple<string, string>>>();
@@ -720,6 +744,14 @@ namespace Ralrazo.Server
 
         public bool Like(long userPk, string mediaId, long time)
         {
+            return Like(userPk, mediaId, time, null);
+        }
+
+        /// <summary>
+        /// Records the like, with the source the app named (null when none). False if there is no such photo.
+        /// </summary>
+        public bool Like(long userPk, string mediaId, long time, string source)
+        {
             lock (Lock)
             {
                 MediaRecord record = FindMedia(mediaId);
@@ -728,12 +760,53 @@ namespace Ralrazo.Server
                     return false;
                 }
 
-                if (likes.Add(Tuple.Create(userPk, record.Id)))
+                Tuple<long, string> like = Tuple.Create(userPk, record.Id);
+                if (likes.Add(like))
                 {
                     events.Add(new EventRecord { Kind = EventKind.Like, ActorPk = userPk, TargetPk = record.OwnerPk, MediaId = record.Id, Time = time });
                 }
 
+                likeSources.Remove(like);
+                if (source != null)
+                {
+                    likeSources[like] = source;
+                }
+
                 return true;
+            }
+        }
+
+        /// <summary>
+        /// Drops the like and its news entry. False if there is no such photo.
+        /// </summary>
+        public bool Unlike(long userPk, string mediaId)
+        {
+            lock (Lock)
+            {
+                MediaRecord record = FindMedia(mediaId);
+                if (record == null)
+                {
+                    return false;
+                }
+
+                Tuple<long, string> like = Tuple.Create(userPk, record.Id);
+                likes.Remove(like);
+                likeSources.Remove(like);
+                events.RemoveAll(e => e.Kind == EventKind.Like && e.ActorPk == userPk && e.MediaId == record.Id);
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// The source the user's like of the photo was made from ("dtap" for a double tap), or null
+        /// when the like named none or there is no like.
+        /// </summary>
+        public string LikeSource(long userPk, string mediaId)
+        {
+            lock (Lock)
+            {
+                string source;
+                return likeSources.TryGetValue(Tuple.Create(userPk, mediaId), out source) ? source : null;
             }
         }
 
@@ -791,6 +864,84 @@ namespace Ralrazo.Server
                 comments.Add(comment);
                 events.Add(new EventRecord { Kind = EventKind.Comment, ActorPk = userPk, TargetPk = record.OwnerPk, MediaId = record.Id, Text = text, Time = time });
                 return comment;
+            }
+        }
+
+        public CommentRecord FindComment(long pk)
+        {
+            lock (Lock)
+            {
+                return comments.FirstOrDefault(c => c.Pk == pk);
+            }
+        }
+
+        /// <summary>
+        /// Removes the comment and its news entry. False if there is no such comment.
+        /// </summary>
+        public bool DeleteComment(long pk)
+        {
+            lock (Lock)
+            {
+                CommentRecord comment = FindComment(pk);
+                if (comment == null)
+                {
+                    return false;
+                }
+
+                comments.Remove(comment);
+                events.RemoveAll(e => e.Kind == EventKind.Comment && e.ActorPk == comment.UserPk && e.MediaId == comment.MediaId
+                    && e.Time == comment.CreatedAt && e.Text == comment.Text);
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Removes the photo with its likes, comments and news entries. False if there is no such photo.
+        /// </summary>
+        public bool DeleteMedia(string mediaId)
+        {
+            lock (Lock)
+            {
+                MediaRecord record = FindMedia(mediaId);
+                if (record == null)
+                {
+                    return false;
+                }
+
+                media.Remove(record);
+                likes.RemoveWhere(l => l.Item2 == record.Id);
+                foreach (Tuple<long, string> like in likeSources.Keys.Where(l => l.Item2 == record.Id).ToList())
+                {
+                    likeSources.Remove(like);
+                }
+
+                comments.RemoveAll(c => c.MediaId == record.Id);
+                events.RemoveAll(e => e.MediaId == record.Id);
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Records a report of the photo, or of its comment commentPk (0 for the photo itself).
+        /// </summary>
+        public ReportRecord Report(long reporterPk, string mediaId, long commentPk, string reason)
+        {
+            lock (Lock)
+            {
+                ReportRecord report = new ReportRecord { ReporterPk = reporterPk, MediaId = mediaId, CommentPk = commentPk, Reason = reason, Time = Now() };
+                reports.Add(report);
+                return report;
+            }
+        }
+
+        /// <summary>
+        /// The reports sent so far, oldest first.
+        /// </summary>
+        public List<ReportRecord> Reports()
+        {
+            lock (Lock)
+            {
+                return reports.ToList();
             }
         }
 

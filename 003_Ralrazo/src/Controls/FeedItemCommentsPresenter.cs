@@ -629,6 +629,14 @@ namespace Ralrazo.Controls
                         }
                     }
                 }
+                else if (source.DataContext is KeyValuePair<string, string>)
+                {
+                    // The owner caption's context: the owner's user name and the caption.
+                    if (DisplayUserSelected != null)
+                    {
+                        DisplayUserSelected(this, new DisplayUserSelectedEventArgs(null, ((KeyValuePair<string, string>)source.DataContext).Key));
+                    }
+                }
                 else
                 {
                     // Any other tapped TextBlock raises DisplayUserSelected with no user and an

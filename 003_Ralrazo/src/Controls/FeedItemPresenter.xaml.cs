@@ -36,6 +36,16 @@ namespace Ralrazo.Controls
             this.FeedImage.HideUserTags();
         }
 
+        private void FeedImage_OnDoubleTap(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            // A double tap on the photo only likes; it never unlikes.
+            FeedItemViewModel item = this.DataContext as FeedItemViewModel;
+            if (item != null && !item.Liked)
+            {
+                item.LikeToggleCommand.Execute(new KeyValuePair<bool, bool>(true, true));
+            }
+        }
+
         private void LikeButton_OnClick(object sender, RoutedEventArgs e)
         {
             // The command takes the new liked state and whether it came from a double tap.

@@ -83,6 +83,13 @@ namespace Ralrazo.Views
             // The view models reach the page that is shown through CurrentPage.
             CurrentPage.SetCurrentPage(this);
 
+            // Opened from outside the app (a deep link) as on a fresh start: no earlier page's
+            // param is this page's, so it takes the one its URI carries.
+            if (!e.IsNavigationInitiator && e.NavigationMode == NavigationMode.New)
+            {
+                NavigationExtension.AddAllParams(new System.Collections.Generic.List<NavigationExtension.PageParamObject>());
+            }
+
             object param = NavigationExtension.GetParam(e.Uri);
             if (e.NavigationMode == NavigationMode.New)
             {
@@ -382,6 +389,8 @@ namespace Ralrazo.Views
                     return StringLibrary.ERROR_NoInternetConnection;
                 case DisplayMessages.CouldntLoadSearchResults:
                     return StringLibrary.ERROR_Explore_Search_Error;
+                case DisplayMessages.PhotoLinkCopiedToClipboard:
+                    return StringLibrary.PhotoLinkCopiedToClipboard;
                 case DisplayMessages.Register_ServerError:
                 case DisplayMessages.ServerErrorMessage:
                     return StringLibrary.ERROR_RequestFailed;

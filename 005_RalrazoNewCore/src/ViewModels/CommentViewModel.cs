@@ -563,10 +563,13 @@ namespace Ralrazo.NewCore.ViewModels
                 return;
             }
 
-            // If the comment is still pending upload then remove it
+            // If the comment is still pending upload then remove it, from the item too so that the
+            // feed does not show it again
             if (this.PendingUpload)
             {
                 commentsViewModel.Comments.Remove(this);
+                commentsViewModel.Item.Comments.Remove(this.Comment);
+                commentsViewModel.Item.OnCommentsChanged();
                 return;
             }
 

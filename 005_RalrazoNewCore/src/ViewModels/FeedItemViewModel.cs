@@ -764,7 +764,7 @@ namespace Ralrazo.NewCore.ViewModels
                         // With no liker list only the count is adjusted optimistically; the error
                         // handler returns true and undoes the count and the like state.
                         ExecuteModelAction<ResponseBase>(
-                            response => this.apiModel.SetLikesForMedia(Item.Id, false, response),
+                            response => this.apiModel.SetLikesForMedia(Item.Id, ((KeyValuePair<bool, bool>)obj).Value, response),
                             status =>
                                 {
                                 },

@@ -209,8 +209,9 @@ namespace Microsoft.Phone.Controls
             html = page ?? string.Empty;
             if (uri != null)
             {
+                // The page the browser shows now; a binding on Source stays, as on the phone.
                 settingSource = true;
-                Source = uri;
+                SetValueCore(SourceProperty, uri);
                 settingSource = false;
             }
 

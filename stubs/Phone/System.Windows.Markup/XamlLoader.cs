@@ -994,7 +994,8 @@ namespace System.Windows.Markup
                         binding.RelativeSource = MarkupOrText(pair.Value) as RelativeSource;
                         break;
                     case "StringFormat":
-                        binding.StringFormat = pair.Value;
+                        // "{}" opens a value that starts with a brace.
+                        binding.StringFormat = pair.Value.StartsWith("{}", StringComparison.Ordinal) ? pair.Value.Substring(2) : pair.Value;
                         break;
                     case "FallbackValue":
                         binding.FallbackValue = MarkupOrText(pair.Value);

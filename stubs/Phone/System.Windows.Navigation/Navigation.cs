@@ -386,6 +386,17 @@ namespace System.Windows.Controls
             return true;
         }
 
+        /// <summary>Stand-in hook for the Host: the phone opens the app at this URI from outside it.</summary>
+        public void NavigateFromOutside(Uri source)
+        {
+            Dispatcher.BeginInvoke(() =>
+            {
+                fromOutside = true;
+                NavigateCore(source);
+                fromOutside = false;
+            });
+        }
+
         public void GoBack()
         {
             Dispatcher.BeginInvoke(GoBackCore);
@@ -435,6 +446,8 @@ namespace System.Windows.Controls
                 page.RaiseNavigatedTo(new NavigationEventArgs(page, CurrentSource, NavigationMode.Back, false));
             }
         }
+
+        private bool fromOutside;
 
         private void NavigateCore(Uri uri)
         {
@@ -510,7 +523,7 @@ namespace System.Windows.Controls
 
             CurrentSource = uri;
             Content = page;
-            var args = new NavigationEventArgs(page, uri, mode, true);
+            var args = new NavigationEventArgs(page, uri, mode, !fromOutside);
             if (Navigated != null)
             {
                 Navigated(this, args);

@@ -214,6 +214,12 @@ namespace System.Windows
             RaiseTap(new GestureEventArgs());
         }
 
+        /// <summary>Stand-in hook for the Host: two taps in quick succession on this element.</summary>
+        public void PerformDoubleTap()
+        {
+            Bubble(this, new GestureEventArgs(), e => e.DoubleTap);
+        }
+
         /// <summary>Stand-in hook for the Host: a key pressed and released on this element.</summary>
         public void PerformKey(Key key, int platformKeyCode)
         {
