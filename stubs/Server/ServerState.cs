@@ -217,6 +217,14 @@ namespace Ralrazo.Server
 
         public object Lock { get; } = new object();
 
+        /// <summary>
+        /// Sets the pk the next added photo gets (pks then grow from it).
+        /// </summary>
+        public long NextMediaPk
+        {
+            set { lock (Lock) { nextMediaPk = value; } }
+        }
+
         public static long Now()
         {
             return DateTimeOffset.UtcNow.ToUnixTimeSeconds();

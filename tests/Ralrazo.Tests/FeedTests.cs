@@ -12,6 +12,8 @@ namespace Ralrazo.Tests
     /// </summary>
     public class FeedTests : FreshPhone
     {
+        private const long Alice = 1001;
+
         private static PhoneDriver SignedIn(string username, string password)
         {
             PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK);
@@ -23,10 +25,38 @@ namespace Ralrazo.Tests
             return phone;
         }
 
-        private static string Item(PhoneDriver phone, int index)
+        private static string[] Items(PhoneDriver phone, string list)
         {
-            string[] lines = phone.Screen().Split('\n');
-            return lines.Single(line => line.Trim().StartsWith("[" + index + "]")).Trim();
+            string[] lines = phone.Screen().Split('\n').Select(line => line.Trim()).ToArray();
+            int start = System.Array.FindIndex(lines, line => line.StartsWith(list + " ["));
+            return lines.Skip(start + 1).TakeWhile(line => line.StartsWith("[")).ToArray();
+        }
+
+        private MediaRecord Post(string caption)
+        {
+            return this.Server.State.MediaBy(null).Single(m => m.CaptionText == caption);
+        }
+
+        [Fact]
+        public void TheHomeFeedListsTheFollowedPostsNewestFirstAndPagesToTheEnd()
+        {
+            // Pks that cross from three to four digits between two pages: "987_1002" must count as
+            // older than "1007_1002".
+            this.Server.State.NextMediaPk = 970;
+            for (int i = 0; i < 51; i++)
+            {
+                this.Server.State.AddMedia(1002, "Walk " + (970 + i), ServerState.Now() - 86400 * 30 + i);
+            }
+
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                string[] items = Items(phone, "FeedList");
+                Assert.Equal(57, items.Length);
+                Assert.StartsWith("[0] alice Sunset from the roof #sky 2 likes liked: False Like 2 comments", items[0]);
+                Assert.StartsWith("[1] bob Coffee and a good book 0 likes", items[1]);
+                Assert.StartsWith("[6] bob Walk 1020 ", items[6]);
+                Assert.StartsWith("[56] bob Walk 970 ", items[56]);
+            }
         }
 
         [Fact]
@@ -34,13 +64,104 @@ namespace Ralrazo.Tests
         {
             using (PhoneDriver phone = SignedIn("alice", "alice123"))
             {
-                MediaRecord coffee = this.Server.State.Timeline(1001).Single(m => m.CaptionText == "Coffee and a good book");
-                phone.Tap("FeedList", 0, "CopyLinkButton");
-                phone.Wait();
+                string coffee = Post("Coffee and a good book").Id;
                 phone.Tap("FeedList", 1, "LikeButton");
                 phone.Wait();
-                Assert.Contains("1 likes", Item(phone, 1));
-                Assert.True(this.Server.State.HasLiked(1001, coffee.Id));
+                Assert.Contains("1 likes liked: True", Items(phone, "FeedList")[1]);
+                Assert.True(this.Server.State.HasLiked(Alice, coffee));
+                Assert.Null(this.Server.State.LikeSource(Alice, coffee));
+
+                phone.Tap("FeedList", 1, "LikeButton");
+                phone.Wait();
+                Assert.Contains("0 likes liked: False", Items(phone, "FeedList")[1]);
+                Assert.False(this.Server.State.HasLiked(Alice, coffee));
+
+                // A double tap likes, and the server is told it was one; a second one does not unlike.
+                phone.DoubleTap("FeedList", 1, "FeedImage");
+                phone.Wait();
+                phone.DoubleTap("FeedList", 1, "FeedImage");
+                phone.Wait();
+                Assert.Contains("1 likes liked: True", Items(phone, "FeedList")[1]);
+                Assert.Equal("dtap", this.Server.State.LikeSource(Alice, coffee));
+            }
+        }
+
+        [Fact]
+        public void TheLikersOfAPostAreListed()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                phone.Tap("FeedList", 0, "LikersButton");
+                phone.Wait();
+                Assert.Equal("LikersPage", phone.Page.GetType().Name);
+                Assert.Equal(new[] { "[0] carol Carol Example", "[1] bob Bob Example" }, Items(phone, "LikersList"));
+            }
+        }
+
+        [Fact]
+        public void ACommentIsPostedButAnEmptyOneIsNotAndOnesOwnCommentIsDeleted()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                string coffee = Post("Coffee and a good book").Id;
+                phone.Tap("FeedList", 1, "CommentsButton");
+                phone.Wait();
+                Assert.Equal("CommentsPage", phone.Page.GetType().Name);
+                Assert.Equal(2, Items(phone, "CommentsList").Length);
+
+                // Blank text is not sent.
+                phone.Type("CommentTextBox", "   ");
+                phone.AppBar(StringLibrary.AppBar_Post);
+                phone.Wait();
+                Assert.Equal(2, Items(phone, "CommentsList").Length);
+                Assert.Single(this.Server.State.Comments(coffee));
+                phone.Type("CommentTextBox", "hello there");
+                phone.AppBar(StringLibrary.AppBar_Post);
+                phone.Wait();
+                Assert.StartsWith("[2] alice hello there", Items(phone, "CommentsList")[2]);
+                Assert.Equal("hello there", this.Server.State.Comments(coffee).Last().Text);
+
+                phone.Tap("CommentsList", 2, "DeleteMenuItem");
+                phone.Wait();
+                Assert.Equal(2, Items(phone, "CommentsList").Length);
+                Assert.Single(this.Server.State.Comments(coffee));
+            }
+        }
+
+        [Fact]
+        public void APhotoLinkOpensThePost()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                phone.Open("ralrazo://media?id=" + Post("Old bridge").Id);
+                phone.Wait();
+                Assert.Equal("PhotoPage", phone.Page.GetType().Name);
+                string screen = phone.Screen();
+                Assert.Contains("OwnerButton [Button]: bob", screen);
+                Assert.Contains("OwnerCommentText [TextBlock]: Old bridge", screen);
+            }
+        }
+
+        [Fact]
+        public void OnesOwnPostIsDeletedAndAPostsLinkIsCopied()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                MediaRecord sunset = Post("Sunset from the roof #sky");
+                phone.Tap("FeedList", 0, "CopyLinkButton");
+                phone.Wait();
+                Assert.Equal(StringLibrary.PhotoLinkCopiedToClipboard, phone.Messages.Last());
+                Assert.Equal(this.Server.BaseUrl + "/p/" + sunset.Code + "/", Clipboard.GetText());
+
+                phone.Tap("FeedList", 0, "DeleteButton");
+                phone.Wait();
+                Assert.Null(this.Server.State.FindMedia(sunset.Id));
+                Assert.StartsWith("[0] bob Coffee and a good book", Items(phone, "FeedList")[0]);
+
+                // Another's post stays.
+                phone.Tap("FeedList", 0, "DeleteButton");
+                phone.Wait();
+                Assert.NotNull(this.Server.State.FindMedia(Post("Coffee and a good book").Id));
             }
         }
 

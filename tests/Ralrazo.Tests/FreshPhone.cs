@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Reflection;
 using System.Threading;
 using Ralrazo.Host;
 using Ralrazo.Helpers;
+using Ralrazo.Navigation;
 using Ralrazo.NewCore.API;
 using Ralrazo.NewCore.ViewModels;
 using Ralrazo.Server;
@@ -50,6 +52,16 @@ namespace Ralrazo.Tests
             typeof(ConcreteRalrazoModel).GetField("token", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(ConcreteRalrazoModel).GetField("localStorage", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(SettingsModel).GetProperty("Instance").SetValue(null, null);
+            App.MainPageViewModel = null;
+            foreach (string name in new[] { "SettingsModel", "UploadViewModel" })
+            {
+                typeof(App).GetProperty(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).SetValue(null, null);
+            }
+
+            ViewModelBase.RefreshTimeStamps = null;
+            ViewModelBase.DeletedPhotos = null;
+            ViewModelBase.ActionedFriendRequests = null;
+            NavigationExtension.AddAllParams(new List<NavigationExtension.PageParamObject>());
 
             // What App does at its start before the model is used.
             new SettingsModel(new LocalStorageHelper());
