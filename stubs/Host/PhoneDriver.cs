@@ -13,6 +13,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Microsoft.Phone.Controls;
@@ -187,14 +188,29 @@ namespace Ralrazo.Host
             get { return this.OnUI(() => this.Frame.Content as PhoneApplicationPage); }
         }
 
+        /// <summary>
+        /// Taps the named element, item i of a named list, or the element named CHILD inside either;
+        /// a CHILD that names nothing is the text of an element, link or run in it (a link is clicked).
+        /// </summary>
         public void Tap(string name, int? index = null, string child = null)
         {
-            this.Do(() => this.FindTarget(name, index, child).PerformTap());
+            this.Do(() =>
+            {
+                object target = this.FindTarget(name, index, child);
+                if (target is Hyperlink)
+                {
+                    ((Hyperlink)target).PerformClick();
+                }
+                else
+                {
+                    ((UIElement)target).PerformTap();
+                }
+            });
         }
 
         public void DoubleTap(string name, int? index = null, string child = null)
         {
-            this.Do(() => this.FindTarget(name, index, child).PerformDoubleTap());
+            this.Do(() => ((UIElement)this.FindTarget(name, index, child)).PerformDoubleTap());
         }
 
         public void Type(string name, string text)
@@ -379,12 +395,19 @@ namespace Ralrazo.Host
                 FrameworkElement named = child as FrameworkElement;
                 if (named != null && !string.IsNullOrEmpty(named.Name) && !(child is Panel && State(child) == null))
                 {
-                    text.AppendLine(indent + named.Name + " [" + child.GetType().Name + "]" + State(child));
+                    text.AppendLine(indent + named.Name + " [" + child.GetType().Name + "]" + State(child)
+                        + (child is Control && !((Control)child).IsEnabled ? " (disabled)" : string.Empty));
                 }
 
                 ItemsControl list = child as ItemsControl;
-                if (list != null && !(child is Selector && child is Pivot))
+                if (list != null && list.Template == null && !(child is Selector && child is Pivot))
                 {
+                    if (child is LongListSelector)
+                    {
+                        // The list's header (its first child) shows above its items.
+                        Describe(VisualTreeHelper.GetChild(child, 0), text, indent + "  ");
+                    }
+
                     for (int n = 0; n < list.Items.Count; n++)
                     {
                         DependencyObject container = list.ItemContainerGenerator.ContainerFromIndex(n);
@@ -430,6 +453,12 @@ namespace Ralrazo.Host
                 return ContentText((ContentControl)element);
             }
 
+            if (element is RichTextBox)
+            {
+                string rich = RichText((RichTextBox)element);
+                return rich.Length == 0 ? null : ": " + rich;
+            }
+
             if (element is WebBrowser)
             {
                 // The page's text, with each form field shown as [name=value].
@@ -455,10 +484,16 @@ namespace Ralrazo.Host
                 yield break;
             }
 
-            string own = node is TextBlock ? ((TextBlock)node).Text : node is ContentControl && ((ContentControl)node).Content is string ? (string)((ContentControl)node).Content : null;
+            string own = node is RichTextBox ? RichText((RichTextBox)node) : OwnText(node);
             if (!string.IsNullOrEmpty(own))
             {
                 yield return own;
+            }
+
+            if (node is RichTextBox)
+            {
+                // Its children are the elements in its text, read with it.
+                yield break;
             }
 
             int count = VisualTreeHelper.GetChildrenCount(node);
@@ -469,6 +504,119 @@ namespace Ralrazo.Host
                     yield return inner;
                 }
             }
+        }
+
+        private static string OwnText(DependencyObject node)
+        {
+            return node is TextBlock ? ((TextBlock)node).Text : node is ContentControl && ((ContentControl)node).Content is string ? (string)((ContentControl)node).Content : null;
+        }
+
+        /// <summary>The text of a rich text box: a paragraph's runs, links and elements in order, paragraphs joined by " | ".</summary>
+        private static string RichText(RichTextBox box)
+        {
+            return string.Join(" | ", box.Blocks.OfType<Paragraph>().Select(p => Plain(InlineText(p.Inlines))).Where(p => p.Length > 0));
+        }
+
+        private static string InlineText(IEnumerable<Inline> inlines)
+        {
+            StringBuilder text = new StringBuilder();
+            foreach (Inline inline in inlines)
+            {
+                if (inline is Run)
+                {
+                    text.Append(((Run)inline).Text);
+                }
+                else if (inline is Span)
+                {
+                    text.Append(InlineText(((Span)inline).Inlines));
+                }
+                else if (inline is LineBreak)
+                {
+                    text.Append(' ');
+                }
+                else if (inline is InlineUIContainer && ((InlineUIContainer)inline).Child != null)
+                {
+                    text.Append(string.Join(" ", Texts(((InlineUIContainer)inline).Child)));
+                }
+            }
+
+            return text.ToString();
+        }
+
+        private static string Plain(string text)
+        {
+            return Regex.Replace(text ?? string.Empty, "\\s+", " ").Trim();
+        }
+
+        /// <summary>
+        /// The first visible element, hyperlink or run inside node whose text is the given one (a
+        /// trailing separator comma aside); for a run, the rich text box it is in.
+        /// </summary>
+        private static object FindByText(DependencyObject node, string text)
+        {
+            if (node is UIElement && ((UIElement)node).Visibility != Visibility.Visible)
+            {
+                return null;
+            }
+
+            if (SameText(OwnText(node), text))
+            {
+                return node;
+            }
+
+            RichTextBox box = node as RichTextBox;
+            if (box != null)
+            {
+                return box.Blocks.OfType<Paragraph>().Select(p => FindByText(p.Inlines, box, text)).FirstOrDefault(found => found != null);
+            }
+
+            int count = VisualTreeHelper.GetChildrenCount(node);
+            for (int i = 0; i < count; i++)
+            {
+                object found = FindByText(VisualTreeHelper.GetChild(node, i), text);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+
+            return null;
+        }
+
+        private static object FindByText(IEnumerable<Inline> inlines, RichTextBox box, string text)
+        {
+            foreach (Inline inline in inlines)
+            {
+                object found = null;
+                if (inline is Hyperlink && SameText(InlineText(((Hyperlink)inline).Inlines), text))
+                {
+                    found = inline;
+                }
+                else if (inline is Run && SameText(((Run)inline).Text, text))
+                {
+                    found = box;
+                }
+                else if (inline is Span)
+                {
+                    found = FindByText(((Span)inline).Inlines, box, text);
+                }
+                else if (inline is InlineUIContainer && ((InlineUIContainer)inline).Child != null)
+                {
+                    found = FindByText(((InlineUIContainer)inline).Child, text);
+                }
+
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+
+            return null;
+        }
+
+        private static bool SameText(string shown, string text)
+        {
+            return shown != null && Plain(shown).TrimEnd(',') == text;
         }
 
         private MessageBoxResult Ask(string text, string caption, MessageBoxButton buttons)
@@ -594,25 +742,29 @@ namespace Ralrazo.Host
             return null;
         }
 
-        private UIElement FindTarget(string name, int? index, string child)
+        private object FindTarget(string name, int? index, string child)
         {
             FrameworkElement element = this.Find(name);
-            if (index == null)
+            DependencyObject container = element;
+            if (index != null)
             {
-                return element;
+                ItemsControl list = (ItemsControl)element;
+                container = list.ItemContainerGenerator.ContainerFromIndex(index.Value);
+                if (container == null)
+                {
+                    throw new InvalidOperationException(name + " has no item " + index);
+                }
             }
 
-            ItemsControl list = (ItemsControl)element;
-            DependencyObject container = list.ItemContainerGenerator.ContainerFromIndex(index.Value);
-            if (container == null)
+            if (child == null)
             {
-                throw new InvalidOperationException(name + " has no item " + index);
+                return container;
             }
 
-            UIElement target = child == null ? (UIElement)container : Find(container, child);
+            object target = (object)Find(container, child) ?? FindByText(container, child);
             if (target == null)
             {
-                throw new InvalidOperationException("item " + index + " of " + name + " has nothing named " + child);
+                throw new InvalidOperationException((index == null ? name : "item " + index + " of " + name) + " has nothing named or reading " + child);
             }
 
             return target;

@@ -283,6 +283,8 @@ namespace Ralrazo.Server
                     user.FullName = user.FirstName;
                     user.Email = Api.GetString(body, "email") ?? user.Email;
                     user.PhoneNumber = Api.GetString(body, "phone_number");
+                    user.Biography = Api.GetString(body, "biography");
+                    user.ExternalUrl = Api.GetString(body, "external_url");
                     user.Gender = (int)(Api.GetLong(body, "gender") ?? user.Gender);
                 }
             }

@@ -207,7 +207,8 @@ namespace Ralrazo.Server
         }
 
         /// <summary>
-        /// The user's own picture URL, or the absolute URL of the one the server draws for them.
+        /// The user's own picture URL, or the absolute URL of the one the server serves for them (sent
+        /// or drawn; ?v= names the version after a change, so the client does not keep the old one).
         /// </summary>
         public static string ProfilePicUrl(HttpContext context, UserRecord user)
         {
@@ -216,7 +217,7 @@ namespace Ralrazo.Server
                 return user.ProfilePicUrl;
             }
 
-            return BaseUrl(context) + "/profiles/" + user.Pk + ".jpg";
+            return BaseUrl(context) + "/profiles/" + user.Pk + ".jpg" + (user.ProfilePicVersion > 0 ? "?v=" + user.ProfilePicVersion : "");
         }
 
         public static Task Html(HttpContext context, string html)
@@ -265,14 +266,16 @@ namespace Ralrazo.Server
             writer.WriteString("email", user.Email ?? "");
             writer.WriteNumber("gender", user.Gender);
             writer.WriteString("phone_number", user.PhoneNumber ?? "");
+            writer.WriteString("biography", user.Biography ?? "");
+            writer.WriteString("external_url", user.ExternalUrl ?? "");
             writer.WriteString("profile_pic_url", ProfilePicUrl(context, user));
             writer.WriteBoolean("is_private", user.IsPrivate);
             writer.WriteNumber("media_count", state.MediaCount(user.Pk));
             writer.WriteNumber("following_count", state.FollowingCount(user.Pk));
             writer.WriteNumber("follower_count", state.FollowerCount(user.Pk));
-            // No geo media or user tags in the state yet.
+            // No geo media in the state yet.
             writer.WriteNumber("geo_media_count", 0);
-            writer.WriteNumber("usertags_count", 0);
+            writer.WriteNumber("usertags_count", state.UsertagCount(user.Pk));
             writer.WriteBoolean("usertag_review_enabled", user.UsertagReviewEnabled);
         }
     }

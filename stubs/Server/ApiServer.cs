@@ -48,6 +48,7 @@ namespace Ralrazo.Server
             FeedEndpoints.Map(app, state);
             MediaEndpoints.Map(app, state);
             FriendshipEndpoints.Map(app, state);
+            ProfileEndpoints.Map(app, state);
             NewsEndpoints.Map(app, state);
             PushEndpoints.Map(app, state);
             CheckpointEndpoints.Map(app, state);

@@ -124,15 +124,21 @@ namespace Ralrazo.Server
         }
 
         /// <summary>
-        /// One page of a newest-first list: the items older than ?max_id= (a media id or pk), at most
-        /// PageSize of them; next_max_id is the last one's id while more remain.
+        /// One page of a newest-first list: the items after ?max_id= (a media id or pk; when it is not in
+        /// the list, the items with a smaller pk), at most PageSize of them; next_max_id is the last
+        /// one's id while more remain.
         /// </summary>
-        private static Task WritePage(HttpContext context, ServerState state, UserRecord viewer, List<MediaRecord> newestFirst)
+        public static Task WritePage(HttpContext context, ServerState state, UserRecord viewer, List<MediaRecord> newestFirst)
         {
             string maxId = context.Request.Query["max_id"];
             long maxPk;
             IEnumerable<MediaRecord> older = newestFirst;
-            if (!string.IsNullOrEmpty(maxId) && long.TryParse(maxId.Split('_')[0], out maxPk))
+            int index = string.IsNullOrEmpty(maxId) ? -1 : newestFirst.FindIndex(m => m.Id == maxId || m.Pk.ToString() == maxId);
+            if (index >= 0)
+            {
+                older = newestFirst.Skip(index + 1);
+            }
+            else if (!string.IsNullOrEmpty(maxId) && long.TryParse(maxId.Split('_')[0], out maxPk))
             {
                 older = newestFirst.Where(m => m.Pk < maxPk);
             }
@@ -186,7 +192,7 @@ namespace Ralrazo.Server
             writer.WriteNumber("taken_at", item.TakenAt);
             writer.WriteNumber("device_timestamp", item.TakenAt);
             writer.WriteNumber("filter_type", item.FilterType);
-            writer.WriteBoolean("photo_of_you", false);
+            writer.WriteBoolean("photo_of_you", viewer != null && state.IsPhotoOf(viewer.Pk, item.Id));
             writer.WriteBoolean("has_liked", viewer != null && state.HasLiked(viewer.Pk, item.Id));
             writer.WriteNumber("like_count", likers.Count);
             Api.WriteUsers(writer, "likers", likers, state, context);
@@ -231,6 +237,21 @@ namespace Ralrazo.Server
             writer.WriteEndArray();
             writer.WriteStartObject("usertags");
             writer.WriteStartArray("in");
+            foreach (UserTagRecord tag in state.UserTags(item.Id))
+            {
+                UserRecord tagged = state.FindUser(tag.UserPk);
+                if (tagged != null)
+                {
+                    writer.WriteStartObject();
+                    Api.WriteUser(writer, "user", tagged, state, context);
+                    writer.WriteStartArray("position");
+                    writer.WriteNumberValue(tag.X);
+                    writer.WriteNumberValue(tag.Y);
+                    writer.WriteEndArray();
+                    writer.WriteEndObject();
+                }
+            }
+
             writer.WriteEndArray();
             writer.WriteEndObject();
             writer.WriteEndObject();

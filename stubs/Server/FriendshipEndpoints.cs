@@ -1,8 +1,9 @@
-// Stand-in for the app's API server: friendships (the relationship to one or many users, follow
-// lists, the autocomplete list of people around the user).
+// Stand-in for the app's API server: friendships (the relationship to one or many users and changing
+// it, follow lists, the autocomplete list of people around the user).
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -24,6 +25,10 @@ namespace Ralrazo.Server
             routes.MapGet(Api.Prefix + "friendships/{id}/following/", context => FollowList(context, state, true));
             routes.MapGet(Api.Prefix + "friendships/{id}/followers/", context => FollowList(context, state, false));
             routes.MapGet(Api.Prefix + "friendships/autocomplete_user_list/", context => AutocompleteList(context, state));
+            foreach (string action in new[] { "create", "destroy", "approve", "ignore", "block", "unblock" })
+            {
+                routes.MapPost(Api.Prefix + "friendships/" + action + "/{id}/", context => SetRelationship(context, state, action));
+            }
         }
 
         private static UserRecord RouteUser(HttpContext context, ServerState state)
@@ -51,14 +56,86 @@ namespace Ralrazo.Server
                 return Api.Fail(context, "User not found");
             }
 
-            return Api.Ok(context, writer =>
+            return Api.Ok(context, writer => WriteStatusKeys(writer, state, viewer, other));
+        }
+
+        /// <summary>
+        /// The keys of a Friendship: the viewer's relationship to the other user.
+        /// </summary>
+        public static void WriteStatusKeys(Utf8JsonWriter writer, ServerState state, UserRecord viewer, UserRecord other)
+        {
+            writer.WriteBoolean("following", state.IsFollowing(viewer.Pk, other.Pk));
+            writer.WriteBoolean("followed_by", state.IsFollowing(other.Pk, viewer.Pk));
+            writer.WriteBoolean("incoming_request", state.HasRequestedFollow(other.Pk, viewer.Pk));
+            writer.WriteBoolean("outgoing_request", state.HasRequestedFollow(viewer.Pk, other.Pk));
+            writer.WriteBoolean("blocking", state.IsBlocking(viewer.Pk, other.Pk));
+            writer.WriteBoolean("is_private", other.IsPrivate);
+        }
+
+        /// <summary>
+        /// Signed {user_id}; the route names the action and the user. create follows the user, or asks a
+        /// private one; destroy unfollows or withdraws the request; approve and ignore answer the user's
+        /// request to follow the viewer; block ends the follows both ways. Answers friendship_status
+        /// after the change.
+        /// </summary>
+        private static async Task SetRelationship(HttpContext context, ServerState state, string action)
+        {
+            UserRecord viewer = Api.CurrentUser(context, state);
+            if (viewer == null)
             {
-                writer.WriteBoolean("following", state.IsFollowing(viewer.Pk, other.Pk));
-                writer.WriteBoolean("followed_by", state.IsFollowing(other.Pk, viewer.Pk));
-                writer.WriteBoolean("incoming_request", state.HasRequestedFollow(other.Pk, viewer.Pk));
-                writer.WriteBoolean("outgoing_request", state.HasRequestedFollow(viewer.Pk, other.Pk));
-                writer.WriteBoolean("blocking", state.IsBlocking(viewer.Pk, other.Pk));
-                writer.WriteBoolean("is_private", other.IsPrivate);
+                await Api.LoginRequired(context);
+                return;
+            }
+
+            using (JsonDocument body = await Api.ReadSignedBody(context))
+            {
+                if (body == null)
+                {
+                    await Api.Fail(context, "invalid signature");
+                    return;
+                }
+            }
+
+            UserRecord other = RouteUser(context, state);
+            if (other == null || (action == "create" && state.IsBlocking(other.Pk, viewer.Pk)))
+            {
+                await Api.Fail(context, "User not found");
+                return;
+            }
+
+            if (other.Pk == viewer.Pk)
+            {
+                await Api.Fail(context, "You can't do that to your own account.");
+                return;
+            }
+
+            switch (action)
+            {
+                case "create":
+                    state.FollowOrRequest(viewer.Pk, other.Pk);
+                    break;
+                case "destroy":
+                    state.Unfollow(viewer.Pk, other.Pk);
+                    break;
+                case "approve":
+                    state.ApproveFollowRequest(other.Pk, viewer.Pk);
+                    break;
+                case "ignore":
+                    state.IgnoreFollowRequest(other.Pk, viewer.Pk);
+                    break;
+                case "block":
+                    state.Block(viewer.Pk, other.Pk);
+                    break;
+                case "unblock":
+                    state.Unblock(viewer.Pk, other.Pk);
+                    break;
+            }
+
+            await Api.Ok(context, writer =>
+            {
+                writer.WriteStartObject("friendship_status");
+                WriteStatusKeys(writer, state, viewer, other);
+                writer.WriteEndObject();
             });
         }
 

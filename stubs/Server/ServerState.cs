@@ -20,8 +20,15 @@ namespace Ralrazo.Server
         /// </summary>
         public int Gender { get; set; }
         public string PhoneNumber { get; set; }
+        public string Biography { get; set; }
+        public string ExternalUrl { get; set; }
         public bool IsPrivate { get; set; }
         public string ProfilePicUrl { get; set; }
+
+        /// <summary>
+        /// Grows with every change of the served profile picture, so its URL changes too.
+        /// </summary>
+        public int ProfilePicVersion { get; set; }
         public bool UsertagReviewEnabled { get; set; }
     }
 
@@ -74,6 +81,22 @@ namespace Ralrazo.Server
         public long UserPk { get; set; }
         public string Text { get; set; }
         public long CreatedAt { get; set; }
+    }
+
+    /// <summary>
+    /// A user tagged in a photo at (X, Y), fractions of the width and height from the top left. The tag
+    /// shows on the photo; it is in the user's photos of them unless Hidden, and, while the user reviews
+    /// tags (UsertagReviewEnabled), only once Approved. A tag made while the user does not review tags
+    /// is approved at once.
+    /// </summary>
+    public class UserTagRecord
+    {
+        public string MediaId { get; set; }
+        public long UserPk { get; set; }
+        public double X { get; set; }
+        public double Y { get; set; }
+        public bool Approved { get; set; }
+        public bool Hidden { get; set; }
     }
 
     /// <summary>
@@ -152,6 +175,7 @@ namespace Ralrazo.Server
         // (user pk, media id) -> where the like was made ("dtap": a double tap), for likes that said
         private readonly Dictionary<Tuple<long, string>, string> likeSources = new Dictionary<Tuple<long, string>, string>();
         private readonly List<CommentRecord> comments = new List<CommentRecord>();
+        private readonly List<UserTagRecord> userTags = new List<UserTagRecord>();
         private readonly List<EventRecord> events = new List<EventRecord>();
         private readonly List<ReportRecord> reports = new List<ReportRecord>();
 
@@ -213,6 +237,8 @@ namespace Ralrazo.Server
             AddComment(alice3.Id, 1003, "Wow, what colours @alice", now - 60 * 60);
             AddComment(alice3.Id, 1001, "Thanks!", now - 30 * 60);
             AddComment(bob3.Id, 1003, "@alice you would like this one", now - 8 * hour);
+            AddUserTag(bob1.Id, 1001, 0.4, 0.6);
+            AddUserTag(carol2.Id, 1002, 0.5, 0.45);
         }
 
         public object Lock { get; } = new object();
@@ -311,13 +337,70 @@ namespace Ralrazo.Server
         }
 
         /// <summary>
-        /// Keeps the picture the user sent as their profile picture (served at /profiles/pk.jpg).
+        /// Keeps the picture the user sent as their profile picture (served at /profiles/pk.jpg?v=version).
         /// </summary>
         public void SetProfilePicture(long pk, byte[] jpeg)
         {
             lock (Lock)
             {
                 avatars[pk] = jpeg;
+                UserRecord user;
+                if (users.TryGetValue(pk, out user))
+                {
+                    user.ProfilePicVersion++;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Drops the user's own picture: the generated one is served again, under a new URL.
+        /// </summary>
+        public void RemoveProfilePicture(long pk)
+        {
+            lock (Lock)
+            {
+                avatars.Remove(pk);
+                UserRecord user;
+                if (users.TryGetValue(pk, out user))
+                {
+                    user.ProfilePicVersion++;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Makes the account private or public; going public lets everyone who asked follow it.
+        /// </summary>
+        public void SetPrivate(long pk, bool isPrivate)
+        {
+            lock (Lock)
+            {
+                UserRecord user;
+                if (!users.TryGetValue(pk, out user))
+                {
+                    return;
+                }
+
+                user.IsPrivate = isPrivate;
+                if (!isPrivate)
+                {
+                    foreach (Tuple<long, long> request in followRequests.Where(r => r.Item2 == pk).ToList())
+                    {
+                        Follow(request.Item1, pk);
+                    }
+                }
+            }
+        }
+
+        public void SetUsertagReview(long pk, bool enabled)
+        {
+            lock (Lock)
+            {
+                UserRecord user;
+                if (users.TryGetValue(pk, out user))
+                {
+                    user.UsertagReviewEnabled = enabled;
+                }
             }
         }
 
@@ -551,6 +634,92 @@ namespace Ralrazo.Server
             }
         }
 
+        /// <summary>
+        /// Follows a public account, or asks a private one (until it approves or ignores the request).
+        /// </summary>
+        public void FollowOrRequest(long follower, long followed)
+        {
+            lock (Lock)
+            {
+                UserRecord user = FindUser(followed);
+                if (user == null || follows.Contains(Tuple.Create(follower, followed)))
+                {
+                    return;
+                }
+
+                if (user.IsPrivate)
+                {
+                    followRequests.Add(Tuple.Create(follower, followed));
+                }
+                else
+                {
+                    Follow(follower, followed);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Ends the follow, or withdraws the request to follow, and drops the follow's news entry.
+        /// </summary>
+        public void Unfollow(long follower, long followed)
+        {
+            lock (Lock)
+            {
+                followRequests.Remove(Tuple.Create(follower, followed));
+                follows.Remove(Tuple.Create(follower, followed));
+                events.RemoveAll(e => e.Kind == EventKind.Follow && e.ActorPk == follower && e.TargetPk == followed);
+            }
+        }
+
+        /// <summary>
+        /// The private user asked lets the requester follow them. False if there was no such request.
+        /// </summary>
+        public bool ApproveFollowRequest(long requester, long asked)
+        {
+            lock (Lock)
+            {
+                if (!followRequests.Contains(Tuple.Create(requester, asked)))
+                {
+                    return false;
+                }
+
+                Follow(requester, asked);
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Drops the request without an answer. False if there was no such request.
+        /// </summary>
+        public bool IgnoreFollowRequest(long requester, long asked)
+        {
+            lock (Lock)
+            {
+                return followRequests.Remove(Tuple.Create(requester, asked));
+            }
+        }
+
+        /// <summary>
+        /// Blocks the user: ends the follows and requests between the two, both ways.
+        /// </summary>
+        public void Block(long blocker, long blocked)
+        {
+            lock (Lock)
+            {
+                blocks.Add(Tuple.Create(blocker, blocked));
+                Unfollow(blocker, blocked);
+                Unfollow(blocked, blocker);
+            }
+        }
+
+        public void Unblock(long blocker, long blocked)
+        {
+            lock (Lock)
+            {
+                blocks.Remove(Tuple.Create(blocker, blocked));
+            }
+        }
+
         public bool IsFollowing(long follower, long followed)
         {
             lock (Lock)
@@ -745,6 +914,140 @@ namespace Ralrazo.Server
             }
         }
 
+        /// <summary>
+        /// The photos the user liked, the newest like first.
+        /// </summary>
+        public List<MediaRecord> LikedMedia(long pk)
+        {
+            lock (Lock)
+            {
+                Dictionary<string, long> likedAt = new Dictionary<string, long>();
+                foreach (EventRecord e in events.Where(e => e.Kind == EventKind.Like && e.ActorPk == pk))
+                {
+                    likedAt[e.MediaId] = e.Time;
+                }
+
+                return media.Where(m => likes.Contains(Tuple.Create(pk, m.Id)))
+                    .OrderByDescending(m => likedAt.ContainsKey(m.Id) ? likedAt[m.Id] : 0)
+                    .ThenByDescending(m => m.Pk).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Tags the user in the photo at (x, y), or moves their tag there. Null if there is no such
+        /// photo or user.
+        /// </summary>
+        public UserTagRecord AddUserTag(string mediaId, long userPk, double x, double y)
+        {
+            lock (Lock)
+            {
+                MediaRecord record = FindMedia(mediaId);
+                UserRecord user = FindUser(userPk);
+                if (record == null || user == null)
+                {
+                    return null;
+                }
+
+                UserTagRecord tag = userTags.FirstOrDefault(t => t.MediaId == record.Id && t.UserPk == userPk);
+                if (tag == null)
+                {
+                    tag = new UserTagRecord { MediaId = record.Id, UserPk = userPk, Approved = !user.UsertagReviewEnabled };
+                    userTags.Add(tag);
+                }
+
+                tag.X = x;
+                tag.Y = y;
+                return tag;
+            }
+        }
+
+        /// <summary>
+        /// The tags on the photo, in the order they were made.
+        /// </summary>
+        public List<UserTagRecord> UserTags(string mediaId)
+        {
+            lock (Lock)
+            {
+                return userTags.Where(t => t.MediaId == mediaId).ToList();
+            }
+        }
+
+        public UserTagRecord FindUserTag(string mediaId, long userPk)
+        {
+            lock (Lock)
+            {
+                MediaRecord record = FindMedia(mediaId);
+                return record == null ? null : userTags.FirstOrDefault(t => t.MediaId == record.Id && t.UserPk == userPk);
+            }
+        }
+
+        private bool InPhotosOf(UserTagRecord tag)
+        {
+            UserRecord user = FindUser(tag.UserPk);
+            return user != null && !tag.Hidden && (tag.Approved || !user.UsertagReviewEnabled);
+        }
+
+        /// <summary>
+        /// Whether the photo is in the user's photos of them (the feed item's photo_of_you).
+        /// </summary>
+        public bool IsPhotoOf(long userPk, string mediaId)
+        {
+            lock (Lock)
+            {
+                return userTags.Any(t => t.MediaId == mediaId && t.UserPk == userPk && InPhotosOf(t));
+            }
+        }
+
+        /// <summary>
+        /// The photos of the user: those they are tagged in and have not hidden (approved ones only
+        /// while they review tags), newest first.
+        /// </summary>
+        public List<MediaRecord> PhotosOf(long userPk)
+        {
+            lock (Lock)
+            {
+                HashSet<string> ids = new HashSet<string>(userTags.Where(t => t.UserPk == userPk && InPhotosOf(t)).Select(t => t.MediaId));
+                return media.Where(m => ids.Contains(m.Id)).OrderByDescending(m => m.Pk).ToList();
+            }
+        }
+
+        public int UsertagCount(long userPk)
+        {
+            return PhotosOf(userPk).Count;
+        }
+
+        /// <summary>
+        /// The user's answer to their tag on the photo: approve puts it in their photos of them,
+        /// otherwise it is hidden from there (it stays on the photo). False if they are not tagged.
+        /// </summary>
+        public bool ReviewUserTag(long userPk, string mediaId, bool approve)
+        {
+            lock (Lock)
+            {
+                UserTagRecord tag = FindUserTag(mediaId, userPk);
+                if (tag == null)
+                {
+                    return false;
+                }
+
+                tag.Approved = approve;
+                tag.Hidden = !approve;
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Takes the user's tag off the photo. False if they are not tagged.
+        /// </summary>
+        public bool RemoveUserTag(long userPk, string mediaId)
+        {
+            lock (Lock)
+            {
+                UserTagRecord tag = FindUserTag(mediaId, userPk);
+                return tag != null && userTags.Remove(tag);
+            }
+        }
+
         public bool Like(long userPk, string mediaId)
         {
             return Like(userPk, mediaId, Now());
@@ -904,7 +1207,7 @@ namespace Ralrazo.Server
         }
 
         /// <summary>
-        /// Removes the photo with its likes, comments and news entries. False if there is no such photo.
+        /// Removes the photo with its likes, comments, tags and news entries. False if there is no such photo.
         /// </summary>
         public bool DeleteMedia(string mediaId)
         {
@@ -924,6 +1227,7 @@ namespace Ralrazo.Server
                 }
 
                 comments.RemoveAll(c => c.MediaId == record.Id);
+                userTags.RemoveAll(t => t.MediaId == record.Id);
                 events.RemoveAll(e => e.MediaId == record.Id);
                 return true;
             }

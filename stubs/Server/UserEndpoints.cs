@@ -13,6 +13,7 @@ namespace Ralrazo.Server
         public static void Map(IEndpointRouteBuilder routes, ServerState state)
         {
             routes.MapGet(Api.Prefix + "users/{id}/info/", context => Info(context, state));
+            routes.MapGet(Api.Prefix + "users/{username}/usernameinfo/", context => UsernameInfo(context, state));
             routes.MapGet(Api.Prefix + "users/search/", context => Search(context, state));
             routes.MapPost(Api.Prefix + "users/check_username/", context => CheckUsername(context, state));
             routes.MapPost(Api.Prefix + "users/lookup/", context => Lookup(context, state));
@@ -101,6 +102,20 @@ namespace Ralrazo.Server
                 user = state.FindUser(id);
             }
 
+            if (user == null)
+            {
+                return Api.Fail(context, "User not found");
+            }
+
+            return Api.Ok(context, writer => Api.WriteUser(writer, "user", user, state, context));
+        }
+
+        /// <summary>
+        /// The answer of users/{id}/info/ for the user of this name (any case).
+        /// </summary>
+        private static Task UsernameInfo(HttpContext context, ServerState state)
+        {
+            UserRecord user = state.FindUserByName((string)context.Request.RouteValues["username"]);
             if (user == null)
             {
                 return Api.Fail(context, "User not found");

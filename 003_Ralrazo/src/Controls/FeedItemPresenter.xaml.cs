@@ -1,5 +1,6 @@
 namespace Ralrazo.Controls
 {
+    using System;
     using System.Collections.Generic;
     using System.Windows;
     using System.Windows.Controls;
@@ -43,6 +44,58 @@ namespace Ralrazo.Controls
             if (item != null && !item.Liked)
             {
                 item.LikeToggleCommand.Execute(new KeyValuePair<bool, bool>(true, true));
+            }
+        }
+
+        private FeedItemViewModel Item
+        {
+            get { return this.DataContext as FeedItemViewModel; }
+        }
+
+        /// <summary>
+        /// A name in the likers or the comments: that user's profile (by user, else by name).
+        /// </summary>
+        private void Presenter_OnDisplayUserSelected(object sender, DisplayUserSelectedEventArgs e)
+        {
+            if (this.Item != null && (e.User != null || !string.IsNullOrEmpty(e.Username)))
+            {
+                this.Item.UserNameCommand.Execute(e.User != null ? (object)e.User : e.Username);
+            }
+        }
+
+        /// <summary>
+        /// The comments presenter sends the tag (without its #) as the sender.
+        /// </summary>
+        private void CommentsPresenter_OnHashtagSelected(object sender, EventArgs e)
+        {
+            if (this.Item != null)
+            {
+                this.Item.HashtagCommand.Execute(sender as string);
+            }
+        }
+
+        private void CommentsPresenter_OnViewAllCommentsSelected(object sender, EventArgs e)
+        {
+            if (this.Item != null)
+            {
+                this.Item.CommentsCommand.Execute(null);
+            }
+        }
+
+        private void LikersPresenter_OnLikersLinkSelected(object sender, EventArgs e)
+        {
+            if (this.Item != null)
+            {
+                this.Item.LikersLinkCommand.Execute(null);
+            }
+        }
+
+        private void TagOptionsButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            FeedItemViewModel item = this.DataContext as FeedItemViewModel;
+            if (item != null)
+            {
+                item.PhotoOptionsCommand.Execute(this);
             }
         }
 

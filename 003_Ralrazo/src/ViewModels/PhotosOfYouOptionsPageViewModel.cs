@@ -55,7 +55,7 @@ namespace Ralrazo.ViewModels
             // back.
             if (user.UserTagReviewEnabled != AddTagsManually)
             {
-                ExecuteModelAction(
+                ExecuteModelAction<UserResponse>(
                     response => apiModel.SetTaggingSettings(AddTagsManually, response),
                     response =>
                     {

@@ -180,6 +180,9 @@ namespace Ralrazo.ViewModels
                 this.FullName = user.FullName;
                 this.UserName = user.Username;
                 this.Email = user.Email;
+                this.Phone = user.PhoneNumber;
+                this.Website = user.ExternalUrl;
+                this.Biography = user.Biography;
                 this.Gender = this.InvertGenderId(user.Gender);
                 this.PrivateUserToggle = user.Private;
             }
@@ -633,7 +636,7 @@ namespace Ralrazo.ViewModels
         }
 
         /// <summary>
-        /// Sends the name, username, e-mail and gender (the fields the profile body carries).
+        /// Sends the name, username, e-mail, phone, bio, website and gender.
         /// </summary>
         public void SaveProfileAction(object obj)
         {
@@ -642,6 +645,9 @@ namespace Ralrazo.ViewModels
                 Username = this.UserName,
                 FirstName = this.FullName,
                 Email = this.Email,
+                PhoneNumber = this.Phone,
+                Biography = this.Biography,
+                ExternalUrl = this.Website,
                 Gender = this.Gender == 1 || this.Gender == 2 ? this.Gender : 3
             };
 

@@ -11,6 +11,7 @@ namespace Ralrazo.Views
     using Microsoft.Phone.Tasks;
     using Ralrazo.Localization;
     using Ralrazo.Navigation;
+    using Ralrazo.Utilities;
     using Ralrazo.NewCore;
     using Ralrazo.NewCore.Contracts.DTOs;
     using Ralrazo.NewCore.Interfaces;
@@ -414,20 +415,43 @@ namespace Ralrazo.Views
             this.InvokeActionOnUiThread(() => Clipboard.SetText(text));
         }
 
+        /// <summary>
+        /// The people one follows are the ones the @-mention autocomplete offers.
+        /// </summary>
         public void FollowUser(User user)
         {
+            AutocompleteUserCacheManager.Instance.AddUser(user);
         }
 
         public void UnfollowUser(User user)
         {
+            AutocompleteUserCacheManager.Instance.DeleteUser(user);
         }
 
         public void OnUploadSuccess()
         {
         }
 
+        /// <summary>
+        /// A photo one is tagged in: offers to hide it from one's profile, or to show it again.
+        /// </summary>
         public void ShowPhotoOfYouOptions(IFeedItemPresenter feedItemPresenter, ViewModelBase viewModel)
         {
+            var item = viewModel as FeedItemViewModel;
+            if (item == null)
+            {
+                return;
+            }
+
+            bool shown = item.Item.PhotoOfYou;
+            if (this.Confirm(shown ? StringLibrary.Photo_of_You_Options_Hide_from_my_Profile : StringLibrary.Photo_of_You_Options_Show_in_my_Profile, StringLibrary.Photo_Of_You_Options))
+            {
+                item.SetUserTagReview(!shown);
+                if (feedItemPresenter != null)
+                {
+                    feedItemPresenter.UpdateTagUi();
+                }
+            }
         }
 
         public bool ShowDeleteMessage()

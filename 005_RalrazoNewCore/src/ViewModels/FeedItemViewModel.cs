@@ -986,10 +986,10 @@ namespace Ralrazo.NewCore.ViewModels
 
         private void RemoveTagResponse(ResponseBase response, Exception e)
         {
-            // On failure, show an error and restore the tag
-            if (e != null)
+            // On failure (an exception or a refusal), show an error and restore the tag
+            if (e != null || response == null || !response.IsValid)
             {
-                Logger.Error("An error occured while removing tag: " + e.Message);
+                Logger.Error("An error occured while removing tag: " + (e != null ? e.Message : "refused"));
                 UiOperations.ShowGenericError();
                 IsSelfTagged = true;
                 Item.UserTags.In.Add(taggedRemoved);

@@ -182,7 +182,7 @@ namespace Microsoft.Phone.Controls
             DependencyProperty.Register("ListFooterTemplate", typeof(DataTemplate), typeof(LongListSelector), new PropertyMetadata(OnFooterChanged));
 
         public static readonly DependencyProperty IsGroupingEnabledProperty =
-            DependencyProperty.Register("IsGroupingEnabled", typeof(bool), typeof(LongListSelector), null);
+            DependencyProperty.Register("IsGroupingEnabled", typeof(bool), typeof(LongListSelector), new PropertyMetadata(OnGroupingChanged));
 
         public static readonly DependencyProperty LayoutModeProperty =
             DependencyProperty.Register("LayoutMode", typeof(LongListSelectorLayoutMode), typeof(LongListSelector), null);
@@ -305,11 +305,57 @@ namespace Microsoft.Phone.Controls
             var presenter = container as ContentPresenter;
             Dispatcher.BeginInvoke(() =>
             {
-                if (ItemRealized != null && presenter != null && Containers.Contains(presenter))
+                if (ItemRealized == null || presenter == null || !Containers.Contains(presenter))
+                {
+                    return;
+                }
+
+                var group = presenter.Content as GroupPanel;
+                if (group == null)
                 {
                     ItemRealized(this, new ItemRealizationEventArgs(presenter, LongListSelectorItemKind.Item));
+                    return;
+                }
+
+                // A group: its header (whose content is the group), then each of its items.
+                ItemRealized(this, new ItemRealizationEventArgs((ContentPresenter)group.Children[0], LongListSelectorItemKind.Group));
+                for (int i = 1; i < group.Children.Count; i++)
+                {
+                    ItemRealized(this, new ItemRealizationEventArgs((ContentPresenter)group.Children[i], LongListSelectorItemKind.Item));
                 }
             });
+        }
+
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            var items = item as IEnumerable;
+            if (!IsGroupingEnabled || items == null || item is string)
+            {
+                base.PrepareContainerForItemOverride(element, item);
+                return;
+            }
+
+            var group = new GroupPanel();
+            group.Children.Add(new ContentPresenter { DataContext = item, ContentTemplate = GroupHeaderTemplate, Content = GroupHeaderTemplate == null ? null : item });
+            foreach (object inner in items)
+            {
+                group.Children.Add(new ContentPresenter { DataContext = inner, ContentTemplate = ItemTemplate, Content = inner });
+            }
+
+            var presenter = (ContentPresenter)element;
+            presenter.DataContext = item;
+            presenter.ContentTemplate = null;
+            presenter.Content = group;
+        }
+
+        private static void OnGroupingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((LongListSelector)d).ResetContainers();
+        }
+
+        /// <summary>A group of a grouped list, as shown: its header, then its items.</summary>
+        private sealed class GroupPanel : StackPanel
+        {
         }
 
         protected override void ClearContainerForItemOverride(DependencyObject element, object item)

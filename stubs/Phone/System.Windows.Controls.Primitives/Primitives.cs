@@ -97,8 +97,9 @@ namespace System.Windows.Controls.Primitives
 
         private void CommandCanExecuteChanged(object sender, EventArgs e)
         {
+            // A bound IsEnabled stays bound; the command is still asked before it runs.
             ICommand command = Command;
-            if (command != null)
+            if (command != null && GetBindingExpression(IsEnabledProperty) == null)
             {
                 IsEnabled = command.CanExecute(CommandParameter);
             }

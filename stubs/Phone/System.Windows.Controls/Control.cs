@@ -1,4 +1,5 @@
-// Stand-in for Silverlight's System.Windows.Controls base controls: Control (focus, fonts, brushes),
+// Stand-in for Silverlight's System.Windows.Controls base controls: Control (focus, fonts, brushes, its
+// template built as its child when loaded, the default one from Themes/Generic.xaml),
 // ContentControl/ContentPresenter (content shown directly or through its template), UserControl,
 // panels (Grid, StackPanel, Canvas), Border, templates.
 using System.Collections.Generic;
@@ -155,7 +156,8 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty TabIndexProperty =
             DependencyProperty.Register("TabIndex", typeof(int), typeof(Control), new PropertyMetadata(int.MaxValue));
 
-        private bool templateApplied;
+        private ControlTemplate appliedTemplate;
+        private UIElement templateRoot;
 
         public bool IsEnabled
         {
@@ -262,28 +264,63 @@ namespace System.Windows.Controls
             return FocusManager.Focus(this);
         }
 
+        /// <summary>
+        /// Builds the template (or the default style's, from Themes/Generic.xaml of the assembly of the
+        /// DefaultStyleKey type) as the control's visual child, then calls OnApplyTemplate.
+        /// </summary>
         public bool ApplyTemplate()
         {
-            if (templateApplied)
+            if (Template == null)
+            {
+                ApplyDefaultStyle();
+            }
+
+            ControlTemplate template = Template;
+            if (template == null || template == appliedTemplate)
             {
                 return false;
             }
 
-            templateApplied = true;
+            appliedTemplate = template;
+            DetachChild(templateRoot);
+            templateRoot = template.Build(this) as UIElement;
+            AttachChild(templateRoot);
             OnApplyTemplate();
             return true;
         }
 
         protected DependencyObject GetTemplateChild(string childName)
         {
-            return null;
+            object found;
+            return templateRoot != null && templateRoot.XamlScope != null && templateRoot.XamlScope.TryFind(childName, out found)
+                ? found as DependencyObject
+                : null;
+        }
+
+        /// <summary>The root of the built template, or null.</summary>
+        internal UIElement TemplateRoot
+        {
+            get { return templateRoot; }
+        }
+
+        internal override IList<UIElement> ChildElements
+        {
+            get { return templateRoot != null ? new[] { templateRoot } : new UIElement[0]; }
         }
 
         internal override void OnLoadedCore()
         {
-            if (Template != null)
+            ApplyTemplate();
+        }
+
+        private void ApplyDefaultStyle()
+        {
+            var key = DefaultStyleKey as Type;
+            ResourceDictionary theme = key != null ? XamlLoader.GenericTheme(key.Assembly) : null;
+            var style = theme != null ? theme[key] as Style : null;
+            if (style != null)
             {
-                ApplyTemplate();
+                style.ApplyTo(this);
             }
         }
 
@@ -759,9 +796,10 @@ namespace System.Windows.Controls
         /// <summary>The template's XAML as read, kept until an instance is built.</summary>
         internal Markup.TemplateContent Content { get; set; }
 
-        internal DependencyObject Build()
+        /// <summary>Builds a new instance with its own name scope ({TemplateBinding} reads the templated parent).</summary>
+        internal DependencyObject Build(DependencyObject templatedParent = null)
         {
-            return Content != null ? Content.Build() : null;
+            return Content != null ? Content.Build(templatedParent) : null;
         }
     }
 

@@ -41,7 +41,7 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty TextAlignmentProperty =
             DependencyProperty.Register("TextAlignment", typeof(TextAlignment), typeof(TextBlock), new PropertyMetadata(TextAlignment.Left));
 
-        private readonly InlineCollection inlines = new InlineCollection();
+        private readonly InlineCollection inlines = new InlineCollection(null);
 
         /// <summary>The text set, or else the text of its runs.</summary>
         public string Text

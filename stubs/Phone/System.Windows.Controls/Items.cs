@@ -227,10 +227,16 @@ namespace System.Windows.Controls
             get { return containers; }
         }
 
+        /// <summary>The template when it has one (the stand-in has no items presenter), else the containers.</summary>
         internal override IList<UIElement> ChildElements
         {
             get
             {
+                if (TemplateRoot != null)
+                {
+                    return base.ChildElements;
+                }
+
                 var children = new List<UIElement>(containers.Count);
                 foreach (DependencyObject container in containers)
                 {

@@ -38,17 +38,21 @@ namespace System.Windows.Markup
 
         private static readonly Dictionary<XName, Type> TypeCache = new Dictionary<XName, Type>();
 
+        private static readonly Dictionary<Assembly, ResourceDictionary> Themes = new Dictionary<Assembly, ResourceDictionary>();
+
         private readonly object handlerTarget;
         private readonly NameScope scope;
         private readonly List<object> outer;
         private readonly List<object> stack = new List<object>();
         private readonly List<Action> deferred = new List<Action>();
+        private readonly DependencyObject templatedParent;
 
-        private XamlLoader(object handlerTarget, NameScope scope, List<object> outer)
+        private XamlLoader(object handlerTarget, NameScope scope, List<object> outer, DependencyObject templatedParent = null)
         {
             this.handlerTarget = handlerTarget;
             this.scope = scope;
             this.outer = outer ?? new List<object>();
+            this.templatedParent = templatedParent;
         }
 
         /// <summary>Builds the XAML resource "/Assembly;component/path" onto an existing root object.</summary>
@@ -91,13 +95,30 @@ namespace System.Windows.Markup
         }
 
         /// <summary>Builds a tree from XAML (a XamlReader.Load string or a template's content).</summary>
-        internal static object LoadTree(XElement root, object handlerTarget, List<object> outer)
+        internal static object LoadTree(XElement root, object handlerTarget, List<object> outer, DependencyObject templatedParent = null)
         {
             var scope = new NameScope();
-            var loader = new XamlLoader(handlerTarget, scope, outer);
+            var loader = new XamlLoader(handlerTarget, scope, outer, templatedParent);
             object result = loader.Create(root, true);
             loader.Finish();
             return result;
+        }
+
+        /// <summary>The default styles in the assembly's Themes/Generic.xaml (read once), or null.</summary>
+        internal static ResourceDictionary GenericTheme(Assembly assembly)
+        {
+            lock (Themes)
+            {
+                ResourceDictionary theme;
+                if (!Themes.TryGetValue(assembly, out theme))
+                {
+                    XElement root = ReadResource(assembly, assembly.GetName().Name + ";component/Themes/Generic.xaml");
+                    theme = root != null ? LoadTree(root, null, null) as ResourceDictionary : null;
+                    Themes[assembly] = theme;
+                }
+
+                return theme;
+            }
         }
 
         private static XElement ReadResource(Assembly assembly, string name)
@@ -453,13 +474,21 @@ namespace System.Windows.Markup
                 List<string> positional;
                 Dictionary<string, string> named;
                 ParseMarkup(text, out kind, out positional, out named);
-                if (kind == "Binding")
+                if (kind == "Binding" || (kind == "TemplateBinding" && templatedParent != null))
                 {
-                    Binding binding = MakeBinding(positional, named);
+                    Binding binding = kind == "Binding"
+                        ? MakeBinding(positional, named)
+                        : new Binding(positional.Count > 0 ? positional[0] : named["Property"]) { Source = templatedParent };
                     DependencyProperty dp = dependencyObject != null ? DependencyProperty.Find(item.GetType(), name) : null;
                     if (dp != null)
                     {
                         deferred.Add(() => dependencyObject.SetBindingCore(dp, binding));
+                    }
+                    else if (info != null && info.CanWrite && info.PropertyType.IsAssignableFrom(typeof(Binding))
+                        && info.DeclaringType.Assembly != typeof(UIElement).Assembly)
+                    {
+                        // An app's own plain property of type object gets the Binding itself, as on the phone.
+                        info.SetValue(item, binding);
                     }
                     else if (dependencyObject != null && info != null && info.CanWrite)
                     {
@@ -945,7 +974,7 @@ namespace System.Windows.Markup
                     }
 
                 default:
-                    // TemplateBinding and anything else leave the property as it is.
+                    // TemplateBinding outside a control template and anything else leave the property as it is.
                     return false;
             }
         }
@@ -1073,9 +1102,9 @@ namespace System.Windows.Markup
             this.context = context;
         }
 
-        internal DependencyObject Build()
+        internal DependencyObject Build(DependencyObject templatedParent)
         {
-            return XamlLoader.LoadTree(element, handlerTarget, context) as DependencyObject;
+            return XamlLoader.LoadTree(element, handlerTarget, context, templatedParent) as DependencyObject;
         }
     }
 

@@ -230,6 +230,7 @@ namespace System.Windows
         }
     }
 
+    [ContentProperty("Setters")]
     public sealed class Style : DependencyObject
     {
         private readonly List<Setter> setters = new List<Setter>();

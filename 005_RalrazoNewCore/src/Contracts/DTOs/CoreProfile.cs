@@ -22,5 +22,11 @@ namespace Ralrazo.NewCore.Contracts.DTOs
 
         [DataMember(Name = "phone_number")]
         public string PhoneNumber { get; set; }
+
+        [DataMember(Name = "biography")]
+        public string Biography { get; set; }
+
+        [DataMember(Name = "external_url")]
+        public string ExternalUrl { get; set; }
     }
 }
