@@ -45,6 +45,12 @@ namespace Ralrazo.Server
             app.Use(async (context, next) =>
             {
                 string path = context.Request.Path.Value ?? "";
+                if (state.TakeFailure(path + context.Request.QueryString))
+                {
+                    await Api.Fail(context, "Please wait a few minutes before you try again.");
+                    return;
+                }
+
                 if (path.StartsWith(Api.Prefix, StringComparison.OrdinalIgnoreCase) && !Open.Contains(path))
                 {
                     UserRecord user = Api.CurrentUser(context, state);

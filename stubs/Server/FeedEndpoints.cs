@@ -195,7 +195,11 @@ namespace Ralrazo.Server
             writer.WriteBoolean("photo_of_you", viewer != null && state.IsPhotoOf(viewer.Pk, item.Id));
             writer.WriteBoolean("has_liked", viewer != null && state.HasLiked(viewer.Pk, item.Id));
             writer.WriteNumber("like_count", likers.Count);
-            Api.WriteUsers(writer, "likers", likers, state, context);
+            if (likers.Count > 0)
+            {
+                // A post nobody likes comes without a likers list.
+                Api.WriteUsers(writer, "likers", likers, state, context);
+            }
             writer.WriteNumber("comment_count", comments.Count);
             writer.WriteBoolean("has_more_comments", comments.Count > CommentsInItem);
             writer.WriteStartArray("comments");

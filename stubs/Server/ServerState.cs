@@ -243,6 +243,27 @@ namespace Ralrazo.Server
 
         public object Lock { get; } = new object();
 
+        private readonly List<string> failures = new List<string>();
+
+        /// <summary>
+        /// The next request whose path and query start with this is refused, once (a busy server).
+        /// </summary>
+        public void FailNext(string pathAndQuery)
+        {
+            lock (Lock)
+            {
+                failures.Add(pathAndQuery);
+            }
+        }
+
+        public bool TakeFailure(string pathAndQuery)
+        {
+            lock (Lock)
+            {
+                return failures.Remove(failures.FirstOrDefault(pathAndQuery.StartsWith) ?? "\0");
+            }
+        }
+
         /// <summary>
         /// Sets the pk the next added photo gets (pks then grow from it).
         /// </summary>

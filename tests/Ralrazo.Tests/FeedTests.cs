@@ -181,5 +181,47 @@ namespace Ralrazo.Tests
                 Assert.Equal("spam", this.Server.State.Reports().Single().Reason);
             }
         }
+
+        [Fact]
+        public void TappingTheCaptionOwnersNameOpensTheirProfile()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                // Item 0's caption is alice's own: her name leads the comments text.
+                phone.Tap("CommentsPresenter", null, "alice");
+                phone.Wait();
+                Assert.Equal("ProfilePage", phone.Page.GetType().Name);
+                Assert.Contains("UsernameText [TextBlock]: alice", phone.Screen());
+            }
+        }
+
+        [Fact]
+        public void ADeletedCommentThatFailedToPostDoesNotComeBackInTheFeed()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                string coffee = Post("Coffee and a good book").Id;
+                phone.Tap("FeedList", 1, "CommentsButton");
+                phone.Wait();
+
+                // The server refuses the post; the retry offer is declined.
+                this.Server.State.FailNext("/api/v1/media/" + coffee + "/comment/");
+                phone.AutoAnswer = MessageBoxResult.Cancel;
+                phone.Type("CommentTextBox", "lost words");
+                phone.AppBar(StringLibrary.AppBar_Post);
+                phone.Wait();
+                Assert.StartsWith("[2] alice lost words", Items(phone, "CommentsList")[2]);
+
+                phone.AutoAnswer = MessageBoxResult.OK;
+                phone.Tap("CommentsList", 2, "DeleteMenuItem");
+                phone.Wait();
+                Assert.Equal(2, Items(phone, "CommentsList").Length);
+
+                phone.Back();
+                phone.Wait();
+                Assert.DoesNotContain("lost words", Items(phone, "FeedList")[1]);
+                Assert.Single(this.Server.State.Comments(coffee));
+            }
+        }
     }
 }
