@@ -42,6 +42,18 @@ namespace Ralrazo.Server
             });
         }
 
+        /// <summary>
+        /// A refusal in an answer that is itself ok (HTTP 200): the status tells it.
+        /// </summary>
+        public static Task Refuse(HttpContext context, string message)
+        {
+            return Write(context, 200, writer =>
+            {
+                writer.WriteString("status", "fail");
+                writer.WriteString("message", message);
+            });
+        }
+
         public static Task LoginRequired(HttpContext context)
         {
             return Fail(context, "login_required");

@@ -47,7 +47,7 @@ namespace Ralrazo.Server
                 string path = context.Request.Path.Value ?? "";
                 if (state.TakeFailure(path + context.Request.QueryString))
                 {
-                    await Api.Fail(context, "Please wait a few minutes before you try again.");
+                    await Api.Refuse(context, "Please wait a few minutes before you try again.");
                     return;
                 }
 

@@ -364,6 +364,9 @@ namespace Ralrazo.ViewModels
             {
                 this.UiOperations.UnfollowUser(this.User);
             }
+
+            // The counts (and a private user's photos) follow the new relationship.
+            this.Refresh();
         }
 
         private void ShowFollowersFollowing(string followersFollowingType)

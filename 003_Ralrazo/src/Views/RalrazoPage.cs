@@ -1,6 +1,7 @@
 namespace Ralrazo.Views
 {
     using System;
+    using System.Linq;
     using System.Threading.Tasks;
     using System.Windows;
     using System.Windows.Controls;
@@ -420,7 +421,10 @@ namespace Ralrazo.Views
         /// </summary>
         public void FollowUser(User user)
         {
-            AutocompleteUserCacheManager.Instance.AddUser(user);
+            if (!AutocompleteUserCacheManager.Instance.FilterAutocompleteUsers(user.Username).Any(known => known.UserId == user.Key))
+            {
+                AutocompleteUserCacheManager.Instance.AddUser(user);
+            }
         }
 
         public void UnfollowUser(User user)

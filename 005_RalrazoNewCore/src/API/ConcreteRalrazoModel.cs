@@ -879,9 +879,7 @@ namespace Ralrazo.NewCore.API
 
         public IQuery<ItemListResponse> GetPhotosOfYou(long userId, string maxId)
         {
-            // Uses the same query name as the liked feed, so cache entries are shared under that
-            // name.
-            FeedLoader loader = new FeedLoader("GetUserLiked", UriHelper.PhotosOfYouUri, this.WebRequestFunc);
+            FeedLoader loader = new FeedLoader("GetPhotosOfYou", UriHelper.PhotosOfYouUri, this.WebRequestFunc);
             loader.SetParameters(new UriHelper.MediaUriParams(userId, string.Empty, 20));
             return loader;
         }
