@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Text;
@@ -443,6 +444,12 @@ namespace Ralrazo.Host
                 return (((ToggleButton)element).IsChecked == true ? " (checked)" : " (unchecked)") + ContentText((ContentControl)element);
             }
 
+            var listBox = element as ListBox;
+            if (listBox != null && listBox.SelectionMode == SelectionMode.Multiple)
+            {
+                return " (selected " + string.Join(",", listBox.SelectedItems.Cast<object>().Select(item => listBox.Items.IndexOf(item))) + ")";
+            }
+
             if (element is Selector)
             {
                 return " (selected " + ((Selector)element).SelectedIndex + ")";
@@ -457,6 +464,14 @@ namespace Ralrazo.Host
             {
                 string rich = RichText((RichTextBox)element);
                 return rich.Length == 0 ? null : ": " + rich;
+            }
+
+            var map = element as Microsoft.Phone.Maps.Controls.Map;
+            if (map != null)
+            {
+                // Where the map looks, and how many overlays (pins, clusters) its layers hold.
+                return string.Format(CultureInfo.InvariantCulture, ": center {0:0.####},{1:0.####} zoom {2} overlays {3}",
+                    map.Center == null ? 0 : map.Center.Latitude, map.Center == null ? 0 : map.Center.Longitude, map.ZoomLevel, map.Layers.Sum(layer => layer.Count));
             }
 
             if (element is WebBrowser)

@@ -285,8 +285,7 @@ namespace Ralrazo.Server
             writer.WriteNumber("media_count", state.MediaCount(user.Pk));
             writer.WriteNumber("following_count", state.FollowingCount(user.Pk));
             writer.WriteNumber("follower_count", state.FollowerCount(user.Pk));
-            // No geo media in the state yet.
-            writer.WriteNumber("geo_media_count", 0);
+            writer.WriteNumber("geo_media_count", state.GeoMediaCount(user.Pk));
             writer.WriteNumber("usertags_count", state.UsertagCount(user.Pk));
             writer.WriteBoolean("usertag_review_enabled", user.UsertagReviewEnabled);
         }

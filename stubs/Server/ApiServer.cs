@@ -49,6 +49,7 @@ namespace Ralrazo.Server
             MediaEndpoints.Map(app, state);
             FriendshipEndpoints.Map(app, state);
             ProfileEndpoints.Map(app, state);
+            ExploreEndpoints.Map(app, state);
             NewsEndpoints.Map(app, state);
             PushEndpoints.Map(app, state);
             CheckpointEndpoints.Map(app, state);

@@ -258,6 +258,38 @@ namespace Ralrazo.Server
 
             writer.WriteEndArray();
             writer.WriteEndObject();
+            if (item.Location != null)
+            {
+                WriteLocation(writer, "location", item.Location);
+            }
+
+            if (item.Lat.HasValue)
+            {
+                writer.WriteNumber("lat", item.Lat.Value);
+                writer.WriteNumber("lng", item.Lng.Value);
+            }
+
+            writer.WriteEndObject();
+        }
+
+        /// <summary>
+        /// A Location object.
+        /// </summary>
+        public static void WriteLocation(Utf8JsonWriter writer, string name, LocationRecord location)
+        {
+            writer.WriteStartObject(name);
+            writer.WriteNumber("pk", location.Pk);
+            writer.WriteString("name", location.Name ?? "");
+            writer.WriteString("address", location.Address ?? "");
+            writer.WriteNumber("lat", location.Lat);
+            writer.WriteNumber("lng", location.Lng);
+            writer.WriteString("external_source", location.ExternalSource);
+            writer.WriteString("external_id", location.ExternalId);
+            if (location.ExternalSource == "foursquare")
+            {
+                writer.WriteString("foursquare_v2_id", location.ExternalId);
+            }
+
             writer.WriteEndObject();
         }
 

@@ -27,9 +27,9 @@ namespace Ralrazo.Server
         }
 
         /// <summary>
-        /// Follow requests (ul.friend-requests), then likes, comments, mentions and follows of the
-        /// user by others (ul.activity), then a script whose ralrazo://toast link carries the counts
-        /// of likes, comments and follows since the last read.
+        /// Follow requests (ul.friend-requests), then likes, comments, mentions, photo tags and follows
+        /// of the user by others (ul.activity), then a script whose ralrazo://toast link carries the
+        /// counts of likes, comments and follows (and waiting requests) since the last read.
         /// </summary>
         private static Task Inbox(HttpContext context, ServerState state)
         {
@@ -93,6 +93,15 @@ namespace Ralrazo.Server
                     html.Append("</div>");
                     AppendThumbnail(html, context, item);
                 }
+                else if (e.Kind == EventKind.UserTag)
+                {
+                    html.Append("<li class=\"tagged-in-photo-activity\">");
+                    AppendProfilePic(html, context, actor);
+                    html.Append("<div class=\"content\"><p>").Append(UserLink(actor)).Append(" took a photo of you.</p>");
+                    AppendTimestamp(html, e.Time, now);
+                    html.Append("</div>");
+                    AppendThumbnail(html, context, item);
+                }
                 else if (e.TargetPk == user.Pk)
                 {
                     html.Append("<li class=\"comment-activity\">");
@@ -145,7 +154,7 @@ namespace Ralrazo.Server
             long now = ServerState.Now();
             HashSet<long> followed = new HashSet<long>(state.Following(user.Pk).Select(u => u.Pk));
             List<EventRecord> activity = state.Events()
-                .Where(e => followed.Contains(e.ActorPk))
+                .Where(e => followed.Contains(e.ActorPk) && e.Kind != EventKind.UserTag)
                 .Where(e =>
                 {
                     UserRecord target = state.FindUser(e.TargetPk);

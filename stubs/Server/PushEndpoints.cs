@@ -1,9 +1,15 @@
-// Stand-in for the app's API server: push notifications (device registration, the preferences form).
+// Stand-in for the app's API server: push notifications (device registration, the preferences form,
+// and a toast to each registered phone when the user has news). A phone's device token is its push
+// channel URI; the toast is POSTed there in the push service's form (see the phone stand-in's
+// Microsoft.Phone.Notification, whose loopback listener stands in for the push service).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -26,8 +32,11 @@ namespace Ralrazo.Server
             Preference("user_tagged", "Photos of you", Choice("1", "Off"), Choice("2", "From people I follow"), Choice("3", "From everyone")),
         };
 
+        private static readonly HttpClient PushClient = new HttpClient();
+
         public static void Map(IEndpointRouteBuilder routes, ServerState state)
         {
+            state.NewsAdded += entry => Notify(state, entry);
             routes.MapPost(Api.Prefix + "push/register/", context => Register(context, state));
             routes.MapGet("/push/preferences/", context => ShowPreferences(context, state));
             routes.MapPost("/push/preferences/", context => EditPreferences(context, state));
@@ -87,6 +96,75 @@ namespace Ralrazo.Server
 
             state.RegisterPushDevice(user.Pk, deviceType, deviceToken);
             await Api.Ok(context, null);
+        }
+
+        /// <summary>
+        /// Sends the news as a toast (the actor's name, what they did) to the phones of the user it is
+        /// for, and of the users a comment mentions, unless their preference for it is off (1) or is
+        /// people they follow (2) and they do not follow the actor. A phone that does not answer is
+        /// skipped.
+        /// </summary>
+        private static void Notify(ServerState state, EventRecord entry)
+        {
+            UserRecord actor = state.FindUser(entry.ActorPk);
+            if (actor == null)
+            {
+                return;
+            }
+
+            List<Tuple<long, string, string>> news = new List<Tuple<long, string, string>>();
+            switch (entry.Kind)
+            {
+                case EventKind.Follow:
+                    news.Add(Tuple.Create(entry.TargetPk, "followers", "started following you."));
+                    break;
+                case EventKind.FollowRequest:
+                    news.Add(Tuple.Create(entry.TargetPk, "followers", "wants to follow you."));
+                    break;
+                case EventKind.Like:
+                    news.Add(Tuple.Create(entry.TargetPk, "likes", "liked your photo."));
+                    break;
+                case EventKind.UserTag:
+                    news.Add(Tuple.Create(entry.TargetPk, "user_tagged", "took a photo of you."));
+                    break;
+                case EventKind.Comment:
+                    news.Add(Tuple.Create(entry.TargetPk, "comments", "commented: " + entry.Text));
+                    foreach (Match mention in Regex.Matches(entry.Text ?? "", "@([A-Za-z0-9_.]+)"))
+                    {
+                        UserRecord mentioned = state.FindUserByName(mention.Groups[1].Value);
+                        if (mentioned != null && mentioned.Pk != entry.TargetPk)
+                        {
+                            news.Add(Tuple.Create(mentioned.Pk, "comments", "mentioned you in a comment: " + entry.Text));
+                        }
+                    }
+
+                    break;
+            }
+
+            foreach (Tuple<long, string, string> item in news)
+            {
+                string preference = state.PushPreference(item.Item1, item.Item2, "3");
+                if (item.Item1 == actor.Pk || preference == "1" || (preference == "2" && !state.IsFollowing(item.Item1, actor.Pk)))
+                {
+                    continue;
+                }
+
+                string toast = "<?xml version=\"1.0\" encoding=\"utf-8\"?><wp:Notification xmlns:wp=\"WPNotification\"><wp:Toast>"
+                    + "<wp:Text1>" + WebUtility.HtmlEncode(actor.Username) + "</wp:Text1>"
+                    + "<wp:Text2>" + WebUtility.HtmlEncode(item.Item3) + "</wp:Text2>"
+                    + "<wp:Param>/views/mainpage.xaml</wp:Param></wp:Toast></wp:Notification>";
+                foreach (Tuple<string, string> device in state.PushDevices(item.Item1))
+                {
+                    Uri channel;
+                    if (device.Item1 == "windowsphone" && Uri.TryCreate(device.Item2, UriKind.Absolute, out channel))
+                    {
+                        HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, channel) { Content = new StringContent(toast, Encoding.UTF8, "text/xml") };
+                        request.Headers.Add("X-WindowsPhone-Target", "toast");
+                        request.Headers.Add("X-NotificationClass", "2");
+                        PushClient.SendAsync(request).ContinueWith(sent => sent.Exception);
+                    }
+                }
+            }
         }
 
         private static Task ShowPreferences(HttpContext context, ServerState state)

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Text.RegularExpressions;
 
 namespace Ralrazo.Server
 {
@@ -48,6 +49,17 @@ namespace Ralrazo.Server
         /// </summary>
         public long TakenAt { get; set; }
         public int FilterType { get; set; }
+
+        /// <summary>
+        /// The place the photo was taken at, or null.
+        /// </summary>
+        public LocationRecord Location { get; set; }
+
+        /// <summary>
+        /// The geotag: where the photo is on its owner's photo map; null when it is not on the map.
+        /// </summary>
+        public double? Lat { get; set; }
+        public double? Lng { get; set; }
 
         /// <summary>
         /// The short code of the photo's permalink.
@@ -100,6 +112,32 @@ namespace Ralrazo.Server
     }
 
     /// <summary>
+    /// A place photos are taken at. ExternalSource "foursquare" with ExternalId the venue id the venue
+    /// search answers, or "user-(pk)" for a place a user named.
+    /// </summary>
+    public class LocationRecord
+    {
+        public long Pk { get; set; }
+        public string Name { get; set; }
+        public string Address { get; set; }
+        public double Lat { get; set; }
+        public double Lng { get; set; }
+        public string ExternalSource { get; set; }
+        public string ExternalId { get; set; }
+    }
+
+    /// <summary>
+    /// A request of the user to take photos off their photo map; done as soon as it is made.
+    /// MediaIds are the photos whose geotag it removed.
+    /// </summary>
+    public class GeoTicketRecord
+    {
+        public string Ticket { get; set; }
+        public long UserPk { get; set; }
+        public List<string> MediaIds { get; set; }
+    }
+
+    /// <summary>
     /// A report of a photo (CommentPk 0) or of one of its comments, sent from the report form.
     /// </summary>
     public class ReportRecord
@@ -116,11 +154,17 @@ namespace Ralrazo.Server
         Follow,
         Like,
         Comment,
+        UserTag,
+
+        /// <summary>
+        /// News that is not kept in the log: the target's follow requests are read from the requests.
+        /// </summary>
+        FollowRequest,
     }
 
     /// <summary>
-    /// One entry of the activity log the news pages are built from. TargetPk is the followed user
-    /// or the owner of the liked/commented photo.
+    /// One entry of the activity log the news pages are built from. TargetPk is the followed user,
+    /// the owner of the liked/commented photo or the user tagged in it (then ActorPk is its owner).
     /// </summary>
     public class EventRecord
     {
@@ -178,6 +222,8 @@ namespace Ralrazo.Server
         private readonly List<UserTagRecord> userTags = new List<UserTagRecord>();
         private readonly List<EventRecord> events = new List<EventRecord>();
         private readonly List<ReportRecord> reports = new List<ReportRecord>();
+        private readonly List<LocationRecord> locations = new List<LocationRecord>();
+        private readonly Dictionary<string, GeoTicketRecord> geoTickets = new Dictionary<string, GeoTicketRecord>();
 
         // user pk -> (device type, device token) pairs registered for push
         private readonly Dictionary<long, List<Tuple<string, string>>> pushDevices = new Dictionary<long, List<Tuple<string, string>>>();
@@ -198,6 +244,7 @@ namespace Ralrazo.Server
 
         private long nextMediaPk = 1000000001;
         private long nextCommentPk = 2000000001;
+        private long nextLocationPk = 3001;
 
         public ServerState()
         {
@@ -237,8 +284,23 @@ namespace Ralrazo.Server
             AddComment(alice3.Id, 1003, "Wow, what colours @alice", now - 60 * 60);
             AddComment(alice3.Id, 1001, "Thanks!", now - 30 * 60);
             AddComment(bob3.Id, 1003, "@alice you would like this one", now - 8 * hour);
-            AddUserTag(bob1.Id, 1001, 0.4, 0.6);
-            AddUserTag(carol2.Id, 1002, 0.5, 0.45);
+            AddUserTag(bob1.Id, 1001, 0.4, 0.6, now - 4 * day);
+            AddUserTag(carol2.Id, 1002, 0.5, 0.45, now - 3 * day);
+
+            // Places: four in one city (close to the phone's default position) and one far away, so
+            // alice's photo map has two clusters.
+            LocationRecord harbour = AddLocation(new LocationRecord { Name = "Harbour Steps", Address = "1 Harbour Way", Lat = 47.6076, Lng = -122.3405, ExternalSource = "foursquare", ExternalId = "venue1" });
+            LocationRecord market = AddLocation(new LocationRecord { Name = "Market Hall", Address = "85 Market Street", Lat = 47.6094, Lng = -122.3417, ExternalSource = "foursquare", ExternalId = "venue2" });
+            LocationRecord park = AddLocation(new LocationRecord { Name = "City Park", Address = "400 Park Avenue", Lat = 47.6150, Lng = -122.3200, ExternalSource = "foursquare", ExternalId = "venue3" });
+            LocationRecord bridge = AddLocation(new LocationRecord { Name = "Old Bridge", Address = "Bridge Road", Lat = 47.6475, Lng = -122.3497, ExternalSource = "foursquare", ExternalId = "venue4" });
+            LocationRecord square = AddLocation(new LocationRecord { Name = "Riverside Square", Address = "2 River Quay", Lat = 38.7077, Lng = -9.1365, ExternalSource = "foursquare", ExternalId = "venue5" });
+            SetGeotag(carol1.Id, harbour, harbour.Lat, harbour.Lng);
+            SetGeotag(carol2.Id, market, market.Lat, market.Lng);
+            SetGeotag(alice1.Id, square, square.Lat, square.Lng);
+            SetGeotag(alice2.Id, park, park.Lat, park.Lng);
+            SetGeotag(alice3.Id, null, 47.6101, -122.3421);
+            SetGeotag(bob1.Id, null, 47.6205, -122.3493);
+            SetGeotag(bob2.Id, bridge, bridge.Lat, bridge.Lng);
         }
 
         public object Lock { get; } = new object();
@@ -615,7 +677,8 @@ namespace Ralrazo.Server
         }
 
         /// <summary>
-        /// Users whose username or a word of whose full name starts with the query, by username.
+        /// Users whose username or full name holds the query (any case): those whose username starts
+        /// with it first, then by username.
         /// </summary>
         public List<UserRecord> SearchUsers(string query)
         {
@@ -628,9 +691,10 @@ namespace Ralrazo.Server
                 }
 
                 return users.Values
-                    .Where(u => (u.Username ?? "").StartsWith(query, StringComparison.OrdinalIgnoreCase)
-                        || (u.FullName ?? "").Split(' ').Any(w => w.StartsWith(query, StringComparison.OrdinalIgnoreCase)))
-                    .OrderBy(u => u.Username, StringComparer.OrdinalIgnoreCase)
+                    .Where(u => (u.Username ?? "").Contains(query, StringComparison.OrdinalIgnoreCase)
+                        || (u.FullName ?? "").Contains(query, StringComparison.OrdinalIgnoreCase))
+                    .OrderBy(u => !(u.Username ?? "").StartsWith(query, StringComparison.OrdinalIgnoreCase))
+                    .ThenBy(u => u.Username, StringComparer.OrdinalIgnoreCase)
                     .ToList();
             }
         }
@@ -650,7 +714,7 @@ namespace Ralrazo.Server
                 followRequests.Remove(Tuple.Create(follower, followed));
                 if (follows.Add(Tuple.Create(follower, followed)))
                 {
-                    events.Add(new EventRecord { Kind = EventKind.Follow, ActorPk = follower, TargetPk = followed, Time = time });
+                    AddEvent(new EventRecord { Kind = EventKind.Follow, ActorPk = follower, TargetPk = followed, Time = time });
                 }
             }
         }
@@ -670,7 +734,10 @@ namespace Ralrazo.Server
 
                 if (user.IsPrivate)
                 {
-                    followRequests.Add(Tuple.Create(follower, followed));
+                    if (followRequests.Add(Tuple.Create(follower, followed)))
+                    {
+                        AddEvent(new EventRecord { Kind = EventKind.FollowRequest, ActorPk = follower, TargetPk = followed, Time = Now() });
+                    }
                 }
                 else
                 {
@@ -955,10 +1022,147 @@ namespace Ralrazo.Server
         }
 
         /// <summary>
+        /// Adds the place with the next free pk.
+        /// </summary>
+        public LocationRecord AddLocation(LocationRecord location)
+        {
+            lock (Lock)
+            {
+                location.Pk = nextLocationPk++;
+                locations.Add(location);
+                return location;
+            }
+        }
+
+        public LocationRecord FindLocation(long pk)
+        {
+            lock (Lock)
+            {
+                return locations.FirstOrDefault(l => l.Pk == pk);
+            }
+        }
+
+        public List<LocationRecord> Locations()
+        {
+            lock (Lock)
+            {
+                return locations.ToList();
+            }
+        }
+
+        /// <summary>
+        /// Puts the photo at the place (or none) and on its owner's photo map at (lat, lng).
+        /// False if there is no such photo.
+        /// </summary>
+        public bool SetGeotag(string mediaId, LocationRecord location, double lat, double lng)
+        {
+            lock (Lock)
+            {
+                MediaRecord record = FindMedia(mediaId);
+                if (record == null)
+                {
+                    return false;
+                }
+
+                record.Location = location;
+                record.Lat = lat;
+                record.Lng = lng;
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// The photos taken at the place, newest first.
+        /// </summary>
+        public List<MediaRecord> MediaAt(long locationPk)
+        {
+            lock (Lock)
+            {
+                return media.Where(m => m.Location != null && m.Location.Pk == locationPk).OrderByDescending(m => m.Pk).ToList();
+            }
+        }
+
+        /// <summary>
+        /// The user's photos on their photo map, newest first.
+        /// </summary>
+        public List<MediaRecord> GeoMedia(long ownerPk)
+        {
+            lock (Lock)
+            {
+                return media.Where(m => m.OwnerPk == ownerPk && m.Lat.HasValue).OrderByDescending(m => m.Pk).ToList();
+            }
+        }
+
+        public int GeoMediaCount(long ownerPk)
+        {
+            return GeoMedia(ownerPk).Count;
+        }
+
+        /// <summary>
+        /// Takes those of the photos that are the user's own off their photo map (geotag and place),
+        /// at once, and records the ticket that tells it.
+        /// </summary>
+        public GeoTicketRecord RemoveGeotags(long userPk, IEnumerable<string> mediaIds)
+        {
+            lock (Lock)
+            {
+                GeoTicketRecord ticket = new GeoTicketRecord { Ticket = RandomText(16), UserPk = userPk, MediaIds = new List<string>() };
+                foreach (string id in mediaIds)
+                {
+                    MediaRecord record = FindMedia(id.Trim());
+                    if (record != null && record.OwnerPk == userPk && record.Lat.HasValue)
+                    {
+                        record.Location = null;
+                        record.Lat = null;
+                        record.Lng = null;
+                        ticket.MediaIds.Add(record.Id);
+                    }
+                }
+
+                geoTickets[ticket.Ticket] = ticket;
+                return ticket;
+            }
+        }
+
+        public GeoTicketRecord FindGeoTicket(string ticket)
+        {
+            lock (Lock)
+            {
+                GeoTicketRecord record;
+                return ticket != null && geoTickets.TryGetValue(ticket, out record) ? record : null;
+            }
+        }
+
+        /// <summary>
+        /// The hashtags (#word, lowercase, each once) of the photo's caption and comments.
+        /// </summary>
+        public HashSet<string> Hashtags(MediaRecord record)
+        {
+            HashSet<string> tags = new HashSet<string>();
+            foreach (string text in new[] { record.CaptionText }.Concat(Comments(record.Id).Select(c => c.Text)))
+            {
+                foreach (Match match in Regex.Matches(text ?? "", @"#(\w+)"))
+                {
+                    tags.Add(match.Groups[1].Value.ToLowerInvariant());
+                }
+            }
+
+            return tags;
+        }
+
+        /// <summary>
         /// Tags the user in the photo at (x, y), or moves their tag there. Null if there is no such
         /// photo or user.
         /// </summary>
         public UserTagRecord AddUserTag(string mediaId, long userPk, double x, double y)
+        {
+            return AddUserTag(mediaId, userPk, x, y, Now());
+        }
+
+        /// <summary>
+        /// Tags the user on the photo (or moves their tag); a new tag is news for the user.
+        /// </summary>
+        public UserTagRecord AddUserTag(string mediaId, long userPk, double x, double y, long time)
         {
             lock (Lock)
             {
@@ -974,6 +1178,7 @@ namespace Ralrazo.Server
                 {
                     tag = new UserTagRecord { MediaId = record.Id, UserPk = userPk, Approved = !user.UsertagReviewEnabled };
                     userTags.Add(tag);
+                    AddEvent(new EventRecord { Kind = EventKind.UserTag, ActorPk = record.OwnerPk, TargetPk = userPk, MediaId = record.Id, Time = time });
                 }
 
                 tag.X = x;
@@ -1065,6 +1270,7 @@ namespace Ralrazo.Server
             lock (Lock)
             {
                 UserTagRecord tag = FindUserTag(mediaId, userPk);
+                events.RemoveAll(e => e.Kind == EventKind.UserTag && e.TargetPk == userPk && e.MediaId == mediaId);
                 return tag != null && userTags.Remove(tag);
             }
         }
@@ -1095,7 +1301,7 @@ namespace Ralrazo.Server
                 Tuple<long, string> like = Tuple.Create(userPk, record.Id);
                 if (likes.Add(like))
                 {
-                    events.Add(new EventRecord { Kind = EventKind.Like, ActorPk = userPk, TargetPk = record.OwnerPk, MediaId = record.Id, Time = time });
+                    AddEvent(new EventRecord { Kind = EventKind.Like, ActorPk = userPk, TargetPk = record.OwnerPk, MediaId = record.Id, Time = time });
                 }
 
                 likeSources.Remove(like);
@@ -1194,7 +1400,7 @@ namespace Ralrazo.Server
 
                 CommentRecord comment = new CommentRecord { Pk = nextCommentPk++, MediaId = record.Id, UserPk = userPk, Text = text, CreatedAt = time };
                 comments.Add(comment);
-                events.Add(new EventRecord { Kind = EventKind.Comment, ActorPk = userPk, TargetPk = record.OwnerPk, MediaId = record.Id, Text = text, Time = time });
+                AddEvent(new EventRecord { Kind = EventKind.Comment, ActorPk = userPk, TargetPk = record.OwnerPk, MediaId = record.Id, Text = text, Time = time });
                 return comment;
             }
         }
@@ -1286,6 +1492,29 @@ namespace Ralrazo.Server
             lock (Lock)
             {
                 return comments.Where(c => c.MediaId == mediaId).OrderBy(c => c.CreatedAt).ThenBy(c => c.Pk).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Raised with each piece of news for a user as it happens (a follow request too), so the push
+        /// stand-in can tell the user's phones.
+        /// </summary>
+        public event Action<EventRecord> NewsAdded;
+
+        /// <summary>
+        /// Keeps the entry in the log (a follow request aside) and raises NewsAdded.
+        /// </summary>
+        private void AddEvent(EventRecord entry)
+        {
+            if (entry.Kind != EventKind.FollowRequest)
+            {
+                events.Add(entry);
+            }
+
+            Action<EventRecord> handler = NewsAdded;
+            if (handler != null)
+            {
+                handler(entry);
             }
         }
 

@@ -81,7 +81,7 @@ namespace Ralrazo.Server
         }
 
         /// <summary>
-        /// ?q=: users whose username or a word of whose full name starts with q.
+        /// ?q=: users whose username or full name holds q.
         /// </summary>
         private static Task Search(HttpContext context, ServerState state)
         {

@@ -137,7 +137,7 @@ namespace Ralrazo.Tests
                 phone.Wait();
                 Assert.Equal("PhotoPage", phone.Page.GetType().Name);
                 string screen = phone.Screen();
-                Assert.Contains("OwnerButton [Button]: bob", screen);
+                Assert.Contains("ActionButton [Button]: bob", screen);
                 Assert.Contains("OwnerCommentText [TextBlock]: Old bridge", screen);
             }
         }

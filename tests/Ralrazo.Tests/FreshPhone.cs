@@ -3,12 +3,15 @@ using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Reflection;
 using System.Threading;
+using Microsoft.Phone.Notification;
 using Ralrazo.Host;
 using Ralrazo.Helpers;
 using Ralrazo.Navigation;
 using Ralrazo.NewCore.API;
+using Ralrazo.NewCore.Utilities;
 using Ralrazo.NewCore.ViewModels;
 using Ralrazo.Server;
+using Ralrazo.Utilities;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -62,6 +65,16 @@ namespace Ralrazo.Tests
             ViewModelBase.DeletedPhotos = null;
             ViewModelBase.ActionedFriendRequests = null;
             NavigationExtension.AddAllParams(new List<NavigationExtension.PageParamObject>());
+            HtmlParser.HtmlParserInstance.NotificationsParsed = null;
+            PushNotificationHandler.Instance.RefreshNewsFeed = null;
+            PushNotificationHandler.Instance.IsInitialized = false;
+
+            // Each test's phone is a fresh one: it has no push channel yet.
+            HttpNotificationChannel channel = HttpNotificationChannel.Find("RalrazoPushChannel");
+            if (channel != null)
+            {
+                channel.Close();
+            }
 
             // What App does at its start before the model is used.
             new SettingsModel(new LocalStorageHelper());

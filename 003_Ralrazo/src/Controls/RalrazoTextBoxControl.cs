@@ -33,6 +33,14 @@ namespace Ralrazo.Controls
         /// </summary>
         public bool AutocompleteInProgress { get; private set; }
 
+        /// <summary>
+        /// Gets the text box the user types in: this control itself.
+        /// </summary>
+        public TextBox TextBox
+        {
+            get { return this; }
+        }
+
         public void FocusOnTextBox()
         {
             this.Focus();

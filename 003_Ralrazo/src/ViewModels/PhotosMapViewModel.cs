@@ -23,7 +23,7 @@ namespace Ralrazo.ViewModels
 
         public void Refresh(Action handler)
         {
-            ExecuteModelAction(response => apiModel.GetMappedPhotos(userId, response), response =>
+            ExecuteModelAction<MappedPhotoResponse>(response => apiModel.GetMappedPhotos(userId, response), response =>
                                                                      {
                                                                          MappedPhotoResponse = response;
 
@@ -43,7 +43,7 @@ namespace Ralrazo.ViewModels
                                    {
                                        if (!string.IsNullOrEmpty(e.Message))
                                        {
-                                           this.UiOperations.ShowMessage(e.Message,MessageType.Error);
+                                           this.UiOperations.ShowMessage(e.Message, Ralrazo.NewCore.Interfaces.MessageType.Error);
                                            this.UiOperations.InvokeActionOnUiThread(() => UiOperations.GoBack());
                                        }
                                    }

@@ -36,6 +36,8 @@ namespace Ralrazo.ViewModels
         private readonly ICommand unfollowCommand;
         private readonly ICommand followersCommand;
         private readonly ICommand followingCommand;
+        private readonly ICommand approveCommand;
+        private readonly ICommand ignoreCommand;
 
         private ObservableCollection<FeedItemGroup<FeedItemViewModel>> feedItems;
         private IQuery<ItemListResponse> feedLoader;
@@ -49,6 +51,7 @@ namespace Ralrazo.ViewModels
         private bool following;
         private bool notFollowing;
         private bool waitingFollow;
+        private bool incomingRequest;
 
         /// <summary>
         /// Time of the last full refresh; MinValue until the first one, so CheckRefresh loads.
@@ -80,6 +83,8 @@ namespace Ralrazo.ViewModels
             this.unfollowCommand = new DelegateCommand(this.UnfollowAction);
             this.followersCommand = new DelegateCommand(obj => this.ShowFollowersFollowing(FollowersFollowingViewModel.Followers));
             this.followingCommand = new DelegateCommand(obj => this.ShowFollowersFollowing(FollowersFollowingViewModel.Following));
+            this.approveCommand = new DelegateCommand(obj => this.AnswerRequest(RelationshipAction.Approve));
+            this.ignoreCommand = new DelegateCommand(obj => this.AnswerRequest(RelationshipAction.Ignore));
             this.RetryCommand = new DelegateCommand(obj => this.Refresh());
         }
 
@@ -140,6 +145,25 @@ namespace Ralrazo.ViewModels
         {
             get { return this.waitingFollow; }
             private set { this.SetProperty(ref this.waitingFollow, value, "WaitingFollow"); }
+        }
+
+        /// <summary>
+        /// True while the user shown waits for the signed-in user to answer their request to follow.
+        /// </summary>
+        public bool IncomingRequest
+        {
+            get { return this.incomingRequest; }
+            private set { this.SetProperty(ref this.incomingRequest, value, "IncomingRequest"); }
+        }
+
+        public ICommand ApproveCommand
+        {
+            get { return this.approveCommand; }
+        }
+
+        public ICommand IgnoreCommand
+        {
+            get { return this.ignoreCommand; }
         }
 
         public ICommand FollowCommand
@@ -304,7 +328,11 @@ namespace Ralrazo.ViewModels
 
             this.ExecuteModelAction<Friendship>(
                 response => this.ApiModel.GetRelationshipToUser(this.User.Key, this, response),
-                friendship => this.SetFollowingStatus(friendship.Following, friendship.OutgoingRequest),
+                friendship =>
+                {
+                    this.SetFollowingStatus(friendship.Following, friendship.OutgoingRequest);
+                    this.IncomingRequest = friendship.IncomingRequest;
+                },
                 null);
         }
 
@@ -367,6 +395,31 @@ namespace Ralrazo.ViewModels
 
             // The counts (and a private user's photos) follow the new relationship.
             this.Refresh();
+        }
+
+        /// <summary>
+        /// Approves or ignores the user's request to follow the signed-in user; the answer's status
+        /// then shows, and the counts follow.
+        /// </summary>
+        private void AnswerRequest(RelationshipAction action)
+        {
+            if (!this.UiOperations.NetworkAvailable)
+            {
+                this.UiOperations.ShowMessage(DisplayErrors.NetworkUnavailable);
+                return;
+            }
+
+            this.IncomingRequest = false;
+            this.ApiModel.SetRelationshipToUser(this.User.Key, action, (response, e) =>
+            {
+                if (e != null || response == null || !response.IsValid || response.FriendshipStatus == null)
+                {
+                    return;
+                }
+
+                this.IncomingRequest = response.FriendshipStatus.IncomingRequest;
+                this.Refresh();
+            });
         }
 
         private void ShowFollowersFollowing(string followersFollowingType)

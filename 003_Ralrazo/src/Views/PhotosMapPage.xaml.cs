@@ -92,7 +92,7 @@ namespace Ralrazo.Views
                 RemoveDeletedPhotos();
                 // If every mapped photo has been removed there is nothing left to show, so the
                 // empty-map message is shown and the page goes back.
-                if (RemovedMedia.Count == GetViewModel().MappedPhotoResponse.GeoMediaList.Count)
+                if (GetViewModel().MappedPhotoResponse.GeoMediaList.All(media => RemovedMedia.Contains(media.MediaId)))
                 {
                     Dispatcher.BeginInvoke(() => NoPhotosAvailable());
                 }

@@ -90,6 +90,27 @@ namespace Ralrazo.Views
             }
         }
 
+        /// <summary>
+        /// A user or a tag opened from the results is kept in the search history.
+        /// </summary>
+        private void UserList_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var item = this.UserList.SelectedItem as UserItemViewModel;
+            if (item != null)
+            {
+                App.SettingsModel.AddUserToSearchHistory(item.User);
+            }
+        }
+
+        private void TagList_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var item = this.TagList.SelectedItem as NewCore.TagItemViewModel;
+            if (item != null)
+            {
+                App.SettingsModel.AddTagToSearchHistory(new NewCore.TagInfoResponse { Name = item.Name, MediaCount = item.MediaCount });
+            }
+        }
+
         private void UserResultsUpdatedAction(object sender, EventArgs e)
         {
             var viewModel = this.ViewModel as NewCore.ExploreSearchViewModel;

@@ -780,11 +780,12 @@ namespace Ralrazo.NewCore.Utilities {
         }
 
         /// <summary>
-        /// The href is read as a relative URI. Returns null when the parameter is absent.
+        /// Reads the query of the href (relative or absolute). Returns null when the parameter is
+        /// absent.
         /// </summary>
         static string GetValueFromQueryString(string value, string queryParameter) {
-            var uri = new Uri(value, UriKind.Relative);
-            var queryParams = ParseQueryString(uri.Query);
+            int query = value.IndexOf('?');
+            var queryParams = ParseQueryString(query < 0 ? null : value.Substring(query));
             if (queryParams.ContainsKey(queryParameter))
                 return queryParams[queryParameter];
             return null;

@@ -1,8 +1,18 @@
-// Stand-in for Microsoft.Phone.Notification: a push channel opens with a made-up channel URI; the
-// Host delivers a toast with RaiseShellToast.
+// Stand-in for Microsoft.Phone.Notification: a push channel opens with a channel URI of its own on a
+// small HTTP listener the phone runs on loopback (http://127.0.0.1:PORT/channel/ID): that listener is
+// the push service. A server, in this process or another, POSTs a toast to the channel URI in the push
+// service's form (<wp:Notification><wp:Toast><wp:Text1>..</wp:Text1><wp:Text2>..</wp:Text2>
+// <wp:Param>..</wp:Param></wp:Toast></wp:Notification>); the channel raises
+// ShellToastNotificationReceived with wp:Text1, wp:Text2 and wp:Param. RaiseShellToast does the same
+// from code.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 
 namespace Microsoft.Phone.Notification
 {
@@ -115,7 +125,7 @@ namespace Microsoft.Phone.Notification
 
             Task.Run(() =>
             {
-                ChannelUri = new Uri("http://push.stand-in.invalid/channel/" + Guid.NewGuid().ToString("N"));
+                ChannelUri = new Uri(PushService.Address + "channel/" + Guid.NewGuid().ToString("N"));
                 ConnectionStatus = ChannelConnectionStatus.Connected;
                 if (ConnectionStatusChanged != null)
                 {
@@ -165,6 +175,81 @@ namespace Microsoft.Phone.Notification
             if (ShellToastNotificationReceived != null)
             {
                 ShellToastNotificationReceived(this, new NotificationEventArgs(collection));
+            }
+        }
+
+        /// <summary>
+        /// The open channel whose URI this is, or null.
+        /// </summary>
+        internal static HttpNotificationChannel WithUri(string uri)
+        {
+            lock (Channels)
+            {
+                return Channels.Values.FirstOrDefault(c => c.ChannelUri != null && c.ChannelUri.AbsoluteUri == uri);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The push service: one loopback listener for the phone's channels, started with the first one.
+    /// </summary>
+    internal static class PushService
+    {
+        private static readonly Lazy<string> Listening = new Lazy<string>(Start);
+
+        internal static string Address
+        {
+            get { return Listening.Value; }
+        }
+
+        private static string Start()
+        {
+            // A free port, taken at once by the listener.
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            string address = "http://127.0.0.1:" + port + "/";
+            var listener = new HttpListener();
+            listener.Prefixes.Add(address);
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    HttpListenerContext context = await listener.GetContextAsync();
+                    _ = Task.Run(() => Deliver(context));
+                }
+            });
+            return address;
+        }
+
+        /// <summary>
+        /// Answers 200 Received for a toast to an open channel and raises it there; 404 Dropped for a
+        /// channel that is closed.
+        /// </summary>
+        private static void Deliver(HttpListenerContext context)
+        {
+            HttpNotificationChannel channel = HttpNotificationChannel.WithUri(context.Request.Url.AbsoluteUri);
+            string body;
+            using (var reader = new StreamReader(context.Request.InputStream))
+            {
+                body = reader.ReadToEnd();
+            }
+
+            context.Response.StatusCode = channel == null ? 404 : 200;
+            context.Response.Headers["X-NotificationStatus"] = channel == null ? "Dropped" : "Received";
+            context.Response.Close();
+            if (channel == null)
+            {
+                return;
+            }
+
+            XElement toast = XDocument.Parse(body).Root.Elements().FirstOrDefault(e => e.Name.LocalName == "Toast");
+            if (toast != null)
+            {
+                channel.RaiseShellToast(toast.Elements().ToDictionary(e => "wp:" + e.Name.LocalName, e => e.Value));
             }
         }
     }

@@ -426,9 +426,69 @@ namespace System.Windows.Controls
             set { SetValue(SelectionModeProperty, value); }
         }
 
+        private readonly List<object> selectedItems = new List<object>();
+
+        /// <summary>The items selected: in Multiple mode a tap adds or removes one.</summary>
         public IList SelectedItems
         {
-            get { return SelectedItem != null ? new List<object> { SelectedItem } : new List<object>(); }
+            get
+            {
+                if (SelectionMode == SelectionMode.Multiple)
+                {
+                    return new ObservableSelection(this);
+                }
+
+                return SelectedItem != null ? new List<object> { SelectedItem } : new List<object>();
+            }
+        }
+
+        internal override void OnContainerTapped(DependencyObject container)
+        {
+            object item = ItemContainerGenerator.ItemFromContainer(container);
+            if (SelectionMode != SelectionMode.Multiple || item == null)
+            {
+                base.OnContainerTapped(container);
+                return;
+            }
+
+            bool removed = selectedItems.Remove(item);
+            if (!removed)
+            {
+                selectedItems.Add(item);
+            }
+
+            UpdateContainerSelection();
+            OnSelectionChanged(new SelectionChangedEventArgs(removed ? new List<object> { item } : new List<object>(), removed ? new List<object>() : new List<object> { item }) { OriginalSource = this });
+        }
+
+        /// <summary>A live view of the selected items that keeps the containers in step.</summary>
+        private sealed class ObservableSelection : System.Collections.ObjectModel.Collection<object>
+        {
+            private readonly ListBox owner;
+
+            internal ObservableSelection(ListBox owner)
+                : base(owner.selectedItems)
+            {
+                this.owner = owner;
+            }
+
+            protected override void InsertItem(int index, object item)
+            {
+                base.InsertItem(index, item);
+                owner.UpdateContainerSelection();
+            }
+
+            protected override void RemoveItem(int index)
+            {
+                base.RemoveItem(index);
+                owner.UpdateContainerSelection();
+            }
+
+            protected override void ClearItems()
+            {
+                base.ClearItems();
+                owner.UpdateContainerSelection();
+            }
         }
 
         public void ScrollIntoView(object item)
@@ -452,7 +512,7 @@ namespace System.Windows.Controls
                 var item = Containers[i] as ListBoxItem;
                 if (item != null)
                 {
-                    item.IsSelected = i == SelectedIndex;
+                    item.IsSelected = SelectionMode == SelectionMode.Multiple ? selectedItems.Contains(Items[i]) : i == SelectedIndex;
                 }
             }
         }

@@ -349,6 +349,26 @@ namespace System.Windows
             }
         }
 
+        /// <summary>
+        /// Reads bindings to named elements again: on the phone they are read once the element
+        /// is loaded, after its owner's constructor has run.
+        /// </summary>
+        internal void RefreshElementNameBindings()
+        {
+            if (bindings == null)
+            {
+                return;
+            }
+
+            foreach (BindingExpression expression in new List<BindingExpression>(bindings.Values))
+            {
+                if (expression.ParentBinding.ElementName != null)
+                {
+                    expression.Refresh();
+                }
+            }
+        }
+
         internal void RefreshAllBindings()
         {
             if (bindings == null)

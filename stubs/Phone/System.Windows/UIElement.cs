@@ -696,6 +696,7 @@ namespace System.Windows
                         if (isLive && !loadedRaised)
                         {
                             loadedRaised = true;
+                            RefreshElementNameBindings();
                             OnLoadedCore();
                             if (Loaded != null)
                             {

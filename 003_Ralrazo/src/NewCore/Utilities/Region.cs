@@ -82,7 +82,7 @@ namespace Ralrazo.NewCore.Utilities
             else
             {
                 // Special case when the rectangle spans the -180/180 longitude
-                isContained = (Right <= x || Left >= x) && Top >= y && Bottom <= y;
+                isContained = (x >= Left || x <= Right) && Top >= y && Bottom <= y;
             }
 
             return isContained;
