@@ -9,5 +9,8 @@ namespace Ralrazo.NewCore
         Settings,
         FromHome,
         Registration = Register,
+        RegisterFlow = Register,
+        SettingsFlow = Settings,
+        SettingsConnectToRalrazo = Settings,
     }
 }

@@ -116,9 +116,9 @@ namespace Ralrazo.NewCore
 						requested = fm.FriendshipStatus.OutgoingRequest;
 					}
 
-					// Skips users already in FeedItems, so a user found in two groups or already
-					// listed is added only once.
-					if (!this.FeedItems.Any (i => i.User.User.Key.Equals (item.User.Key))) {
+					// Skips users already in the new list, so a user found in two groups is added
+					// only once.
+					if (!suggestedFriendItemViewModelList.Any (i => i.User.User.Key.Equals (item.User.Key))) {
 						UserItemViewModel ui =
 							new UserItemViewModel (item.User, following, requested, current, this.apiModel);
 						// At most three thumbnails are kept: 5 URLs give GetRange(0, 3), 2 URLs

@@ -20,7 +20,16 @@ namespace Ralrazo.NewCore
         PointFocusAndCaptureInProgress,
         AutoFocusAndCaptureInProgress,
         CaptureInProgress,
-        CropInProgress
+        CropInProgress,
+        Preview,
+        AutoFocusing,
+        AutoFocused,
+        PointFocusing,
+        Capturing,
+
+        // The camera page waits for these two; the camera view model sets Preview and AutoFocusing.
+        CameraReadyNoFocus = Preview,
+        CameraReadyFocusLocked = AutoFocusing
     }
 
     /// <summary>

@@ -109,6 +109,17 @@ namespace Ralrazo.Host
                 Environment.SetEnvironmentVariable("RALRAZO_API", driver.server.BaseUrl);
             }
 
+            // The phone's HTTP stack (outside hosts lead to the server stand-in), and where the crash
+            // reports go.
+            PhoneNetwork.Register(Environment.GetEnvironmentVariable("RALRAZO_API"));
+            CrashReporting.CrashSender.ServerUri = new Uri(Environment.GetEnvironmentVariable("RALRAZO_API").TrimEnd('/') + "/crash_reports/");
+
+            // The folder of the start tiles' images, which the phone's store always has.
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                store.CreateDirectory("Shared/ShellContent");
+            }
+
             // The app reads its manifest from its own folder, as on the phone.
             Environment.CurrentDirectory = AppContext.BaseDirectory;
             MessageBox.Ask = driver.Ask;

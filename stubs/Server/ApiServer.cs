@@ -52,6 +52,11 @@ namespace Ralrazo.Server
             ExploreEndpoints.Map(app, state);
             NewsEndpoints.Map(app, state);
             PushEndpoints.Map(app, state);
+            FacebookEndpoints.Map(app, state);
+            NetworkEndpoints.Map(app, state);
+            FindFriendsEndpoints.Map(app, state);
+            OutsideServiceEndpoints.Map(app, state);
+            UploadEndpoints.Map(app, state);
             CheckpointEndpoints.Map(app, state);
             app.StartAsync().GetAwaiter().GetResult();
             return new ApiServer(app, state);

@@ -1618,5 +1618,220 @@ namespace Ralrazo.Server
                 return jpeg;
             }
         }
+
+        // the reports and checks the outside services' stand-ins received, and the app updates published
+        private readonly List<BugReportRecord> bugReports = new List<BugReportRecord>();
+        private readonly List<string> crashReports = new List<string>();
+        private readonly List<AppUpdateRecord> appUpdates = new List<AppUpdateRecord>();
+        private readonly List<UpdateCheckRecord> updateChecks = new List<UpdateCheckRecord>();
+
+        /// <summary>
+        /// Every user, by pk.
+        /// </summary>
+        public List<UserRecord> Users()
+        {
+            lock (Lock)
+            {
+                return users.Values.OrderBy(u => u.Pk).ToList();
+            }
+        }
+
+        /// <summary>
+        /// The user whose phone number has these digits (other characters aside), or null.
+        /// </summary>
+        public UserRecord FindUserByPhone(string phone)
+        {
+            string digits = new string((phone ?? "").Where(char.IsDigit).ToArray());
+            lock (Lock)
+            {
+                if (digits.Length == 0)
+                {
+                    return null;
+                }
+
+                return users.Values.FirstOrDefault(u => new string((u.PhoneNumber ?? "").Where(char.IsDigit).ToArray()) == digits);
+            }
+        }
+
+        public BugReportRecord AddBugReport(Dictionary<string, string> fields)
+        {
+            lock (Lock)
+            {
+                BugReportRecord report = new BugReportRecord { Id = bugReports.Count + 1, Fields = fields, Time = Now() };
+                bugReports.Add(report);
+                return report;
+            }
+        }
+
+        public List<BugReportRecord> BugReports()
+        {
+            lock (Lock)
+            {
+                return bugReports.ToList();
+            }
+        }
+
+        public void AddCrashReport(string text)
+        {
+            lock (Lock)
+            {
+                crashReports.Add(text);
+            }
+        }
+
+        public List<string> CrashReports()
+        {
+            lock (Lock)
+            {
+                return crashReports.ToList();
+            }
+        }
+
+        /// <summary>
+        /// Publishes a version of the app: update checks from older versions are told of it.
+        /// </summary>
+        public AppUpdateRecord PublishAppUpdate(string version, string message, string link)
+        {
+            lock (Lock)
+            {
+                AppUpdateRecord update = new AppUpdateRecord { Version = version, Message = message, Link = link, Time = Now() };
+                appUpdates.Add(update);
+                return update;
+            }
+        }
+
+        /// <summary>
+        /// The published version with the highest number, or null.
+        /// </summary>
+        public AppUpdateRecord LatestAppUpdate()
+        {
+            lock (Lock)
+            {
+                return appUpdates.OrderByDescending(u => u.ParsedVersion).FirstOrDefault();
+            }
+        }
+
+        public void AddUpdateCheck(UpdateCheckRecord check)
+        {
+            lock (Lock)
+            {
+                updateChecks.Add(check);
+            }
+        }
+
+        public List<UpdateCheckRecord> UpdateChecks()
+        {
+            lock (Lock)
+            {
+                return updateChecks.ToList();
+            }
+        }
+
+        private NetworkState networks;
+
+        /// <summary>
+        /// The outside networks' accounts and tokens, made on first use (bob and carol then get linked
+        /// Facebook accounts).
+        /// </summary>
+        public NetworkState Networks
+        {
+            get
+            {
+                lock (Lock)
+                {
+                    return networks ?? (networks = new NetworkState(this));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A new reset token for the user, with no e-mail sent (a reset through Facebook), or null if
+        /// there is no such user.
+        /// </summary>
+        public string NewResetToken(long pk)
+        {
+            lock (Lock)
+            {
+                if (!users.ContainsKey(pk))
+                {
+                    return null;
+                }
+
+                string token = RandomText(24);
+                resetTokens[token] = pk;
+                return token;
+            }
+        }
+
+        // (user pk, upload id) -> the JPEG sent, until a configure call makes it a post
+        private readonly Dictionary<Tuple<long, string>, byte[]> uploads = new Dictionary<Tuple<long, string>, byte[]>();
+        private readonly List<ShareRecord> shares = new List<ShareRecord>();
+
+        /// <summary>
+        /// Keeps a photo the user sent under its upload id.
+        /// </summary>
+        public void AddUpload(long userPk, string uploadId, byte[] jpeg)
+        {
+            lock (Lock)
+            {
+                uploads[Tuple.Create(userPk, uploadId)] = jpeg;
+            }
+        }
+
+        /// <summary>
+        /// The photo the user sent under this upload id, taken out of the kept ones; null if none.
+        /// </summary>
+        public byte[] TakeUpload(long userPk, string uploadId)
+        {
+            lock (Lock)
+            {
+                var key = Tuple.Create(userPk, uploadId);
+                byte[] jpeg;
+                if (uploadId == null || !uploads.TryGetValue(key, out jpeg))
+                {
+                    return null;
+                }
+
+                uploads.Remove(key);
+                return jpeg;
+            }
+        }
+
+        /// <summary>
+        /// Adds a photo by ownerPk taken now, served as the JPEG they sent in every width.
+        /// </summary>
+        public MediaRecord AddUploadedMedia(long ownerPk, string captionText, byte[] jpeg)
+        {
+            MediaRecord record = AddMedia(ownerPk, captionText, Now());
+            lock (Lock)
+            {
+                record.Draw = null;
+                foreach (int width in record.Widths)
+                {
+                    record.Images[width] = jpeg;
+                }
+            }
+
+            return record;
+        }
+
+        public void AddShare(ShareRecord share)
+        {
+            lock (Lock)
+            {
+                shares.Add(share);
+            }
+        }
+
+        /// <summary>
+        /// The shares of the post to other networks, oldest first.
+        /// </summary>
+        public List<ShareRecord> Shares(string mediaId)
+        {
+            lock (Lock)
+            {
+                return shares.Where(s => s.MediaId == mediaId).ToList();
+            }
+        }
     }
 }

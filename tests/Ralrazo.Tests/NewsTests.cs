@@ -259,6 +259,17 @@ namespace Ralrazo.Tests
                 string[] items = Items(phone, "NewsFeedList");
                 Assert.StartsWith("[0] bob nice light ", items[0]);
                 Assert.StartsWith("[1] carol liked your photo. ", items[1]);
+
+                // Signed out and in as someone else: that user's news reaches this phone.
+                phone.Open("/views/settingspage.xaml");
+                phone.Select("UserListBox", 4);
+                phone.Tap("SignInButton");
+                phone.Type("UsernameTextBox", "bob");
+                phone.Type("Password", "bob12345");
+                phone.AppBar(Ralrazo.Localization.StringLibrary.SignIn_SignInAction);
+                phone.Wait();
+                Assert.Equal("MainPage", phone.Page.GetType().Name);
+                Assert.Single(this.Server.State.PushDevices(Bob));
             }
         }
 

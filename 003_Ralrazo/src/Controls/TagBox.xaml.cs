@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Ralrazo.NewCore;
 using Ralrazo.NewCore.Contracts.DTOs;
-using System.Windows.Media.Effects;
 
 namespace Ralrazo.Controls
 {

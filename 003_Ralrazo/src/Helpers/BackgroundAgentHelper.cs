@@ -49,7 +49,7 @@ namespace Ralrazo.Helpers
                 // delete whatever is in shell content for ourselves
                 if (isf.DirectoryExists("/Shared/ShellContent"))
                 {
-                    string[] oldFilenames = isf.GetFileNames("/Shared/ShellContent/*");
+                    string[] oldFilenames = isf.GetFileNames("Shared/ShellContent/*");
                     foreach (string name in oldFilenames)
                     {
                         // Shared/ShellContent can hold other files. Only names starting with

@@ -55,7 +55,7 @@ namespace Ralrazo.Models
             Stream stream = null;
             using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                var imagePath = String.Format("{0}\\{1}", this.tempPhotosDirectoryName, fileName);
+                var imagePath = String.Format("{0}/{1}", this.tempPhotosDirectoryName, fileName);
 
                 if (storage.FileExists(imagePath))
                 {
@@ -258,7 +258,7 @@ namespace Ralrazo.Models
 
                 if (!file.FileExists(fileName))
                 {
-                    var filepathName = string.Format("{0}\\{1}", this.tempPhotosDirectoryName, fileName);
+                    var filepathName = string.Format("{0}/{1}", this.tempPhotosDirectoryName, fileName);
                     using (var outStream = file.CreateFile(filepathName))
                     {
                         byte[] chunkImage = new byte[4096];

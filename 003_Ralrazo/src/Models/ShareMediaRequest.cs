@@ -185,8 +185,8 @@ namespace Ralrazo.Models
                     if (item is DataMemberAttribute)
                     {
                         var attribute = item as DataMemberAttribute;
-                        // Values are appended exactly as they are, with no encoding.
-                        result.Append(attribute.Name + "=" + val);
+                        // Values are URL-encoded, as the form body needs.
+                        result.Append(attribute.Name + "=" + System.Uri.EscapeDataString(val.ToString()));
                         result.Append('&');
                     }
                 }

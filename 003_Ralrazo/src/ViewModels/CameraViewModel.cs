@@ -696,7 +696,7 @@ namespace Ralrazo.ViewModels
                 { "cfm", this.cameraFlowManager}
             };
 
-            this.UiOperations.NavigateTo(Navigation.NavigationUtility.GetNavigationUri("/views/scaleandcroppage.xaml"), parameters);
+            this.UiOperations.NavigateTo(NavigationUtility.GetNavigationUri(RalrazoBaseUris.GalleryPickerPage), parameters);
         }
 
         private static object captureLock = new object();

@@ -14,7 +14,6 @@ using Ralrazo.NewCore.ViewModels;
 using Ralrazo.Views;
 using Microsoft.Phone.UserData;
 using Microsoft.Xna.Framework.Media;
-using RalrazoLibraries.SocialLibrary;
 using System.Xml.Serialization;
 using Ralrazo.Helpers;
 using Ralrazo.Common;
@@ -224,7 +223,7 @@ namespace Ralrazo.ViewModels
                 UiOperations.EnableAppBar();
                 if (!isRegisterFlow)
                 {
-                    ExecuteModelAction(
+                    ExecuteModelAction<FindAddressBookContactsResponse>(
                         response => App.ApiModel.FindAddressBookContacts(findAddressBookContactsRequests, response),
                         MapFollowersFollowing,
                         (response, exception) =>
@@ -238,7 +237,7 @@ namespace Ralrazo.ViewModels
                 }
                 else
                 {
-                    ExecuteModelAction(
+                    ExecuteModelAction<NuxFindAddressBookContactsResponse>(
                         response =>
                         App.ApiModel.NuxFindAddressBookContacts(findAddressBookContactsRequests, response),
                         MapFollowersFollowing,
@@ -400,7 +399,7 @@ namespace Ralrazo.ViewModels
                     }
 
                     App.ApiModel.SetRelationshipToManyUsers(
-                    App.ApiModel.GetCurrentUserInfo(isSettings: false),
+                    App.ApiModel.GetCurrentUserInfo(forceRefresh: false),
                     followItems,
                     FollowAllReturned);
                 });
@@ -439,7 +438,7 @@ namespace Ralrazo.ViewModels
                     }
 
                     App.ApiModel.SetRelationshipToManyUsers(
-                    App.ApiModel.GetCurrentUserInfo(isSettings: false), followItems, FollowAllReturned);
+                    App.ApiModel.GetCurrentUserInfo(forceRefresh: false), followItems, FollowAllReturned);
                 });
         }
 
@@ -503,7 +502,7 @@ namespace Ralrazo.ViewModels
 
                 // The current user can appear among their own contacts and is skipped. This check
                 // comes after the status lookup, so that work is wasted for this one entry.
-                if (item.Key == App.ApiModel.GetCurrentUserInfo(isSettings: false).Key)
+                if (item.Key == App.ApiModel.GetCurrentUserInfo(forceRefresh: false).Key)
                 {
                     continue;
                 }

@@ -81,7 +81,7 @@ namespace Ralrazo.ViewModels
             {
               if (exception != null || response == null || !response.IsValid)
               {
-                this.UiOperations.ShowMessage(StringLibrary.Profile_Error_TagsAdded, MessageType.Error);
+                this.UiOperations.ShowMessage(StringLibrary.Profile_Error_TagsAdded, NewCore.Interfaces.MessageType.Error);
                 Logger.Error("Server error not handled");
               }
               // Runs after every failure path, including ones with no exception, restoring the app

@@ -41,7 +41,7 @@ namespace Ralrazo.Views
             : base(true)
         {
             this.InitializeComponent();
-            this.cameraFlowManager = new CameraFlowManager();
+            this.cameraFlowManager = CameraFlowManager.Instance;
             this.viewModel = new CameraViewModel(this, this.cameraFlowManager);
 
             this.OrientationChanged += this.OnOrientationChanged;

@@ -18,7 +18,6 @@ using Ralrazo.Utilities;
 using Ralrazo.NewCore.Logging;
 using System.Windows.Media;
 using System.Collections.Generic;
-using Microsoft.Xna.Framework.GamerServices;
 
 namespace Ralrazo.Views
 {

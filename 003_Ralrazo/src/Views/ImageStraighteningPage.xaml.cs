@@ -81,7 +81,7 @@ namespace Ralrazo.Views
         private void IncreaseRotationButton_OnClick(object sender, RoutedEventArgs e)
         {
             (this.ViewModel as ImageStraighteningViewModel).CurrentRotation += 1;
-            (this.ViewModel as ImageStraighteningViewModel).RotateCommand.Execute(null);
+            (this.ViewModel as ImageStraighteningViewModel).RotateCommand.Execute(true);
         }
     }
 }

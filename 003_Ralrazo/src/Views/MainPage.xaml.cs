@@ -332,6 +332,17 @@ namespace Ralrazo.Views
                     CurrentDispatcher.BeginInvoke(() => LoadPivotItem(MainPageFeeds.Profile));
                     break;
             }
+            // Settings is a menu item of the Profile tab's app bar.
+            if (ApplicationBar != null)
+            {
+                ApplicationBar.MenuItems.Clear();
+                if (selectedIndex == 3)
+                {
+                    var settingsMenuItem = CreateApplicationBarMenuItem(Localization.StringLibrary.AppBar_Settings);
+                    settingsMenuItem.Click += (s, args) => NavigateTo(NavigationUtility.GetNavigationUri(RalrazoBaseUris.SettingsPage));
+                    ApplicationBar.MenuItems.Add(settingsMenuItem);
+                }
+            }
             // The stored index comes back as the int param in OnPageNavigated, which reselects the
             // same tab on return.
             NavigationExtension.UpdateParam(selectedIndex);

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
 
-using Core.Contracts.Enums;
 using Ralrazo.NewCore.ViewModels;
 using Ralrazo.Localization;
 using Ralrazo.Controls;

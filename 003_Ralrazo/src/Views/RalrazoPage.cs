@@ -253,9 +253,12 @@ namespace Ralrazo.Views
             this.InvokeActionOnUiThread(() => new WebBrowserTask { Uri = new Uri(uri, UriKind.Absolute) }.Show());
         }
 
+        /// <summary>
+        /// Offers the photo to the phone's share sheet.
+        /// </summary>
         public void InvokeSharePhoto(Uri photoUri)
         {
-            this.NavigateTo(NavigationUtility.GetNavigationUri("/views/sharephotopage.xaml"), photoUri);
+            this.InvokeActionOnUiThread(() => new PhotoSharer().SharePhoto(photoUri));
         }
 
         public void InvokeActionOnUiThread(Action action)
@@ -268,6 +271,14 @@ namespace Ralrazo.Views
             {
                 this.Dispatcher.BeginInvoke(action);
             }
+        }
+
+        /// <summary>
+        /// Runs the action on the UI thread once the delay has passed.
+        /// </summary>
+        public void InvokeActionOnUiThread(Action action, double delaySeconds)
+        {
+            Task.Delay(TimeSpan.FromSeconds(delaySeconds)).ContinueWith(delay => this.Dispatcher.BeginInvoke(action));
         }
 
         public void InvokeActionOnUiThread(Task task)
@@ -432,8 +443,12 @@ namespace Ralrazo.Views
             AutocompleteUserCacheManager.Instance.DeleteUser(user);
         }
 
+        /// <summary>
+        /// A photo was posted: the page shows its data again, with the new post in it.
+        /// </summary>
         public void OnUploadSuccess()
         {
+            this.InvokeActionOnUiThread(() => this.RefreshPage());
         }
 
         /// <summary>

@@ -61,7 +61,6 @@ namespace Ralrazo.Views
                 MuteVideoCheckBox.IsChecked = SettingsModel.Instance.SoundEnabled;
                 LiveTileToggleSwitch.IsChecked = SettingsModel.Instance.LiveTileEnabled;
                 RageShakeToggleSwitch.IsChecked = SettingsModel.Instance.RageShakeEnabled;
-                (this.ViewModel as SettingsViewModel).SupportItems = new System.Collections.ObjectModel.ObservableCollection<string>();
 
                 // The developer pivot is not shown
                 this.SettingsPivot.Items.Remove(DeveloperPivotItem);

@@ -74,7 +74,7 @@ namespace Ralrazo.Helpers
                                 FeedItem item = response.Items[i];
                                 if (item.Images.Count > 0)
                                 {
-                                    var tempI = i;
+                                    var tempI = this.photoUri.Count;
                                     Uri imageUrl = null;
 
                                     foreach (ImageVersion version in item.Images)
@@ -156,6 +156,8 @@ namespace Ralrazo.Helpers
         private void DownloadImage(string url)
         {
             var webClient = new WebClient();
+            webClient.OpenReadCompleted += this.WebClientOpenReadCompleted;
+            webClient.OpenReadAsync(new Uri(url));
         }
 
         private void WebClientOpenReadCompleted(object sender, OpenReadCompletedEventArgs e)

@@ -35,6 +35,10 @@ namespace Microsoft.Phone.Info
                 case "ApplicationPeakMemoryUsage":
                     propertyValue = GC.GetTotalMemory(false);
                     return true;
+                case "ApplicationWorkingSetLimit":
+                    // What a phone with 1 GB lets an app use (a 512 MB phone: 188743680).
+                    propertyValue = 300L * 1024 * 1024;
+                    return true;
                 case "DeviceTotalMemory":
                     propertyValue = 1024L * 1024 * 1024;
                     return true;

@@ -118,6 +118,8 @@ namespace Microsoft.Phone.Shell
             {
                 Closing(this, new ClosingEventArgs());
             }
+
+            System.IO.IsolatedStorage.IsolatedStorageSettings.SaveOnClose();
         }
     }
 

@@ -1,7 +1,8 @@
 // Stand-in for Microsoft.Phone.UserData's contacts: the phone's address book is the text file
 // "Contacts.txt" in the isolated store, one contact a line:
 //     first name|last name|phone;phone|email;email
-// (empty fields allowed; blank lines and lines starting with '#' are skipped). No file, no contacts.
+// (empty fields allowed; blank lines and lines starting with '#' are skipped). A phone without the
+// file gets one with a few contacts the first time they are read.
 // SearchAsync raises SearchCompleted on the UI thread with every contact.
 using System;
 using System.Collections.Generic;
@@ -42,6 +43,11 @@ namespace Microsoft.Phone.UserData
             {
                 if (!store.FileExists(FileName))
                 {
+                    Seed(store);
+                }
+
+                if (!store.FileExists(FileName))
+                {
                     return contacts;
                 }
 
@@ -62,6 +68,19 @@ namespace Microsoft.Phone.UserData
             }
 
             return contacts;
+        }
+
+        private static void Seed(IsolatedStorageFile store)
+        {
+            using (var writer = new StreamWriter(store.CreateFile(FileName)))
+            {
+                writer.WriteLine("# first name|last name|phone;phone|email;email");
+                writer.WriteLine("Alice|Example||alice@example.com");
+                writer.WriteLine("Bob|Example|555-0102|bob@example.com");
+                writer.WriteLine("Carol|Example||carol@example.com");
+                writer.WriteLine("Dana|Nobody|555-0199|dana@mail.example");
+                writer.WriteLine("Plumber|||");
+            }
         }
 
         private static string Field(string[] fields, int index)

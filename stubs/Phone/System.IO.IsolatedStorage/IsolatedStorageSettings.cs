@@ -1,5 +1,6 @@
 // Stand-in for the phone's IsolatedStorageSettings: a dictionary saved to a file in the
-// application's isolated store, each value kept with its own type.
+// application's isolated store, each value kept with its own type; the phone saves it when the app
+// closes.
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
@@ -94,6 +95,17 @@ namespace System.IO.IsolatedStorage
                     new DataContractSerializer(typeof(List<Entry>), known).WriteObject(writer, entries);
                     writer.WriteEndElement();
                 }
+            }
+        }
+
+        /// <summary>
+        /// The app closes: the settings read so far are saved.
+        /// </summary>
+        internal static void SaveOnClose()
+        {
+            if (applicationSettings != null)
+            {
+                applicationSettings.Save();
             }
         }
 

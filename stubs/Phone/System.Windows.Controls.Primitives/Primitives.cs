@@ -47,6 +47,9 @@ namespace System.Windows.Controls.Primitives
 
         public bool IsPressed { get; protected set; }
 
+        /// <summary>No finger rests on a button here: the Host's taps are over at once.</summary>
+        public bool IsMouseOver { get; protected set; }
+
         public event RoutedEventHandler Click;
 
         bool IClickTarget.CanClick

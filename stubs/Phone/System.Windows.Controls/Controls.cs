@@ -358,6 +358,17 @@ namespace System.Windows.Controls
         public Uri NavigateUri { get; set; }
 
         public string TargetName { get; set; }
+
+        /// <summary>Click, then the app's frame goes to NavigateUri when it is set.</summary>
+        protected override void OnClick()
+        {
+            base.OnClick();
+            var frame = Application.Current.RootVisual as Frame;
+            if (NavigateUri != null && frame != null)
+            {
+                frame.Navigate(NavigateUri);
+            }
+        }
     }
 
     public class CheckBox : ToggleButton

@@ -22,6 +22,9 @@ namespace System.Windows
         public static readonly DependencyProperty OpacityProperty =
             DependencyProperty.Register("Opacity", typeof(double), typeof(UIElement), new PropertyMetadata(1.0));
 
+        public static readonly DependencyProperty OpacityMaskProperty =
+            DependencyProperty.Register("OpacityMask", typeof(Brush), typeof(UIElement), null);
+
         public static readonly DependencyProperty IsHitTestVisibleProperty =
             DependencyProperty.Register("IsHitTestVisible", typeof(bool), typeof(UIElement), new PropertyMetadata(true));
 
@@ -58,6 +61,12 @@ namespace System.Windows
         {
             get { return (double)GetValue(OpacityProperty); }
             set { SetValue(OpacityProperty, value); }
+        }
+
+        public Brush OpacityMask
+        {
+            get { return (Brush)GetValue(OpacityMaskProperty); }
+            set { SetValue(OpacityMaskProperty, value); }
         }
 
         public bool IsHitTestVisible
@@ -180,13 +189,21 @@ namespace System.Windows
         }
 
         /// <summary>
-        /// Stand-in hook for the Host (call it on the UI thread): a finger tap on this element. Focuses
-        /// the nearest text box or button it is in, clicks the nearest enabled button or menu item it
-        /// is in, then raises Tap here and on each parent until handled (a list item it is in is
-        /// selected by that).
+        /// Stand-in hook for the Host (call it on the UI thread): a finger tap on this element. The
+        /// finger's touch starts a manipulation at the element's centre (ManipulationStarted here and
+        /// on each parent until handled), then the tap focuses the nearest text box or button it is
+        /// in, clicks the nearest enabled button or menu item it is in, then raises Tap here and on
+        /// each parent until handled (a list item it is in is selected by that).
         /// </summary>
         public void PerformTap()
         {
+            var sized = this as FrameworkElement;
+            RaiseManipulationStarted(new ManipulationStartedEventArgs
+            {
+                ManipulationContainer = this,
+                ManipulationOrigin = sized == null ? new Point(0, 0) : new Point(sized.ActualWidth / 2, sized.ActualHeight / 2)
+            });
+
             for (UIElement e = this; e != null; e = e.visualParent)
             {
                 var control = e as Control;

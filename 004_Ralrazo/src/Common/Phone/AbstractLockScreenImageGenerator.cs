@@ -290,7 +290,7 @@ namespace Ralrazo.Common.Phone
 
                     // Older lock screen files are deleted before the new one is written, leaving
                     // at most one image in the folder.
-                    var oldFiles = iso.GetFileNames(String.Format("{0}\\*", Constants.LockScreenImagesFolderName));
+                    var oldFiles = iso.GetFileNames(String.Format("{0}/*", Constants.LockScreenImagesFolderName));
                     foreach (var oldFile in oldFiles)
                     {
                         iso.DeleteFile(Path.Combine(Constants.LockScreenImagesFolderName, oldFile));

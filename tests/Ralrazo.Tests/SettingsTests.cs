@@ -1,0 +1,409 @@
+using System;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using Microsoft.Phone.Shell;
+using Microsoft.Phone.Tasks;
+using Ralrazo.Helpers;
+using Ralrazo.Host;
+using Ralrazo.Localization;
+using Ralrazo.NewCore.Model;
+using Ralrazo.NewCore.ViewModels;
+using Ralrazo.Server;
+using Windows.Phone.System.UserProfile;
+using Xunit;
+
+namespace Ralrazo.Tests
+{
+    /// <summary>
+    /// Settings, push settings, finding friends, the problem report, about, the lock screen and live
+    /// tile, the update check and crash reports, from the app's screen; then the slips.
+    /// </summary>
+    public class SettingsTests : FreshPhone
+    {
+        private const long Alice = 1001;
+        private const long Bob = 1002;
+        private const long Carol = 1003;
+
+        private static PhoneDriver SignedIn(string username, string password)
+        {
+            PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK);
+            phone.Tap("SignInButton");
+            phone.Type("UsernameTextBox", username);
+            phone.Type("Password", password);
+            phone.AppBar(StringLibrary.SignIn_SignInAction);
+            phone.Wait();
+            return phone;
+        }
+
+        private static string[] Lines(PhoneDriver phone)
+        {
+            return phone.Screen().Split('\n').Select(line => line.Trim()).ToArray();
+        }
+
+        private static string Line(PhoneDriver phone, string name)
+        {
+            return Lines(phone).First(line => line.StartsWith(name + " ["));
+        }
+
+        private static string[] Items(PhoneDriver phone, string list)
+        {
+            string[] lines = Lines(phone);
+            int start = Array.FindIndex(lines, line => line.StartsWith(list + " ["));
+            return lines.Skip(start + 1).SkipWhile(line => !line.StartsWith("[")).TakeWhile(line => line.StartsWith("[")).ToArray();
+        }
+
+        private static string PageOf(PhoneDriver phone)
+        {
+            return phone.Page.GetType().Name;
+        }
+
+        /// <summary>
+        /// Home is shown again (the update check runs when it is).
+        /// </summary>
+        private static void ReturnHome(PhoneDriver phone)
+        {
+            phone.Select("MainPivot", 1);
+            phone.Wait();
+            phone.Select("MainPivot", 0);
+            phone.Wait();
+        }
+
+        /// <summary>
+        /// The Profile tab's app bar menu, then settings.
+        /// </summary>
+        private static void OpenSettings(PhoneDriver phone)
+        {
+            phone.Select("MainPivot", 3);
+            phone.Wait();
+            phone.AppBar(StringLibrary.AppBar_Settings);
+            phone.Wait();
+        }
+
+        [Fact]
+        public void SettingsOpenFromTheProfileTabAndTheSwitchesAreReadBackOnTheNextStart()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                Assert.DoesNotContain("menu: [" + StringLibrary.AppBar_Settings + "]", phone.Screen());
+                OpenSettings(phone);
+                Assert.Equal("SettingsPage", PageOf(phone));
+                Assert.Equal(
+                    new[] { StringLibrary.Settings_Button_HelpCenter, StringLibrary.Settings_Button_Blog, StringLibrary.Settings_Button_PrivacyPolicy, StringLibrary.Options_Link_TermsService, StringLibrary.Settings_Button_About }
+                        .Select((text, i) => "[" + i + "] " + text),
+                    Items(phone, "SupportListBox"));
+                Assert.Contains("(checked)", Line(phone, "MuteVideoCheckBox"));
+                Assert.Contains("(unchecked)", Line(phone, "RageShakeToggleSwitch"));
+
+                phone.Check("MuteVideoCheckBox", false);
+                phone.Check("LiveTileToggleSwitch", false);
+                phone.Check("RageShakeToggleSwitch", true);
+                phone.Close();
+            }
+
+            NewStart();
+            using (PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK))
+            {
+                OpenSettings(phone);
+                Assert.Contains("(unchecked)", Line(phone, "MuteVideoCheckBox"));
+                Assert.Contains("(unchecked)", Line(phone, "LiveTileToggleSwitch"));
+                Assert.Contains("(checked)", Line(phone, "RageShakeToggleSwitch"));
+            }
+        }
+
+        [Fact]
+        public void ClearSearchHistoryEmptiesItForGood()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                phone.AppBar(StringLibrary.AppBar_Search);
+                phone.Type("SearchText", "aro");
+                phone.Tap("SearchButton");
+                phone.Wait();
+                phone.Tap("UserList", 0, "UserButton");
+                phone.Back();
+                phone.Back();
+
+                OpenSettings(phone);
+                phone.Select("UserListBox", 3);
+                Assert.Equal(StringLibrary.EditProfile_PhotosPrivateDialogTitle, phone.Messages.Last());
+                phone.Close();
+            }
+
+            NewStart();
+            using (PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK))
+            {
+                phone.AppBar(StringLibrary.AppBar_Search);
+                phone.Type("SearchText", string.Empty);
+                phone.Tap("SearchButton");
+                phone.Wait();
+                Assert.Empty(Items(phone, "UserList"));
+            }
+        }
+
+        [Fact]
+        public void AboutShowsTheVersionAndLibrariesTheLegalNotices()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                OpenSettings(phone);
+                phone.Tap("SupportListBox", 4);
+                Assert.Equal("AboutPage", PageOf(phone));
+                Assert.EndsWith(": Ralrazo: v5.0.0.0", Line(phone, "VersionTextBlock"));
+
+                phone.Tap("UserListBox", 0);
+                phone.Wait();
+                Assert.Equal("LibrariesPage", PageOf(phone));
+                string legal = Line(phone, "LegalTextBlock");
+                Assert.Contains("Windows Phone Toolkit", phone.Screen());
+                Assert.StartsWith("LegalTextBlock [TextBlock]: Ralrazo uses the following open source libraries.", legal);
+            }
+        }
+
+        [Fact]
+        public void PushSettingsShowTheServersChoicesAndAChangeIsKeptThere()
+        {
+            this.Server.State.SetPushPreference(Alice, "likes", "2");
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                OpenSettings(phone);
+                phone.Tap("PushSettingsItem");
+                phone.Wait();
+                Assert.Equal("PushSettingsPage", PageOf(phone));
+                Assert.Contains("(checked)", Line(phone, "LikeNotifyFollowing"));
+                Assert.Contains("(unchecked)", Line(phone, "LikeNotifyEveryone"));
+                Assert.Contains("(checked)", Line(phone, "CommentNotifyEveryone"));
+
+                phone.Check("CommentNotifyOff", true);
+                phone.Wait();
+                Assert.Equal("1", this.Server.State.PushPreference(Alice, "comments", null));
+                Assert.Equal("2", this.Server.State.PushPreference(Alice, "likes", null));
+
+                phone.AppBar(StringLibrary.AppBar_Done);
+                phone.Tap("PushSettingsItem");
+                phone.Wait();
+                Assert.Contains("(checked)", Line(phone, "CommentNotifyOff"));
+            }
+        }
+
+        [Fact]
+        public void SuggestedUsersAreListedAndOneIsFollowed()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                OpenSettings(phone);
+                phone.Tap("UserListBox", 1);
+                phone.Tap("FindFriendsListBox", 1);
+                phone.Wait();
+                Assert.Equal("SuggestedFriendsPage", PageOf(phone));
+                Assert.Equal(new[] { "[0] carol Carol Example Follows you Follow Unfollow" }, Items(phone, "SuggestedFriendsList"));
+
+                phone.Tap("SuggestedFriendsList", 0, "FollowButton");
+                phone.Wait();
+                Assert.True(this.Server.State.IsFollowing(Alice, Carol));
+            }
+        }
+
+        [Fact]
+        public void ContactsWhoUseTheAppAreListedAndFollowedOneAndAll()
+        {
+            this.Server.State.CreateUser("dana", "dana1234", "dana@mail.example", "Dana Nobody");
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                OpenSettings(phone);
+                phone.Tap("UserListBox", 1);
+                phone.Tap("FindFriendsListBox", 0);
+                phone.Tap("FindContactsButton");
+                phone.Wait();
+                Assert.Equal("FindFriendsFromContactsPage", PageOf(phone));
+                Assert.Equal(StringLibrary.AddContacts_MessageBoxDescription, phone.Messages.Last());
+                Assert.Equal(new[] { "[0] carol Follow Unfollow", "[1] dana Follow Unfollow" }, Items(phone, "FollowFriendsList"));
+                Assert.Equal(new[] { "[0] bob Follow Unfollow" }, Items(phone, "FollowingFriendsList"));
+
+                phone.Tap("FollowFriendsList", 0, "FollowButton");
+                phone.Wait();
+                Assert.True(this.Server.State.IsFollowing(Alice, Carol));
+                Assert.False(this.Server.State.IsFollowing(Alice, this.Server.State.FindUserByName("dana").Pk));
+
+                phone.AppBar(StringLibrary.AppBar_FollowAll);
+                phone.Wait();
+                Assert.True(this.Server.State.IsFollowing(Alice, this.Server.State.FindUserByName("dana").Pk));
+            }
+        }
+
+        [Fact]
+        public void OnboardingFindsTheContactsThroughNuxFindContactsPage()
+        {
+            using (PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK))
+            {
+                phone.Tap("RegisterButton");
+                phone.Type("Username", "newbie");
+                phone.Type("Password", "abcdef");
+                phone.Type("Email", "newbie@example.com");
+                phone.AppBar(StringLibrary.AppBar_Done);
+                phone.AppBar(StringLibrary.AppBar_Done);
+                Assert.Equal("NuxFindFriendsPage", PageOf(phone));
+                phone.AppBar(StringLibrary.AppBar_Skip);
+                Assert.Equal("NuxFindContactsPage", PageOf(phone));
+
+                phone.Tap("FindContactsButton");
+                phone.Wait();
+                Assert.Equal(new[] { "[0] alice Follow", "[1] bob Follow", "[2] carol Follow" }, Items(phone, "ListSelector"));
+                long newbie = this.Server.State.FindUserByName("newbie").Pk;
+
+                phone.Tap("ListSelector", 1, "FollowButton");
+                phone.Wait();
+                Assert.True(this.Server.State.IsFollowing(newbie, Bob));
+                Assert.False(this.Server.State.IsFollowing(newbie, Alice));
+
+                phone.Tap("FollowAllButton");
+                phone.Wait();
+                Assert.True(this.Server.State.IsFollowing(newbie, Alice));
+                Assert.True(this.Server.State.IsFollowing(newbie, Carol));
+            }
+        }
+
+        [Fact]
+        public void AProblemReportReachesTheReportServiceWithItsText()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                // Signed into Facebook: the settings show the feedback row.
+                SettingsModel.Instance.FacebookAccessToken = "fb-token-alice";
+                OpenSettings(phone);
+                Assert.Equal("[0] " + StringLibrary.Settings_Button_Feedback, Items(phone, "SupportListBox")[0]);
+                phone.Tap("SupportListBox", 0);
+                Assert.Equal("RageShakePage", PageOf(phone));
+
+                phone.Type("DescriptionTextBoxControl", "The feed does not refresh");
+                phone.AppBar("report");
+                phone.Wait();
+                Assert.Equal("Bug successfully reported", phone.Messages.Last());
+                BugReportRecord report = this.Server.State.BugReports().Single();
+                Assert.Equal("The feed does not refresh", report.Fields["desc"]);
+                Assert.Equal("fb-token-alice", report.Fields["access_token"]);
+                Assert.Contains("\"alice\"", report.Fields["info"]);
+            }
+        }
+
+        [Fact]
+        public void AnUpdateAlertShowsTheMessageAndOkOpensItsLink()
+        {
+            LaunchedTasks.Clear();
+            this.Server.State.PublishAppUpdate("5.1.0.0", "Ralrazo 5.1 is out", "http://store.example/ralrazo");
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                ReturnHome(phone);
+                UpdateCheckRecord check = this.Server.State.UpdateChecks().Single();
+                Assert.Equal("5.0.0.0", check.ApplicationVersion);
+                Assert.Equal(2, check.Action);
+                Assert.Contains(Windows.Phone.Apps.AppResources.DefaultAlertText, phone.Messages);
+                Assert.Contains("launched: WebBrowserTask http://store.example/ralrazo", Lines(phone));
+            }
+        }
+
+        [Fact]
+        public void NoAlertWhenTheAppIsTheNewestVersion()
+        {
+            LaunchedTasks.Clear();
+            this.Server.State.PublishAppUpdate("5.0.0.0", "Ralrazo 5.0", "http://store.example/ralrazo");
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                ReturnHome(phone);
+                Assert.Equal(0, this.Server.State.UpdateChecks().Single().Action);
+                Assert.DoesNotContain(Windows.Phone.Apps.AppResources.DefaultAlertText, phone.Messages);
+                Assert.Empty(LaunchedTasks.All);
+            }
+        }
+
+        [Fact]
+        public void ACrashSavedAtOneStartIsSentAtTheNext()
+        {
+            using (PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK))
+            {
+                Deployment.Current.Dispatcher.BeginInvoke(() => { throw new InvalidOperationException("Something broke"); });
+                phone.Wait();
+                Assert.Single(phone.Errors);
+                Assert.Empty(this.Server.State.CrashReports());
+                phone.Close();
+            }
+
+            NewStart();
+            using (PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK))
+            {
+                string report = this.Server.State.CrashReports().Single();
+                Assert.StartsWith("ralrazo ", report);
+                Assert.Contains("Something broke", report);
+            }
+
+            NewStart();
+            using (PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK))
+            {
+                // Sent once: the report is gone from the phone.
+                Assert.Single(this.Server.State.CrashReports());
+            }
+        }
+
+        [Fact]
+        public void TheLockScreenSettingsKeepTheChosenFeedForTheGenerator()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                OpenSettings(phone);
+                phone.Tap("LockScreenButton");
+                phone.Wait();
+                Assert.Equal("LockScreenSettingsPage", PageOf(phone));
+                Assert.True(LockScreenManager.IsProvidedByCurrentApplication);
+
+                phone.Select("FeedPicker", 2);
+                phone.Type("HashtagTextBoxControl", "#weekend");
+                phone.AppBar(StringLibrary.AppBar_Done);
+                phone.Wait();
+                Assert.Equal(LockScreenFeedType.Hashtag, App.SettingsModel.LockScreenFeed);
+                Assert.Equal("weekend", App.SettingsModel.LockScreenHashtag);
+
+                // The hashtag's photos were fetched and the mosaic drawn and written.
+                using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                {
+                    Assert.True(store.DirectoryExists("LockscreenImageFolder"));
+                }
+            }
+        }
+
+        [Fact]
+        public void TheLiveTileCyclesTheFeedsPhotos()
+        {
+            // The newest post has no image versions of its own: the tile takes the next ones.
+            MediaRecord bare = this.Server.State.AddMedia(Bob, "Words only", ServerState.Now());
+            bare.Widths.Clear();
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                Task.Run(() => new ShellTileGenerator(App.ApiModel).GenerateImages()).Wait();
+                phone.Wait();
+                int photos = this.Server.State.Timeline(Alice).Count(m => m.Widths.Count > 0);
+                CycleTileData tile = (CycleTileData)ShellTile.ActiveTiles.First().Data;
+                Assert.Equal(photos, tile.CycleImages.Count());
+                using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                {
+                    Assert.Equal(photos, store.GetFileNames("Shared/ShellContent/Ralrazo_*").Length);
+                }
+            }
+        }
+
+        [Fact]
+        public void ASuggestedUserInTwoGroupsIsListedOnce()
+        {
+            // Carol follows alice, is followed by bob whom alice follows, and has the most followers.
+            this.Server.State.Follow(Bob, Carol);
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                OpenSettings(phone);
+                phone.Tap("UserListBox", 1);
+                phone.Tap("FindFriendsListBox", 1);
+                phone.Wait();
+                Assert.Equal(new[] { "[0] carol Carol Example Followed by bob Follow Unfollow" }, Items(phone, "SuggestedFriendsList"));
+            }
+        }
+    }
+}
