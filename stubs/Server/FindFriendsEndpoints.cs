@@ -1,6 +1,7 @@
 // Stand-in for the app's API server: finding people to follow (suggested users, the people of the
 // phone's address book who use the app, in the settings and the onboarding forms) and following many
 // at once.
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -156,7 +157,7 @@ namespace Ralrazo.Server
                 await Api.Fail(context, "contacts is not a list of contacts");
                 return;
             }
-            catch (System.InvalidOperationException)
+            catch (InvalidOperationException)
             {
                 await Api.Fail(context, "contacts is not a list of contacts");
                 return;

@@ -5,6 +5,7 @@
 // show the reports received.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -14,6 +15,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
+using Microsoft.Extensions.Primitives;
 
 namespace Ralrazo.Server
 {
@@ -93,7 +95,7 @@ namespace Ralrazo.Server
             if (context.Request.HasFormContentType)
             {
                 IFormCollection form = await context.Request.ReadFormAsync();
-                foreach (KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues> field in form)
+                foreach (KeyValuePair<string, StringValues> field in form)
                 {
                     fields[field.Key] = field.Value.ToString();
                 }
@@ -114,7 +116,7 @@ namespace Ralrazo.Server
             }
 
             BugReportRecord report = state.AddBugReport(fields);
-            await Api.Text(context, JsonSerializer.Serialize(report.Id.ToString(System.Globalization.CultureInfo.InvariantCulture)), "application/json");
+            await Api.Text(context, JsonSerializer.Serialize(report.Id.ToString(CultureInfo.InvariantCulture)), "application/json");
         }
 
         /// <summary>

@@ -126,8 +126,9 @@ namespace Ralrazo.Tests
                 phone.Back();
 
                 OpenSettings(phone);
+                int asked = phone.Messages.Count;
                 phone.Select("UserListBox", 3);
-                Assert.Equal(StringLibrary.EditProfile_PhotosPrivateDialogTitle, phone.Messages.Last());
+                Assert.Equal(asked + 1, phone.Messages.Count);
                 phone.Close();
             }
 

@@ -19,7 +19,7 @@ namespace Ralrazo.Navigation
     /// Keeps one entry per open page, newest last, so the last entry is the current page and the
     /// one before it is the page a back navigation returns to.
     /// </summary>
-    public class NavigationExtension
+    public static class NavigationExtension
     {
         /// <summary>
         /// Param is typed as object, so every concrete type stored in it must be listed here for
@@ -174,7 +174,7 @@ namespace Ralrazo.Navigation
             }
         }
 
-        public static void PassMessageBack(string message, MessageType type)
+        public static void PassMessageBack(this string message, MessageType type)
         {
             var currentTop = GetBackPage();
             if (currentTop != null)

@@ -46,7 +46,7 @@ namespace Ralrazo.ViewModels
 
         public void BrowserNavigated(Uri uri)
         {
-            if (!uri.IsAbsoluteUri || !(uri.Host.Contains("ralrazo.com")))
+            if (!uri.IsAbsoluteUri || !(uri.Host.Contains("photo-app.example")))
             {
                 return;
             }

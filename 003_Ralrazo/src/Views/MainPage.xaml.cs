@@ -250,6 +250,16 @@ namespace Ralrazo.Views
             }
         }
 
+        /// <summary>
+        /// The camera starts a new post (the gallery is reached from it).
+        /// </summary>
+        protected override void CreateApplicationBarItems()
+        {
+            var camera = CreateApplicationBarIconButton(Localization.StringLibrary.AppBar_Camera, MultiResImageChooserUri.ToolbarCameraUri);
+            camera.Click += (s, args) => NavigateTo(NavigationUtility.GetNavigationUri("/views/CameraPage.xaml"), string.Empty);
+            ApplicationBar.Buttons.Add(camera);
+        }
+
         protected override bool ShouldShowSearch()
         {
             return true;

@@ -92,6 +92,7 @@ namespace Ralrazo.NewCore.Interfaces
         Notification,
         Confirm,
         InfoMessage,
-        ReportPageMessage
+        ReportPageMessage,
+        Warning
     }
 }

@@ -30,7 +30,7 @@ namespace Ralrazo.NewCore.Utilities
         /// <summary>
         /// The app's Facebook id, handed to KeyUtil. No value of it is in the sources.
         /// </summary>
-        public static readonly byte[] FacebookAppId = new byte[0];
+        public static readonly byte[] FacebookAppId = { 0 };
 
         public const string TaggingSettings = "TaggingSettings";
         public const string TaggingUpdate = "TaggingUpdate";

@@ -1,5 +1,5 @@
 // Stand-in for the phone's WebBrowser control: Navigate raises Navigating (cancellable), fetches the
-// page over HTTP following redirects (Navigating again for each), then raises Navigated and
+// page over HTTP (through WebRequest, so the Host's prefixes apply) following redirects (Navigating again for each), then raises Navigated and
 // LoadCompleted, or NavigationFailed. A relative URI is a file in the app's isolated store.
 // NavigateToString keeps the HTML. Nothing is shown; SaveToString gives the page's HTML.
 using System;
@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Net;
-using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -140,46 +139,66 @@ namespace Microsoft.Phone.Controls
 
             CookieContainer jar = cookies;
             System.Windows.Threading.Dispatcher.BeginOutsideWork();
-            Task.Run(async () =>
+            Task.Run(() =>
             {
                 Uri current = uri;
                 try
                 {
-                    using (var handler = new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = jar })
-                    using (var client = new HttpClient(handler))
+                    // Through WebRequest, as the phone's own stack: the Host's prefixes apply.
+                    for (int hop = 0; hop < 20; hop++)
                     {
-                        for (int hop = 0; hop < 20; hop++)
+                        var request = (HttpWebRequest)WebRequest.Create(current);
+                        request.AllowAutoRedirect = false;
+                        request.CookieContainer = jar;
+                        HttpWebResponse response;
+                        try
                         {
-                            using (HttpResponseMessage response = await client.GetAsync(current))
-                            {
-                                int status = (int)response.StatusCode;
-                                if (status >= 300 && status < 400 && response.Headers.Location != null)
-                                {
-                                    Uri next = response.Headers.Location.IsAbsoluteUri ? response.Headers.Location : new Uri(current, response.Headers.Location);
-                                    if (!Dispatcher.Invoke(() => AskNavigating(next)))
-                                    {
-                                        return;
-                                    }
-
-                                    current = next;
-                                    if (current.Scheme != "http" && current.Scheme != "https")
-                                    {
-                                        throw new WebException("The browser cannot open " + current);
-                                    }
-
-                                    continue;
-                                }
-
-                                response.EnsureSuccessStatusCode();
-                                string page = await response.Content.ReadAsStringAsync();
-                                Uri done = current;
-                                Dispatcher.BeginInvoke(() => Completed(done, page));
-                                return;
-                            }
+                            response = (HttpWebResponse)request.GetResponse();
+                        }
+                        catch (WebException e) when (e.Response != null)
+                        {
+                            response = (HttpWebResponse)e.Response;
                         }
 
-                        throw new WebException("Too many redirects from " + uri);
+                        using (response)
+                        {
+                            int status = (int)response.StatusCode;
+                            string location = response.Headers["Location"];
+                            if (status >= 300 && status < 400 && location != null)
+                            {
+                                Uri next = new Uri(current, location);
+                                if (!Dispatcher.Invoke(() => AskNavigating(next)))
+                                {
+                                    return;
+                                }
+
+                                current = next;
+                                if (current.Scheme != "http" && current.Scheme != "https")
+                                {
+                                    throw new WebException("The browser cannot open " + current);
+                                }
+
+                                continue;
+                            }
+
+                            if (status >= 400)
+                            {
+                                throw new WebException("The page answered " + status);
+                            }
+
+                            string page;
+                            using (var reader = new StreamReader(response.GetResponseStream()))
+                            {
+                                page = reader.ReadToEnd();
+                            }
+
+                            Uri done = current;
+                            Dispatcher.BeginInvoke(() => Completed(done, page));
+                            return;
+                        }
                     }
+
+                    throw new WebException("Too many redirects from " + uri);
                 }
                 catch (Exception e)
                 {

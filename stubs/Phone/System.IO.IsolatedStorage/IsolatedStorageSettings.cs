@@ -99,13 +99,20 @@ namespace System.IO.IsolatedStorage
         }
 
         /// <summary>
-        /// The app closes: the settings read so far are saved.
+        /// The app closes: the settings read so far are saved (unless a save of them by the app is
+        /// under way at that moment).
         /// </summary>
         internal static void SaveOnClose()
         {
             if (applicationSettings != null)
             {
-                applicationSettings.Save();
+                try
+                {
+                    applicationSettings.Save();
+                }
+                catch (IsolatedStorageException)
+                {
+                }
             }
         }
 

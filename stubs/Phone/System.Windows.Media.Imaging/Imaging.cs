@@ -1,6 +1,7 @@
 // Stand-in for the phone's System.Windows.Media.Imaging (and Microsoft.Phone.PictureDecoder): bitmaps
 // decoded and encoded with StbImageSharp / StbImageWriteSharp. Pixels are ARGB ints as on the phone.
 // Rendering a UI element draws nothing.
+// An https image is downloaded through WebRequest, so the Host sends an outside host's to the server stand-in.
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Net.Http;
@@ -125,6 +126,12 @@ namespace System.Windows.Media.Imaging
         /// <summary>http(s) images are downloaded; isostore: and app-relative paths read from files.</summary>
         private void Load(Uri uri)
         {
+            if (uri.IsAbsoluteUri && uri.Scheme == "https")
+            {
+                LoadThroughWebRequest(uri);
+                return;
+            }
+
             if (uri.IsAbsoluteUri && (uri.Scheme == "http" || uri.Scheme == "https"))
             {
                 Dispatcher.BeginOutsideWork();
@@ -195,6 +202,44 @@ namespace System.Windows.Media.Imaging
                     {
                         SetSource(found);
                     }
+                }
+            });
+        }
+
+        /// <summary>
+        /// An https image comes through WebRequest, as the phone's own stack: the Host's prefixes apply
+        /// (an outside host's picture reaches the server stand-in).
+        /// </summary>
+        private void LoadThroughWebRequest(Uri uri)
+        {
+            Dispatcher.BeginOutsideWork();
+            Task.Run(() =>
+            {
+                try
+                {
+                    var bytes = new MemoryStream();
+                    using (Net.WebResponse response = Net.WebRequest.Create(uri).GetResponse())
+                    using (Stream body = response.GetResponseStream())
+                    {
+                        body.CopyTo(bytes);
+                    }
+
+                    Deployment.Current.Dispatcher.BeginInvoke(() =>
+                    {
+                        if (uri == uriSource)
+                        {
+                            bytes.Position = 0;
+                            SetSource(bytes);
+                        }
+                    });
+                }
+                catch (Exception e)
+                {
+                    Deployment.Current.Dispatcher.BeginInvoke(() => Failed(e));
+                }
+                finally
+                {
+                    Dispatcher.EndOutsideWork();
                 }
             });
         }
