@@ -78,6 +78,10 @@ namespace Ralrazo.Tests
 
             // What App does at its start before the model is used.
             new SettingsModel(new LocalStorageHelper());
+
+            // App keeps a settings model it finds, so the app and SettingsModel.Instance share one, as
+            // on the phone.
+            typeof(App).GetProperty("SettingsModel", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).SetValue(null, SettingsModel.Instance);
         }
 
         /// <summary>

@@ -1,7 +1,8 @@
 // Stand-in for the phone's System.Windows.Media.Imaging (and Microsoft.Phone.PictureDecoder): bitmaps
 // decoded and encoded with StbImageSharp / StbImageWriteSharp. Pixels are ARGB ints as on the phone.
 // Rendering a UI element draws nothing.
-// An https image is downloaded through WebRequest, so the Host sends an outside host's to the server stand-in.
+// An https image comes through WebRequest, so the Host can send an outside host's picture to the
+// server stand-in.
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Net.Http;
