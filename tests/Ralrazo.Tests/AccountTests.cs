@@ -12,11 +12,6 @@ namespace Ralrazo.Tests
     /// </summary>
     public class AccountTests : FreshPhone
     {
-        private static string PageOf(PhoneDriver phone)
-        {
-            return phone.Page.GetType().Name;
-        }
-
         private static void SignIn(PhoneDriver phone, string username, string password)
         {
             phone.Tap("SignInButton");

@@ -24,27 +24,6 @@ namespace Ralrazo.Tests
         private const long Alice = 1001;
         private const long Bob = 1002;
 
-        private static PhoneDriver SignedIn(string username, string password)
-        {
-            PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK);
-            phone.Tap("SignInButton");
-            phone.Type("UsernameTextBox", username);
-            phone.Type("Password", password);
-            phone.AppBar(StringLibrary.SignIn_SignInAction);
-            phone.Wait();
-            return phone;
-        }
-
-        private static string[] Lines(PhoneDriver phone)
-        {
-            return phone.Screen().Split('\n').Select(line => line.Trim()).ToArray();
-        }
-
-        private static string Line(PhoneDriver phone, string name)
-        {
-            return Lines(phone).First(line => line.StartsWith(name + " ["));
-        }
-
         private static string[] Items(PhoneDriver phone, string list)
         {
             string[] lines = Lines(phone);

@@ -14,17 +14,6 @@ namespace Ralrazo.Tests
     {
         private const long Alice = 1001;
 
-        private static PhoneDriver SignedIn(string username, string password)
-        {
-            PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK);
-            phone.Tap("SignInButton");
-            phone.Type("UsernameTextBox", username);
-            phone.Type("Password", password);
-            phone.AppBar(StringLibrary.SignIn_SignInAction);
-            phone.Wait();
-            return phone;
-        }
-
         private static string[] Items(PhoneDriver phone, string list)
         {
             string[] lines = phone.Screen().Split('\n').Select(line => line.Trim()).ToArray();

@@ -1,4 +1,7 @@
 using System;
+using Ralrazo.Localization;
+using System.Windows;
+using System.Linq;
 using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Reflection;
@@ -90,6 +93,34 @@ namespace Ralrazo.Tests
         protected static ConcreteRalrazoModel NewModel()
         {
             return new ConcreteRalrazoModel(new LocalStorageHelper(), new ConcreteModelHelper());
+        }
+
+        // The screen helpers the job tests share.
+
+        protected static PhoneDriver SignedIn(string username, string password)
+        {
+            PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK);
+            phone.Tap("SignInButton");
+            phone.Type("UsernameTextBox", username);
+            phone.Type("Password", password);
+            phone.AppBar(StringLibrary.SignIn_SignInAction);
+            phone.Wait();
+            return phone;
+        }
+
+        protected static string[] Lines(PhoneDriver phone)
+        {
+            return phone.Screen().Split('\n').Select(line => line.Trim()).ToArray();
+        }
+
+        protected static string Line(PhoneDriver phone, string name)
+        {
+            return Lines(phone).First(line => line.StartsWith(name + " ["));
+        }
+
+        protected static string PageOf(PhoneDriver phone)
+        {
+            return phone.Page.GetType().Name;
         }
 
         public void Dispose()

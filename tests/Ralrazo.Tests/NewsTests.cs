@@ -35,16 +35,6 @@ namespace Ralrazo.Tests
             return phone;
         }
 
-        private static string[] Lines(PhoneDriver phone)
-        {
-            return phone.Screen().Split('\n').Select(line => line.Trim()).ToArray();
-        }
-
-        private static string Line(PhoneDriver phone, string name)
-        {
-            return Lines(phone).First(line => line.StartsWith(name + " ["));
-        }
-
         private static string[] Items(PhoneDriver phone, string list)
         {
             string[] lines = Lines(phone);

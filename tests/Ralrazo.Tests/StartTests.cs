@@ -11,11 +11,6 @@ namespace Ralrazo.Tests
     /// </summary>
     public class StartTests : FreshPhone
     {
-        private static string PageOf(PhoneDriver phone)
-        {
-            return phone.Page.GetType().Name;
-        }
-
         private static void SignIn(PhoneDriver phone, string username, string password)
         {
             phone.Type("UsernameTextBox", username);
