@@ -673,6 +673,12 @@ namespace Ralrazo.Host
 
         private void Do(Action action)
         {
+            if (this.pending != null)
+            {
+                // The phone takes no other input while a message box waits.
+                throw new InvalidOperationException("a message box is open: answer it (ok / cancel)");
+            }
+
             // Queued, not waited for: the action may open a message box that waits for an answer.
             Exception failure = null;
             using (ManualResetEventSlim done = new ManualResetEventSlim(false))
@@ -706,7 +712,9 @@ namespace Ralrazo.Host
 
         private FrameworkElement Find(string name)
         {
-            FrameworkElement found = Find(this.Frame.Content as DependencyObject, name);
+            // An element on the screen goes before one of the same name that is hidden (another tab's).
+            DependencyObject page = this.Frame.Content as DependencyObject;
+            FrameworkElement found = Find(page, name, true) ?? Find(page, name, false);
             if (found == null)
             {
                 throw new InvalidOperationException("nothing named " + name + " on the screen");
@@ -715,9 +723,9 @@ namespace Ralrazo.Host
             return found;
         }
 
-        private static FrameworkElement Find(DependencyObject node, string name)
+        private static FrameworkElement Find(DependencyObject node, string name, bool shownOnly)
         {
-            if (node == null)
+            if (node == null || (shownOnly && node is UIElement && ((UIElement)node).Visibility != Visibility.Visible))
             {
                 return null;
             }
@@ -731,7 +739,7 @@ namespace Ralrazo.Host
             int count = VisualTreeHelper.GetChildrenCount(node);
             for (int i = 0; i < count; i++)
             {
-                FrameworkElement found = Find(VisualTreeHelper.GetChild(node, i), name);
+                FrameworkElement found = Find(VisualTreeHelper.GetChild(node, i), name, shownOnly);
                 if (found != null)
                 {
                     return found;
@@ -739,7 +747,7 @@ namespace Ralrazo.Host
             }
 
             // A long press opens an element's context menu: its items can be tapped too.
-            return node is UIElement ? Find(ContextMenuService.GetContextMenu(node), name) : null;
+            return node is UIElement ? Find(ContextMenuService.GetContextMenu(node), name, shownOnly) : null;
         }
 
         private static FrameworkElement FindInput(DependencyObject node)
@@ -787,7 +795,7 @@ namespace Ralrazo.Host
                 return container;
             }
 
-            object target = (object)Find(container, child) ?? FindByText(container, child);
+            object target = (object)Find(container, child, false) ?? FindByText(container, child);
             if (target == null)
             {
                 throw new InvalidOperationException((index == null ? name : "item " + index + " of " + name) + " has nothing named or reading " + child);

@@ -336,15 +336,26 @@ namespace Ralrazo.Tests
             using (PhoneDriver phone = SignedIn("alice", "alice123"))
             {
                 phone.Open("/Views/CameraPage.xaml");
-                phone.Wait();
-                CameraViewModel camera = (CameraViewModel)phone.Page.DataContext;
-                Deployment.Current.Dispatcher.Invoke(() => camera.SelectFromCameraRollCommand.Execute(null));
+                phone.Tap("OpenCameraRoll");
                 phone.Wait();
 
                 Assert.Equal("CustomGalleryPicker", phone.Page.GetType().Name);
                 phone.Tap("PictureLongListSelector", 0);
                 phone.AppBar(StringLibrary.AppBar_Done);
                 phone.Wait();
+                Assert.Equal("ScaleAndCropPage", phone.Page.GetType().Name);
+                Assert.Equal("app bar: [" + StringLibrary.AppBar_Done + "]", AppBarLine(phone));
+            }
+        }
+
+        [Fact]
+        public void APhotoSharedFromThePhotosHubOpensOnTheCropPageWithThePhoto()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                phone.Open("/views/mainpage.xaml?Action=ShareContent&FileId=Picture0.jpg");
+                phone.Wait();
+
                 Assert.Equal("ScaleAndCropPage", phone.Page.GetType().Name);
                 Assert.Equal("app bar: [" + StringLibrary.AppBar_Done + "]", AppBarLine(phone));
             }

@@ -11,7 +11,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
-using Hammock.Silverlight.Compat;
+using System.Collections.Specialized;
 using Ralrazo.ImageProcessing;
 using Ralrazo.Localization;
 using Ralrazo.Models;
