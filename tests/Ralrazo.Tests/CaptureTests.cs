@@ -12,6 +12,7 @@ using Ralrazo.NewCore.Contracts.DTOs;
 using Ralrazo.Server;
 using Ralrazo.ViewModels;
 using StbImageSharp;
+using Windows.Phone.Media.Capture;
 using Xunit;
 
 namespace Ralrazo.Tests
@@ -358,6 +359,31 @@ namespace Ralrazo.Tests
 
                 Assert.Equal("ScaleAndCropPage", phone.Page.GetType().Name);
                 Assert.Equal("app bar: [" + StringLibrary.AppBar_Done + "]", AppBarLine(phone));
+            }
+        }
+
+        [Fact]
+        public void TheCameraPagesButtonsCycleTheFlashAndSwitchToTheFrontCameraWithItsFlashOn()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                phone.AppBar(StringLibrary.AppBar_Camera);
+                CameraViewModel camera = (CameraViewModel)phone.Page.DataContext;
+                FlashState first = camera.SelectedFlashState;
+                phone.Tap("SetFlashState");
+                Assert.NotEqual(first, camera.SelectedFlashState);
+
+                FlashState back = camera.SelectedFlashState;
+                phone.Tap("ToggleCamera");
+                phone.Wait();
+                Assert.True(camera.IsFrontCameraActivated);
+                Assert.Equal(FlashState.On, camera.SelectedFlashState);
+                Assert.False(camera.IsFlashButtonEnabled);
+
+                phone.Tap("ToggleCamera");
+                phone.Wait();
+                Assert.False(camera.IsFrontCameraActivated);
+                Assert.Equal(back, camera.SelectedFlashState);
             }
         }
 
