@@ -210,6 +210,31 @@ namespace Ralrazo.Server
         }
 
         /// <summary>
+        /// The signed-in user of a signed POST whose body carries nothing else. When there is none, or
+        /// the signature does not match, answers the failure and gives null.
+        /// </summary>
+        public static async Task<UserRecord> SignedUser(HttpContext context, ServerState state)
+        {
+            UserRecord user = CurrentUser(context, state);
+            if (user == null)
+            {
+                await LoginRequired(context);
+                return null;
+            }
+
+            using (JsonDocument body = await ReadSignedBody(context))
+            {
+                if (body == null)
+                {
+                    await Fail(context, "invalid signature");
+                    return null;
+                }
+            }
+
+            return user;
+        }
+
+        /// <summary>
         /// Scheme, host and port the request was sent to, e.g. http://127.0.0.1:5080: the base of the
         /// absolute image URLs in the answers, so the client fetches them from where it asked.
         /// </summary>

@@ -122,20 +122,10 @@ namespace Ralrazo.Server
         /// </summary>
         private static async Task ShareLikesStatus(HttpContext context, ServerState state)
         {
-            UserRecord user = Api.CurrentUser(context, state);
+            UserRecord user = await Api.SignedUser(context, state);
             if (user == null)
             {
-                await Api.LoginRequired(context);
                 return;
-            }
-
-            using (JsonDocument body = await Api.ReadSignedBody(context))
-            {
-                if (body == null)
-                {
-                    await Api.Fail(context, "invalid signature");
-                    return;
-                }
             }
 
             bool on = state.Networks.SharesLikes(user.Pk);

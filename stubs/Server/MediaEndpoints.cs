@@ -251,20 +251,10 @@ namespace Ralrazo.Server
         /// </summary>
         private static async Task DeleteComment(HttpContext context, ServerState state)
         {
-            UserRecord user = Api.CurrentUser(context, state);
+            UserRecord user = await Api.SignedUser(context, state);
             if (user == null)
             {
-                await Api.LoginRequired(context);
                 return;
-            }
-
-            using (JsonDocument body = await Api.ReadSignedBody(context))
-            {
-                if (body == null)
-                {
-                    await Api.Fail(context, "invalid signature");
-                    return;
-                }
             }
 
             string failure;
@@ -297,20 +287,10 @@ namespace Ralrazo.Server
         /// </summary>
         private static async Task Delete(HttpContext context, ServerState state)
         {
-            UserRecord user = Api.CurrentUser(context, state);
+            UserRecord user = await Api.SignedUser(context, state);
             if (user == null)
             {
-                await Api.LoginRequired(context);
                 return;
-            }
-
-            using (JsonDocument body = await Api.ReadSignedBody(context))
-            {
-                if (body == null)
-                {
-                    await Api.Fail(context, "invalid signature");
-                    return;
-                }
             }
 
             string failure;
