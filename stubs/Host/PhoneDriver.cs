@@ -333,6 +333,17 @@ namespace Ralrazo.Host
                     text.AppendLine("  launched: " + task);
                 }
 
+                if (Windows.Phone.System.UserProfile.LockScreen.GetImageUri() != null)
+                {
+                    text.AppendLine("  lock screen: " + Windows.Phone.System.UserProfile.LockScreen.GetImageUri());
+                }
+
+                CycleTileData tile = ShellTile.ActiveTiles.First().Data as CycleTileData;
+                if (tile != null && tile.CycleImages != null && tile.CycleImages.Any())
+                {
+                    text.AppendLine("  tile: " + tile.Title + ", cycling " + string.Join(" ", tile.CycleImages));
+                }
+
                 return text.ToString();
             });
         }

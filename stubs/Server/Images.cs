@@ -22,7 +22,7 @@ namespace Ralrazo.Server
         /// <summary>
         /// A square picture of size x size pixels: a sky of one palette colour, a lighter sun and a
         /// darker striped ground, placed by seed so each photo looks different and each of its
-        /// versions looks the same.
+        /// versions looks the same, with a fine grain over it as a photo has.
         /// </summary>
         public static byte[] Photo(long seed, int size)
         {
@@ -65,10 +65,11 @@ namespace Ralrazo.Server
                         b = sky[2] * light;
                     }
 
+                    double grain = Grain(seed, (int)(u * 300), (int)(v * 300));
                     int i = (y * size + x) * 3;
-                    rgb[i] = (byte)Math.Min(255, r);
-                    rgb[i + 1] = (byte)Math.Min(255, g);
-                    rgb[i + 2] = (byte)Math.Min(255, b);
+                    rgb[i] = (byte)Math.Clamp(r + grain, 0, 255);
+                    rgb[i + 1] = (byte)Math.Clamp(g + grain, 0, 255);
+                    rgb[i + 2] = (byte)Math.Clamp(b + grain, 0, 255);
                 }
             }
 
@@ -107,6 +108,16 @@ namespace Ralrazo.Server
             }
 
             return Jpeg(rgb, size);
+        }
+
+        /// <summary>A light and dark speck between -24 and 24 for one of the picture's 300 x 300 grains.</summary>
+        private static double Grain(long seed, int column, int row)
+        {
+            uint hash = (uint)(seed * 73856093) ^ (uint)(column * 19349663) ^ (uint)(row * 83492791);
+            hash ^= hash >> 13;
+            hash *= 0x5bd1e995;
+            hash ^= hash >> 15;
+            return (hash % 49) - 24.0;
         }
 
         private static byte[] Jpeg(byte[] rgb, int size)

@@ -123,7 +123,7 @@ namespace Ralrazo.Tests
         {
             using (PhoneDriver phone = SignedIn("alice", "alice123"))
             {
-                phone.Open("/Views/CameraPage.xaml");
+                phone.AppBar(StringLibrary.AppBar_Camera);
                 phone.Wait();
                 phone.Tap("CaptureButton");
                 phone.Wait();
@@ -137,7 +137,17 @@ namespace Ralrazo.Tests
                 phone.Wait();
 
                 Assert.StartsWith("[0] alice Straight from the camera", Items(phone, "FeedList")[0]);
-                Assert.Equal(1024, ImageResult.FromMemory(this.Server.State.MediaImage(Newest(Alice), 640), ColorComponents.RedGreenBlue).Width);
+                byte[] posted = this.Server.State.MediaImage(Newest(Alice), 640);
+                Assert.Equal(1024, ImageResult.FromMemory(posted, ColorComponents.RedGreenBlue).Width);
+
+                // The viewfinder's square (15, 112, 450 wide on the 480-wide screen) of the camera's
+                // upright 1536 x 2048 picture, whose red grows left to right and green top to bottom.
+                double[] topLeft = MeanColour(posted, 0, 0, 0.01, 0.01);
+                double[] bottomRight = MeanColour(posted, 0.99, 0.99, 1, 1);
+                Assert.InRange(topLeft[0], 4, 12);
+                Assert.InRange(topLeft[1], 41, 49);
+                Assert.InRange(bottomRight[0], 243, 251);
+                Assert.InRange(bottomRight[1], 220, 228);
 
                 // The original is kept in the camera roll too.
                 using (MediaLibrary library = new MediaLibrary())
@@ -172,6 +182,14 @@ namespace Ralrazo.Tests
 
                 Assert.StartsWith("[0] alice A little straighter", Items(phone, "FeedList")[0]);
                 Assert.Empty(phone.Errors);
+
+                // The picture's red grows left to right and its green top to bottom: across the
+                // middle, the green gained against the red gives the angle it was turned by.
+                byte[] posted = this.Server.State.MediaImage(Newest(Alice), 640);
+                double[] left = MeanColour(posted, 0.1, 0.48, 0.12, 0.52);
+                double[] right = MeanColour(posted, 0.88, 0.48, 0.9, 0.52);
+                double degrees = Math.Atan2(Math.Abs(right[1] - left[1]), right[0] - left[0]) * 180 / Math.PI;
+                Assert.InRange(degrees, 1.5, 2.5);
             }
         }
 

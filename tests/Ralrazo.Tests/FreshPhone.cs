@@ -123,6 +123,26 @@ namespace Ralrazo.Tests
             return phone.Page.GetType().Name;
         }
 
+        /// <summary>The mean red, green and blue of a JPEG's pixels in a box given in fractions of its size.</summary>
+        protected static double[] MeanColour(byte[] jpeg, double left, double top, double right, double bottom)
+        {
+            StbImageSharp.ImageResult image = StbImageSharp.ImageResult.FromMemory(jpeg, StbImageSharp.ColorComponents.RedGreenBlue);
+            var sum = new double[3];
+            int count = 0;
+            for (int y = (int)(top * image.Height); y < (int)(bottom * image.Height); y++)
+            {
+                for (int x = (int)(left * image.Width); x < (int)(right * image.Width); x++, count++)
+                {
+                    for (int c = 0; c < 3; c++)
+                    {
+                        sum[c] += image.Data[(y * image.Width + x) * 3 + c];
+                    }
+                }
+            }
+
+            return sum.Select(value => value / count).ToArray();
+        }
+
         public void Dispose()
         {
             this.Server.Dispose();

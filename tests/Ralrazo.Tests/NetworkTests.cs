@@ -240,7 +240,20 @@ namespace Ralrazo.Tests
                 Assert.Equal("NuxFindFriendsPage", PageOf(phone));
                 UserRecord dave = this.Server.State.FindUserByName("dave");
                 Assert.Equal("Dave Smith", dave.FullName);
-                Assert.Equal(dave.Pk, this.Server.State.Networks.FindFacebookAccountByEmail("dave.smith@example.com").LinkedPk);
+                FacebookAccountRecord account = this.Server.State.Networks.FindFacebookAccountByEmail("dave.smith@example.com");
+                Assert.Equal(dave.Pk, account.LinkedPk);
+
+                // The uploaded profile picture is the Facebook one: its figure and its background.
+                byte[] facebook = Images.Avatar(long.Parse(account.Id), 160);
+                foreach (double[] box in new[] { new[] { 0.45, 0.35, 0.55, 0.45 }, new[] { 0.0, 0.0, 0.1, 0.1 } })
+                {
+                    double[] expected = MeanColour(facebook, box[0], box[1], box[2], box[3]);
+                    double[] uploaded = MeanColour(this.Server.State.Avatar(dave.Pk), box[0], box[1], box[2], box[3]);
+                    for (int c = 0; c < 3; c++)
+                    {
+                        Assert.InRange(uploaded[c], expected[c] - 8, expected[c] + 8);
+                    }
+                }
             }
         }
 

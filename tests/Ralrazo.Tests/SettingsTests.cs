@@ -1,7 +1,6 @@
 using System;
 using System.IO.IsolatedStorage;
 using System.Linq;
-using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Tasks;
@@ -320,45 +319,94 @@ namespace Ralrazo.Tests
             }
         }
 
-        [Fact]
-        public void TheLockScreenSettingsKeepTheChosenFeedForTheGenerator()
+        /// <summary>
+        /// Alice signed in, once the agent that sign-in registers has run (2 s later) and filled the tile.
+        /// </summary>
+        private static PhoneDriver SignedInAfterTheAgent()
         {
-            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            ShellTile.ActiveTiles.First().Update(new CycleTileData { CycleImages = new Uri[0] });
+            PhoneDriver phone = SignedIn("alice", "alice123");
+            for (int i = 0; i < 100 && !((CycleTileData)ShellTile.ActiveTiles.First().Data).CycleImages.Any(); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                phone.Wait();
+            }
+
+            phone.Wait();
+            return phone;
+        }
+
+        [Fact]
+        public void TheLockScreenIsAMosaicOfTheChosenFeedsPictures()
+        {
+            using (PhoneDriver phone = SignedInAfterTheAgent())
             {
                 OpenSettings(phone);
-                phone.Tap("LockScreenButton");
-                phone.Wait();
-                Assert.Equal("LockScreenSettingsPage", PageOf(phone));
-                Assert.True(LockScreenManager.IsProvidedByCurrentApplication);
 
-                phone.Select("FeedPicker", 2);
-                phone.Type("HashtagTextBoxControl", "#weekend");
-                phone.AppBar(StringLibrary.AppBar_Done);
-                phone.Wait();
+                // The home feed, your posts, then a hashtag: each draws and sets a new lock screen.
+                for (int feed = 0; feed < 3; feed++)
+                {
+                    Uri before = LockScreen.GetImageUri();
+                    phone.Tap("LockScreenButton");
+                    phone.Wait();
+                    Assert.True(LockScreenManager.IsProvidedByCurrentApplication);
+                    phone.Select("FeedPicker", feed);
+                    if (feed == 2)
+                    {
+                        phone.Type("HashtagTextBoxControl", "#weekend");
+                    }
+
+                    phone.AppBar(StringLibrary.AppBar_Done);
+                    phone.Wait();
+                    Assert.NotEqual(before, LockScreen.GetImageUri());
+                    Assert.Contains("lock screen: " + LockScreen.GetImageUri(), Lines(phone));
+                }
+
                 Assert.Equal(LockScreenFeedType.Hashtag, App.SettingsModel.LockScreenFeed);
                 Assert.Equal("weekend", App.SettingsModel.LockScreenHashtag);
 
-                // The hashtag's photos were fetched and the mosaic drawn and written.
+                // The tag's one post fills every tile: the mosaic has that picture's colours.
+                MediaRecord post = this.Server.State.MediaBy(new[] { Alice, Bob, Carol }).Single(m => this.Server.State.Hashtags(m).Contains("weekend"));
+                double[] photo = MeanColour(this.Server.State.MediaImage(post, post.Widths.First(width => width >= 612)), 0, 0, 1, 1);
+                byte[] mosaic;
                 using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                using (IsolatedStorageFileStream file = store.OpenFile(LockScreen.GetImageUri().AbsolutePath.Substring("/local/".Length), System.IO.FileMode.Open))
                 {
-                    Assert.True(store.DirectoryExists("LockscreenImageFolder"));
+                    mosaic = new byte[file.Length];
+                    file.Read(mosaic, 0, mosaic.Length);
                 }
+
+                double[] drawn = MeanColour(mosaic, 0, 0, 1, 1);
+                for (int c = 0; c < 3; c++)
+                {
+                    Assert.InRange(drawn[c], photo[c] - 12, photo[c] + 6);
+                }
+
+                // A hashtag nobody has used leaves nothing to draw: the lock screen stays.
+                Uri last = LockScreen.GetImageUri();
+                phone.Tap("LockScreenButton");
+                phone.Wait();
+                phone.Type("HashtagTextBoxControl", "#nobodyusesthis");
+                phone.AppBar(StringLibrary.AppBar_Done);
+                phone.Wait();
+                Assert.Equal(last, LockScreen.GetImageUri());
             }
         }
 
         [Fact]
-        public void TheLiveTileCyclesTheFeedsPhotos()
+        public void AfterSignInTheAgentCyclesTheFeedsPhotosOnTheTile()
         {
             // The newest post has no image versions of its own: the tile takes the next ones.
             MediaRecord bare = this.Server.State.AddMedia(Bob, "Words only", ServerState.Now());
             bare.Widths.Clear();
-            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+
+            // The agent runs once after sign-in registers it, as the phone runs it later.
+            using (PhoneDriver phone = SignedInAfterTheAgent())
             {
-                Task.Run(() => new ShellTileGenerator(App.ApiModel).GenerateImages()).Wait();
-                phone.Wait();
                 int photos = this.Server.State.Timeline(Alice).Count(m => m.Widths.Count > 0);
                 CycleTileData tile = (CycleTileData)ShellTile.ActiveTiles.First().Data;
                 Assert.Equal(photos, tile.CycleImages.Count());
+                Assert.Contains(Lines(phone), line => line.StartsWith("tile: Ralrazo BETA, cycling isostore:/Shared/ShellContent/Ralrazo_0.jpg"));
                 using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
                 {
                     Assert.Equal(photos, store.GetFileNames("Shared/ShellContent/Ralrazo_*").Length);

@@ -4,7 +4,8 @@
 // rotation about the centre (by any angle, zoomed in to fill the square when it is not a quarter
 // turn), "Lux" (each channel stretched between its darkest and brightest 1%), the current filter,
 // the blur mask (a box blur blended in by the mask's alpha) and the frame (a white border).
-// Rotate/RotatePreview add to the current angle of the full-size and the preview render.
+// Rotate/RotatePreview of a quarter turn (a non-zero multiple of 90) add it to the quarter turns made
+// so far; any other angle is the straightening angle their caller gives, applied in place of the last.
 using System;
 using System.Collections.Generic;
 using StbImageSharp;
@@ -35,6 +36,10 @@ namespace Ralrazo.ImageProcessing
         private int rotation;
 
         private int previewRotation;
+
+        private int straightening;
+
+        private int previewStraightening;
 
         private FilterDetail currentFilter;
 
@@ -87,6 +92,8 @@ namespace Ralrazo.ImageProcessing
                 blurMask = null;
                 rotation = 0;
                 previewRotation = 0;
+                straightening = 0;
+                previewStraightening = 0;
             }
         }
 
@@ -138,7 +145,14 @@ namespace Ralrazo.ImageProcessing
         {
             lock (sync)
             {
-                previewRotation = (previewRotation + amount) % 360;
+                if (amount % 90 == 0 && amount != 0)
+                {
+                    previewRotation = (previewRotation + amount) % 360;
+                }
+                else
+                {
+                    previewStraightening = amount;
+                }
             }
         }
 
@@ -146,7 +160,14 @@ namespace Ralrazo.ImageProcessing
         {
             lock (sync)
             {
-                rotation = (rotation + amount) % 360;
+                if (amount % 90 == 0 && amount != 0)
+                {
+                    rotation = (rotation + amount) % 360;
+                }
+                else
+                {
+                    straightening = amount;
+                }
             }
         }
 
@@ -175,7 +196,7 @@ namespace Ralrazo.ImageProcessing
         {
             lock (sync)
             {
-                Render(pixels, previewSize, previewRotation);
+                Render(pixels, previewSize, previewRotation + previewStraightening);
             }
         }
 
@@ -184,7 +205,7 @@ namespace Ralrazo.ImageProcessing
         {
             lock (sync)
             {
-                Render(pixels, renderSize, rotation);
+                Render(pixels, renderSize, rotation + straightening);
             }
         }
 

@@ -1,7 +1,13 @@
-// Stand-in for Microsoft.Phone.Scheduler: the scheduled action service keeps what was added (no agent
-// ever runs here).
+// Stand-in for Microsoft.Phone.Scheduler: the scheduled action service keeps what was added, and runs
+// the app's scheduled task agent (named in WMAppManifest.xml) once for a periodic task after it is
+// added, as the phone runs it later: one run at a time, a run ending at NotifyComplete or after the
+// 25 seconds the phone gives a periodic agent.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
 
 namespace Microsoft.Phone.Scheduler
 {
@@ -41,6 +47,51 @@ namespace Microsoft.Phone.Scheduler
         }
     }
 
+    public abstract class ScheduledTaskAgent
+    {
+        private static long runStarted;
+
+        protected abstract void OnInvoke(ScheduledTask task);
+
+        /// <summary>The agent has done its work.</summary>
+        protected void NotifyComplete()
+        {
+            Finish();
+        }
+
+        private static void Finish()
+        {
+            Interlocked.Exchange(ref runStarted, 0);
+        }
+
+        /// <summary>Runs the manifest's ScheduledTaskAgent for the task on a worker thread, unless a run
+        /// is going on.</summary>
+        internal static void Run(ScheduledTask task)
+        {
+            XElement agent = XDocument.Load("WMAppManifest.xml").Descendants("BackgroundServiceAgent")
+                .FirstOrDefault(a => (string)a.Attribute("Specifier") == "ScheduledTaskAgent");
+            long started = Interlocked.Read(ref runStarted);
+            if (agent == null || (started != 0 && DateTime.UtcNow.Ticks - started < TimeSpan.TicksPerSecond * 25)
+                || Interlocked.CompareExchange(ref runStarted, DateTime.UtcNow.Ticks, started) != started)
+            {
+                return;
+            }
+
+            Type type = Type.GetType((string)agent.Attribute("Type") + ", " + (string)agent.Attribute("Source"), true);
+            Task.Run(() =>
+            {
+                try
+                {
+                    ((ScheduledTaskAgent)Activator.CreateInstance(type)).OnInvoke(task);
+                }
+                catch (Exception)
+                {
+                    Finish();
+                }
+            });
+        }
+    }
+
     public class SchedulerServiceException : Exception
     {
         public SchedulerServiceException()
@@ -76,6 +127,11 @@ namespace Microsoft.Phone.Scheduler
                 }
 
                 Actions[action.Name] = action;
+            }
+
+            if (action is PeriodicTask)
+            {
+                ScheduledTaskAgent.Run((ScheduledTask)action);
             }
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for Microsoft.Phone.Shell: the application service (lifetime events the Host raises, State),
 // the application bar (buttons and menu items raise Click), the system tray and the start tiles (which
-// keep what was set).
+// keep what was set: an update sets the properties it gives that the tile's template has; the primary
+// tile's template is the one WMAppManifest.xml names).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -399,7 +400,7 @@ namespace Microsoft.Phone.Shell
 
     public sealed class ShellTile
     {
-        private static readonly List<ShellTile> Tiles = new List<ShellTile> { new ShellTile(new Uri("/", UriKind.Relative)) };
+        private static readonly List<ShellTile> Tiles = new List<ShellTile> { new ShellTile(new Uri("/", UriKind.Relative)) { Data = PrimaryTemplate() } };
 
         private ShellTile(Uri navigationUri)
         {
@@ -432,7 +433,29 @@ namespace Microsoft.Phone.Shell
 
         public void Update(ShellTileData data)
         {
-            Data = data;
+            if (Data == null)
+            {
+                Data = data;
+                return;
+            }
+
+            foreach (System.Reflection.PropertyInfo given in data.GetType().GetProperties())
+            {
+                System.Reflection.PropertyInfo kept = Data.GetType().GetProperty(given.Name);
+                if (kept != null && given.GetValue(data) != null)
+                {
+                    kept.SetValue(Data, given.GetValue(data));
+                }
+            }
+        }
+
+        /// <summary>Empty data of the primary tile's template (TemplateCycle: CycleTileData), if the
+        /// manifest names one.</summary>
+        private static ShellTileData PrimaryTemplate()
+        {
+            System.Xml.Linq.XElement template = System.Xml.Linq.XDocument.Load("WMAppManifest.xml").Descendants("PrimaryToken").SelectMany(token => token.Elements()).FirstOrDefault();
+            return template == null ? null
+                : (ShellTileData)Activator.CreateInstance(Type.GetType("Microsoft.Phone.Shell." + template.Name.LocalName.Substring("Template".Length) + "TileData"));
         }
 
         public void Delete()

@@ -4,6 +4,7 @@
 // panels (Grid, StackPanel, Canvas), Border, templates.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
@@ -664,6 +665,77 @@ namespace System.Windows.Controls
         public static void SetColumnSpan(FrameworkElement element, int value)
         {
             element.SetValue(ColumnSpanProperty, value);
+        }
+
+        /// <summary>
+        /// The box of a child's cell (with its spans) in a grid of the given size: fixed rows and
+        /// columns keep their size, auto ones take their children's set size, star ones share what
+        /// is left.
+        /// </summary>
+        internal Rect CellOf(FrameworkElement child, Size size)
+        {
+            double[] columns = Tracks(columnDefinitions.Select(c => c.Width).ToList(), size.Width, true);
+            double[] rows = Tracks(rowDefinitions.Select(r => r.Height).ToList(), size.Height, false);
+            int column = Math.Min(GetColumn(child), columns.Length - 1);
+            int row = Math.Min(GetRow(child), rows.Length - 1);
+            return new Rect(
+                columns.Take(column).Sum(),
+                rows.Take(row).Sum(),
+                columns.Skip(column).Take(GetColumnSpan(child)).Sum(),
+                rows.Skip(row).Take(GetRowSpan(child)).Sum());
+        }
+
+        private double[] Tracks(IList<GridLength> lengths, double total, bool columns)
+        {
+            if (lengths.Count == 0)
+            {
+                return new[] { total };
+            }
+
+            var sizes = new double[lengths.Count];
+            double stars = 0;
+            for (int i = 0; i < sizes.Length; i++)
+            {
+                if (lengths[i].IsStar)
+                {
+                    stars += lengths[i].Value;
+                    continue;
+                }
+
+                sizes[i] = lengths[i].IsAuto ? AutoSize(i, columns) : lengths[i].Value;
+                total -= sizes[i];
+            }
+
+            for (int i = 0; i < sizes.Length; i++)
+            {
+                if (lengths[i].IsStar)
+                {
+                    sizes[i] = Math.Max(0, total) * lengths[i].Value / stars;
+                }
+            }
+
+            return sizes;
+        }
+
+        /// <summary>An auto row or column: the largest set size (with margins) of the children in it alone.</summary>
+        private double AutoSize(int track, bool columns)
+        {
+            double size = 0;
+            foreach (FrameworkElement child in Children.OfType<FrameworkElement>())
+            {
+                bool inTrack = columns
+                    ? GetColumn(child) == track && GetColumnSpan(child) == 1
+                    : GetRow(child) == track && GetRowSpan(child) == 1;
+                double set = columns
+                    ? child.Width + child.Margin.Left + child.Margin.Right
+                    : child.Height + child.Margin.Top + child.Margin.Bottom;
+                if (inTrack && !double.IsNaN(set))
+                {
+                    size = Math.Max(size, set);
+                }
+            }
+
+            return size;
         }
     }
 

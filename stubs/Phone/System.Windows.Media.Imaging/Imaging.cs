@@ -1,9 +1,12 @@
 // Stand-in for the phone's System.Windows.Media.Imaging (and Microsoft.Phone.PictureDecoder): bitmaps
 // decoded and encoded with StbImageSharp / StbImageWriteSharp. Pixels are ARGB ints as on the phone.
-// Rendering a UI element draws nothing.
+// Rendering a UI element is a plain image compositor, no renderer: it draws the Images the element is
+// or holds, each bitmap scaled into its box, the boxes laid out as the element's sizes say (Grid
+// cells, margins); text, shapes and brushes are not drawn.
 // An https image comes through WebRequest, so the Host can send an outside host's picture to the
 // server stand-in.
 using System.IO;
+using System.Linq;
 using System.IO.IsolatedStorage;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -277,13 +280,14 @@ namespace System.Windows.Media.Imaging
             SetPixels(source.PixelWidth, source.PixelHeight, (int[])source.PixelData.Clone());
         }
 
-        /// <summary>A bitmap of the element's size; the element is not drawn (nothing is rendered here).</summary>
+        /// <summary>A bitmap of the element's size with the element rendered into it.</summary>
         public WriteableBitmap(UIElement element, Transform transform)
         {
             var framework = element as FrameworkElement;
             int width = framework != null ? (int)Math.Max(1, framework.ActualWidth) : 1;
             int height = framework != null ? (int)Math.Max(1, framework.ActualHeight) : 1;
             SetPixels(width, height, new int[width * height]);
+            Render(element, transform);
         }
 
         public int[] Pixels
@@ -291,8 +295,99 @@ namespace System.Windows.Media.Imaging
             get { return PixelData; }
         }
 
+        /// <summary>Draws each Image the element is or holds, in the element's box moved by the
+        /// transform's scale and translation.</summary>
         public void Render(UIElement element, Transform transform)
         {
+            var framework = element as FrameworkElement;
+            if (framework != null)
+            {
+                Compose(framework, new Rect(0, 0, framework.ActualWidth, framework.ActualHeight), transform);
+            }
+        }
+
+        private void Compose(FrameworkElement element, Rect box, Transform transform)
+        {
+            if (element.Visibility != Visibility.Visible)
+            {
+                return;
+            }
+
+            var image = element as Controls.Image;
+            if (image != null)
+            {
+                Draw(image.Source as BitmapSource, image.Stretch, box, transform);
+                return;
+            }
+
+            var grid = element as Controls.Grid;
+            foreach (FrameworkElement child in element.ChildElements.OfType<FrameworkElement>())
+            {
+                Rect cell = grid != null ? grid.CellOf(child, new Size(box.Width, box.Height)) : new Rect(0, 0, box.Width, box.Height);
+                Rect placed = child.Place(cell);
+                Compose(child, new Rect(box.X + placed.X, box.Y + placed.Y, placed.Width, placed.Height), transform);
+            }
+        }
+
+        /// <summary>The bitmap scaled into the box by its stretch, centred and cut to the box.</summary>
+        private void Draw(BitmapSource bitmap, Stretch stretch, Rect box, Transform transform)
+        {
+            if (bitmap == null || bitmap.PixelWidth == 0 || bitmap.PixelHeight == 0)
+            {
+                return;
+            }
+
+            double scaleX = box.Width / bitmap.PixelWidth;
+            double scaleY = box.Height / bitmap.PixelHeight;
+            if (stretch != Stretch.Fill)
+            {
+                scaleX = scaleY = stretch == Stretch.None ? 1 : stretch == Stretch.Uniform ? Math.Min(scaleX, scaleY) : Math.Max(scaleX, scaleY);
+            }
+
+            double left = box.X + (box.Width - bitmap.PixelWidth * scaleX) / 2;
+            double top = box.Y + (box.Height - bitmap.PixelHeight * scaleY) / 2;
+            double zoomX = 1, zoomY = 1, moveX = 0, moveY = 0;
+            var composite = transform as CompositeTransform;
+            var scale = transform as ScaleTransform;
+            var translate = transform as TranslateTransform;
+            if (composite != null)
+            {
+                zoomX = composite.ScaleX;
+                zoomY = composite.ScaleY;
+                moveX = composite.CenterX * (1 - zoomX) + composite.TranslateX;
+                moveY = composite.CenterY * (1 - zoomY) + composite.TranslateY;
+            }
+            else if (scale != null)
+            {
+                zoomX = scale.ScaleX;
+                zoomY = scale.ScaleY;
+                moveX = scale.CenterX * (1 - zoomX);
+                moveY = scale.CenterY * (1 - zoomY);
+            }
+            else if (translate != null)
+            {
+                moveX = translate.X;
+                moveY = translate.Y;
+            }
+
+            int[] target = PixelData;
+            int[] source = bitmap.PixelData;
+            int fromX = Math.Max(0, (int)Math.Floor(box.X * zoomX + moveX));
+            int toX = Math.Min(PixelWidth, (int)Math.Ceiling(box.Right * zoomX + moveX));
+            int fromY = Math.Max(0, (int)Math.Floor(box.Y * zoomY + moveY));
+            int toY = Math.Min(PixelHeight, (int)Math.Ceiling(box.Bottom * zoomY + moveY));
+            for (int y = fromY; y < toY; y++)
+            {
+                int sourceY = (int)Math.Floor(((y + 0.5 - moveY) / zoomY - top) / scaleY);
+                for (int x = fromX; x < toX; x++)
+                {
+                    int sourceX = (int)Math.Floor(((x + 0.5 - moveX) / zoomX - left) / scaleX);
+                    if (sourceX >= 0 && sourceX < bitmap.PixelWidth && sourceY >= 0 && sourceY < bitmap.PixelHeight)
+                    {
+                        target[y * PixelWidth + x] = source[sourceY * bitmap.PixelWidth + sourceX];
+                    }
+                }
+            }
         }
 
         public void Invalidate()

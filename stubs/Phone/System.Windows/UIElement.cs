@@ -1,7 +1,8 @@
 // Stand-in for Silverlight's UIElement and FrameworkElement: properties in the dependency property
 // store, routed events raised on the element (bubbling to parents), name scopes, resources,
 // Loaded/Unloaded when an element enters or leaves the shown tree. Nothing is drawn; sizes are the
-// set Width/Height, else the parent's, the page 480 x 800.
+// set Width/Height, else the cell of a parent Grid or the parent's box, less the margin; the page
+// 480 x 800.
 using System.Collections.Generic;
 using System.Runtime.ExceptionServices;
 using System.Windows.Controls;
@@ -463,30 +464,12 @@ namespace System.Windows
 
         public double ActualWidth
         {
-            get
-            {
-                if (!double.IsNaN(Width))
-                {
-                    return Width;
-                }
-
-                var parent = visualParent as FrameworkElement;
-                return parent != null ? parent.ActualWidth : NaturalSize.Width;
-            }
+            get { return Slot().Width; }
         }
 
         public double ActualHeight
         {
-            get
-            {
-                if (!double.IsNaN(Height))
-                {
-                    return Height;
-                }
-
-                var parent = visualParent as FrameworkElement;
-                return parent != null ? parent.ActualHeight : NaturalSize.Height;
-            }
+            get { return Slot().Height; }
         }
 
         public DependencyObject Parent
@@ -519,6 +502,44 @@ namespace System.Windows
         public event SizeChangedEventHandler SizeChanged;
 
         public event EventHandler LayoutUpdated;
+
+        /// <summary>
+        /// The element's box in its parent's: a Grid's child in its cell, any other child in its
+        /// parent's box, an element with no parent at its natural size; then placed by Place.
+        /// </summary>
+        internal Rect Slot()
+        {
+            var parent = visualParent as FrameworkElement;
+            var grid = parent as Grid;
+            Rect box = parent == null ? new Rect(new Point(0, 0), NaturalSize)
+                : grid != null ? grid.CellOf(this, new Size(grid.ActualWidth, grid.ActualHeight))
+                : new Rect(0, 0, parent.ActualWidth, parent.ActualHeight);
+            return Place(box);
+        }
+
+        /// <summary>The element's box in the one it is given: less its margin, or of its set
+        /// Width/Height placed there by its alignment.</summary>
+        internal Rect Place(Rect box)
+        {
+            Thickness margin = Margin;
+            double width = Math.Max(0, box.Width - margin.Left - margin.Right);
+            double height = Math.Max(0, box.Height - margin.Top - margin.Bottom);
+            double x = box.X + margin.Left;
+            double y = box.Y + margin.Top;
+            if (!double.IsNaN(Width))
+            {
+                x += (width - Width) * (HorizontalAlignment == HorizontalAlignment.Left ? 0 : HorizontalAlignment == HorizontalAlignment.Right ? 1 : 0.5);
+                width = Width;
+            }
+
+            if (!double.IsNaN(Height))
+            {
+                y += (height - Height) * (VerticalAlignment == VerticalAlignment.Top ? 0 : VerticalAlignment == VerticalAlignment.Bottom ? 1 : 0.5);
+                height = Height;
+            }
+
+            return new Rect(x, y, width, height);
+        }
 
         /// <summary>Size of an element with no size and no parent (the page's is the screen).</summary>
         internal virtual Size NaturalSize
