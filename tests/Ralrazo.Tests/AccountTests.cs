@@ -12,14 +12,6 @@ namespace Ralrazo.Tests
     /// </summary>
     public class AccountTests : FreshPhone
     {
-        private static void SignIn(PhoneDriver phone, string username, string password)
-        {
-            phone.Tap("SignInButton");
-            phone.Type("UsernameTextBox", username);
-            phone.Type("Password", password);
-            phone.AppBar(StringLibrary.SignIn_SignInAction);
-        }
-
         private static string CheckName(PhoneDriver phone, string username)
         {
             // The name is checked when the user leaves its field.
@@ -100,9 +92,8 @@ namespace Ralrazo.Tests
         [Fact]
         public void ACheckpointShowsTheFormAndThePassedFormRunsTheCallAgain()
         {
-            using (PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK))
+            using (PhoneDriver phone = SignedIn("bob", "bob12345"))
             {
-                SignIn(phone, "bob", "bob12345");
                 Assert.True(this.Server.State.MarkCheckpoint("bob"));
 
                 phone.Tap("NewsButton");
@@ -118,9 +109,8 @@ namespace Ralrazo.Tests
         [Fact]
         public void SignOutFromSettingsShowsTheWelcomePageAndTheNextStartStaysSignedOut()
         {
-            using (PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK))
+            using (PhoneDriver phone = SignedIn("carol", "carol123"))
             {
-                SignIn(phone, "carol", "carol123");
                 Assert.Equal("MainPage", PageOf(phone));
 
                 phone.Open("/views/settingspage.xaml");

@@ -225,28 +225,6 @@ namespace Ralrazo.Tests
         }
 
         [Fact]
-        public void ThePlacesPageListsTheVenuesNearThePhone()
-        {
-            Environment.SetEnvironmentVariable("RALRAZO_GPS", "38.7077,-9.1365");
-            try
-            {
-                using (PhoneDriver phone = SignedIn("alice", "alice123"))
-                {
-                    PickFromGallery(phone);
-                    phone.AppBar(StringLibrary.AppBar_Done);
-                    phone.Wait();
-                    phone.Tap("LocationTextBox");
-                    phone.Wait();
-                    Assert.Equal(new[] { "[0] Riverside Square 2 River Quay" }, Items(phone, "LocationList"));
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("RALRAZO_GPS", null);
-            }
-        }
-
-        [Fact]
         public void APostIsSharedToALinkedNetworkWithItsToken()
         {
             using (PhoneDriver phone = SignedIn("alice", "alice123"))

@@ -101,11 +101,19 @@ namespace Ralrazo.Tests
         {
             PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK);
             phone.Tap("SignInButton");
+            SignIn(phone, username, password);
+            return phone;
+        }
+
+        /// <summary>
+        /// Signs in from the sign-in page.
+        /// </summary>
+        protected static void SignIn(PhoneDriver phone, string username, string password)
+        {
             phone.Type("UsernameTextBox", username);
             phone.Type("Password", password);
             phone.AppBar(StringLibrary.SignIn_SignInAction);
             phone.Wait();
-            return phone;
         }
 
         protected static string[] Lines(PhoneDriver phone)

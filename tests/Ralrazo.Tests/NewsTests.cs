@@ -24,17 +24,6 @@ namespace Ralrazo.Tests
         private const long Bob = 1002;
         private const long Carol = 1003;
 
-        private static PhoneDriver SignedIn(string username, string password)
-        {
-            PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK);
-            phone.Tap("SignInButton");
-            phone.Type("UsernameTextBox", username);
-            phone.Type("Password", password);
-            phone.AppBar(Ralrazo.Localization.StringLibrary.SignIn_SignInAction);
-            phone.Wait();
-            return phone;
-        }
-
         private static string[] Items(PhoneDriver phone, string list)
         {
             string[] lines = Lines(phone);
@@ -254,10 +243,7 @@ namespace Ralrazo.Tests
                 phone.Open("/views/settingspage.xaml");
                 phone.Select("UserListBox", 4);
                 phone.Tap("SignInButton");
-                phone.Type("UsernameTextBox", "bob");
-                phone.Type("Password", "bob12345");
-                phone.AppBar(Ralrazo.Localization.StringLibrary.SignIn_SignInAction);
-                phone.Wait();
+                SignIn(phone, "bob", "bob12345");
                 Assert.Equal("MainPage", phone.Page.GetType().Name);
                 Assert.Single(this.Server.State.PushDevices(Bob));
             }

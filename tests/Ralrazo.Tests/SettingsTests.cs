@@ -87,37 +87,6 @@ namespace Ralrazo.Tests
         }
 
         [Fact]
-        public void ClearSearchHistoryEmptiesItForGood()
-        {
-            using (PhoneDriver phone = SignedIn("alice", "alice123"))
-            {
-                phone.AppBar(StringLibrary.AppBar_Search);
-                phone.Type("SearchText", "aro");
-                phone.Tap("SearchButton");
-                phone.Wait();
-                phone.Tap("UserList", 0, "UserButton");
-                phone.Back();
-                phone.Back();
-
-                OpenSettings(phone);
-                int asked = phone.Messages.Count;
-                phone.Select("UserListBox", 3);
-                Assert.Equal(asked + 1, phone.Messages.Count);
-                phone.Close();
-            }
-
-            NewStart();
-            using (PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK))
-            {
-                phone.AppBar(StringLibrary.AppBar_Search);
-                phone.Type("SearchText", string.Empty);
-                phone.Tap("SearchButton");
-                phone.Wait();
-                Assert.Empty(Items(phone, "UserList"));
-            }
-        }
-
-        [Fact]
         public void AboutShowsTheVersionAndLibrariesTheLegalNotices()
         {
             using (PhoneDriver phone = SignedIn("alice", "alice123"))

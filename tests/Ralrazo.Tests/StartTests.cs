@@ -11,13 +11,6 @@ namespace Ralrazo.Tests
     /// </summary>
     public class StartTests : FreshPhone
     {
-        private static void SignIn(PhoneDriver phone, string username, string password)
-        {
-            phone.Type("UsernameTextBox", username);
-            phone.Type("Password", password);
-            phone.AppBar(StringLibrary.SignIn_SignInAction);
-        }
-
         [Fact]
         public void AFreshStartShowsTheWelcomePage()
         {
@@ -55,10 +48,8 @@ namespace Ralrazo.Tests
         [Fact]
         public void TheNextStartOpensTheMainPageWithTheSavedSession()
         {
-            using (PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK))
+            using (PhoneDriver phone = SignedIn("bob", "bob12345"))
             {
-                phone.Tap("SignInButton");
-                SignIn(phone, "bob", "bob12345");
                 phone.Close();
             }
 
