@@ -381,5 +381,24 @@ namespace Ralrazo.Tests
                 Assert.Equal("EditImagePage", phone.Page.GetType().Name);
             }
         }
+
+        [Fact]
+        public void BackFromTheEditPageShowsTheCameraAgainAndASecondCaptureIsPosted()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                phone.AppBar(StringLibrary.AppBar_Camera);
+                phone.Tap("CaptureButton");
+                phone.Back();
+                Assert.Equal("CameraPage", PageOf(phone));
+                Assert.Empty(phone.Errors);
+
+                phone.Tap("CaptureButton");
+                phone.AppBar(StringLibrary.AppBar_Done);
+                phone.Type("Caption", "Second try");
+                phone.AppBar(StringLibrary.AppBar_Done);
+                Assert.StartsWith("[0] alice Second try", Items(phone, "FeedList")[0]);
+            }
+        }
     }
 }

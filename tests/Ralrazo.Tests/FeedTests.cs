@@ -212,5 +212,24 @@ namespace Ralrazo.Tests
                 Assert.Single(this.Server.State.Comments(coffee));
             }
         }
+
+        [Fact]
+        public void TwoPhotoLinksWithBackBetweenShowTheirPostsAndAReportAfterThemIsThanked()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                phone.Open("ralrazo://media?id=" + Post("Old bridge").Id);
+                phone.Back();
+                phone.Open("ralrazo://media?id=" + Post("Coffee and a good book").Id);
+                Assert.Equal("PhotoPage", PageOf(phone));
+                Assert.EndsWith(": Coffee and a good book", Line(phone, "OwnerCommentText"));
+
+                phone.Back();
+                phone.Tap("FeedList", 1, "ReportButton");
+                phone.Browse("ValidateUserWebBrowser", "PostCaptcha?reason=spam");
+                Assert.Equal(StringLibrary.Thank_You, phone.Messages.Last());
+                Assert.Equal("MainPage", PageOf(phone));
+            }
+        }
     }
 }

@@ -233,17 +233,10 @@ namespace Ralrazo.Navigation
                     currentParam = qs;
                 }
 
-                // Marks the parsed value as pending so the following AddPage stores it with the
-                // new page.
-                paramAdded = true;
-
                 return currentParam;
             }
 
             // default
-            paramAdded = true;
-            // With no param anywhere, an empty string is returned and paramAdded is set while
-            // currentParam stays null, so the next page is added with a null param.
             return string.Empty;
         }
 
@@ -333,9 +326,6 @@ namespace Ralrazo.Navigation
             {
                 navigationParams.Add(new PageParamObject(currentParam, page, uri));
             }
-
-            // The pending param now belongs to this page; a later page must not get it again.
-            paramAdded = false;
 
             CheckAndClearMemory();
         }

@@ -108,6 +108,7 @@ namespace Ralrazo.Views
 
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
+            base.OnNavigatedFrom(e);
             if (e.NavigationMode == NavigationMode.Back)
             {
                 this.service.RemoveTempImages();

@@ -85,18 +85,14 @@ namespace Ralrazo.Views
             // The view models reach the page that is shown through CurrentPage.
             CurrentPage.SetCurrentPage(this);
 
-            // Opened from outside the app (a deep link) as on a fresh start: no earlier page's
-            // param is this page's, so it takes the one its URI carries.
-            if (!e.IsNavigationInitiator && e.NavigationMode == NavigationMode.New)
-            {
-                NavigationExtension.AddAllParams(new System.Collections.Generic.List<NavigationExtension.PageParamObject>());
-            }
-
-            object param = NavigationExtension.GetParam(e.Uri);
+            // The page's entry holds the param it was opened with, so it has it again when shown
+            // by back; a deep link's page, with none, takes the one its URI carries.
             if (e.NavigationMode == NavigationMode.New)
             {
                 NavigationExtension.AddPage(this, e.Uri);
             }
+
+            object param = NavigationExtension.GetParam(e.Uri);
 
             if (this.ApplicationBar == null)
             {
