@@ -210,5 +210,26 @@ namespace Ralrazo.Tests
                 Assert.EndsWith("(disabled)", Line(phone, "RemoveTagButton"));
             }
         }
+
+        [Fact]
+        public void TheProfileTabShowsTheServersCountsAfterAFollowAndAnUnfollow()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                OpenOwnProfile(phone);
+                phone.Tap("HomeButton");
+                phone.Tap("FeedList", 1, "carol");
+                phone.Tap("FollowButton");
+                phone.Back();
+                OpenOwnProfile(phone);
+                Assert.EndsWith(": 2 following", Line(phone, "FollowingButton"));
+
+                phone.Tap("FollowingButton");
+                phone.Tap("FollowingList", 0, "UnfollowButton");
+                phone.Tap("FollowingList", 1, "UnfollowButton");
+                phone.Back();
+                Assert.EndsWith(": 0 following", Line(phone, "FollowingButton"));
+            }
+        }
     }
 }

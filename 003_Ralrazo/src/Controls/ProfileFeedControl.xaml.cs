@@ -229,6 +229,10 @@ namespace Ralrazo.Controls
             {
                 this.Initialize(uiOperations, param);
             }
+            else
+            {
+                this.CheckRefresh();
+            }
         }
 
         /// <summary>

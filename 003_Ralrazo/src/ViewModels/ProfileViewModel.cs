@@ -223,8 +223,8 @@ namespace Ralrazo.ViewModels
 
         /// <summary>
         /// Reloads when nothing is loaded yet, when a picture, photo or follow change is newer than
-        /// the last load, or when the refresh interval has passed; otherwise only shows the
-        /// signed-in user's cached details and drops deleted photos.
+        /// the last load, or when the refresh interval has passed; otherwise only reads the
+        /// signed-in user's details and counts again and drops deleted photos.
         /// </summary>
         public void CheckRefresh()
         {
@@ -240,11 +240,10 @@ namespace Ralrazo.ViewModels
 
             if (this.CurrentUser)
             {
-                User cached = this.ApiModel.GetCurrentUserInfo(false);
-                if (cached != null)
-                {
-                    this.User = cached;
-                }
+                this.ExecuteModelAction<UserResponse>(
+                    response => this.ApiModel.GetUserInfo(this.User.Key, response),
+                    this.UserInfoLoaded,
+                    null);
             }
 
             this.RemoveDeletedPhotos(this.FeedItems);
