@@ -178,5 +178,24 @@ namespace Ralrazo.Tests
             Assert.False(region.ContainsPoint(0, 0));
             Assert.False(region.ContainsPoint(175, 20));
         }
+
+        [Fact]
+        public void ASearchWithNoMatchSaysSoAndTheHashtagTabWorksOnASecondStart()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                phone.Close();
+            }
+
+            NewStart();
+            using (PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK))
+            {
+                phone.AppBar(StringLibrary.AppBar_Search);
+                phone.Select("PivotControl", 1);
+                Search(phone, "zzqq");
+                Assert.EndsWith(": " + StringLibrary.Explore_No_Users_Found, Line(phone, "NoUsersText"));
+                Assert.EndsWith(": " + StringLibrary.Explore_No_Tags_Found, Line(phone, "NoTagsText"));
+            }
+        }
     }
 }
