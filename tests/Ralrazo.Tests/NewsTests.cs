@@ -40,8 +40,8 @@ namespace Ralrazo.Tests
         }
 
         /// <summary>
-        /// The counts the main page's unread banner was last given. The banner's storyboards
-        /// complete at once here, so it is hidden again by the time the screen is read.
+        /// The counts the main page's unread banner was last given; the banner itself hides again
+        /// 3.6 s after it shows.
         /// </summary>
         private static Notifications Banner(PhoneDriver phone)
         {
@@ -359,6 +359,23 @@ namespace Ralrazo.Tests
             NewUser("dave");
             html = Fetch(SignedInModel("dave", "dave1234"), (model, done) => model.GetNewsFollowing(done));
             Assert.IsType<EmptyFollowNewsFeedItem>(HtmlParser.ParseFollowingNewsFeed(html, null, null).Single());
+        }
+
+        [Fact]
+        public void TheUnreadBannerShowsTheCountsAndHidesAgain()
+        {
+            this.Server.State.AddComment(Post("Harbour at dawn").Id, Bob, "lovely shot", ServerState.Now() - 10);
+            using (PhoneDriver phone = SignedIn("carol", "carol123"))
+            {
+                // bob's likes of carol's three posts and his two comments.
+                OpenNews(phone);
+                Assert.Contains("LikesTextBlock [TextBlock]: 3", Lines(phone));
+                Assert.Contains("CommentsTextBlock [TextBlock]: 2", Lines(phone));
+
+                Thread.Sleep(4000);
+                phone.Wait();
+                Assert.DoesNotContain(Lines(phone), line => line.StartsWith("NotificationsControl"));
+            }
         }
     }
 }

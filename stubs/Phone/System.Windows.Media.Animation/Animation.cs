@@ -1,10 +1,12 @@
-// Stand-in for Silverlight's System.Windows.Media.Animation: a storyboard completes at once. Begin sets
-// each animation's end value on its target and raises Completed (each animation's, then the
-// storyboard's) on the UI thread; one that repeats forever never completes.
+// Stand-in for Silverlight's System.Windows.Media.Animation: Begin sets each animation's end value on
+// its target; once the storyboard's duration has passed, the UI thread's timer raises Completed (each
+// animation's, then the storyboard's); one that repeats forever never completes.
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Markup;
+using System.Windows.Threading;
 
 namespace System.Windows.Media.Animation
 {
@@ -133,6 +135,22 @@ namespace System.Windows.Media.Animation
 
         internal PropertyPath TargetProperty { get; set; }
 
+        /// <summary>Its begin time, then its duration (an animation's is 1 s unless set), reversed and repeated.</summary>
+        internal TimeSpan Span
+        {
+            get
+            {
+                TimeSpan once = Duration.HasTimeSpan ? Duration.TimeSpan : AutomaticDuration;
+                double times = (AutoReverse ? 2 : 1) * (RepeatBehavior.HasCount ? RepeatBehavior.Count : 1);
+                return (BeginTime ?? TimeSpan.Zero) + TimeSpan.FromTicks((long)(once.Ticks * times));
+            }
+        }
+
+        internal virtual TimeSpan AutomaticDuration
+        {
+            get { return TimeSpan.FromSeconds(1); }
+        }
+
         internal virtual bool TryGetEndValue(out object value)
         {
             value = null;
@@ -161,6 +179,11 @@ namespace System.Windows.Media.Animation
         public TimelineCollection Children
         {
             get { return children; }
+        }
+
+        internal override TimeSpan AutomaticDuration
+        {
+            get { return children.Select(child => child.Span).DefaultIfEmpty(TimeSpan.Zero).Max(); }
         }
 
         public static void SetTarget(Timeline timeline, DependencyObject target)
@@ -206,8 +229,10 @@ namespace System.Windows.Media.Animation
                 return;
             }
 
-            Deployment.Current.Dispatcher.BeginInvoke(() =>
+            var timer = new DispatcherTimer { Interval = Span };
+            timer.Tick += (sender, e) =>
             {
+                timer.Stop();
                 if (run != thisRun)
                 {
                     return;
@@ -219,7 +244,8 @@ namespace System.Windows.Media.Animation
                 }
 
                 RaiseCompleted();
-            });
+            };
+            timer.Start();
         }
 
         public void Stop()
