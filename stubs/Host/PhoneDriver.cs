@@ -411,6 +411,17 @@ namespace Ralrazo.Host
                         + (child is Control && !((Control)child).IsEnabled ? " (disabled)" : string.Empty));
                 }
 
+                var map = child as Microsoft.Phone.Maps.Controls.Map;
+                if (map != null)
+                {
+                    // Each pin, where it stands.
+                    Microsoft.Phone.Maps.Controls.MapOverlay[] pins = map.Layers.SelectMany(layer => layer).ToArray();
+                    for (int n = 0; n < pins.Length; n++)
+                    {
+                        text.AppendLine(indent + string.Format(CultureInfo.InvariantCulture, "  [{0}] {1:0.####},{2:0.####}", n, pins[n].GeoCoordinate.Latitude, pins[n].GeoCoordinate.Longitude));
+                    }
+                }
+
                 ItemsControl list = child as ItemsControl;
                 if (list != null && list.Template == null && !(child is Selector && child is Pivot))
                 {
@@ -780,7 +791,17 @@ namespace Ralrazo.Host
         {
             FrameworkElement element = this.Find(name);
             DependencyObject container = element;
-            if (index != null)
+            var map = element as Microsoft.Phone.Maps.Controls.Map;
+            if (index != null && map != null)
+            {
+                // A map's item i is its pin i, as the screen lists them.
+                container = map.Layers.SelectMany(layer => layer).Select(pin => pin.Content as DependencyObject).ElementAtOrDefault(index.Value);
+                if (container == null)
+                {
+                    throw new InvalidOperationException(name + " has no pin " + index);
+                }
+            }
+            else if (index != null)
             {
                 ItemsControl list = (ItemsControl)element;
                 container = list.ItemContainerGenerator.ContainerFromIndex(index.Value);

@@ -197,5 +197,28 @@ namespace Ralrazo.Tests
                 Assert.EndsWith(": " + StringLibrary.Explore_No_Tags_Found, Line(phone, "NoTagsText"));
             }
         }
+
+        [Fact]
+        public void APinOfOnePhotoOpensItsPreviewAndAClustersPinZoomsInThenOpensItsList()
+        {
+            // A second photo of alice's where her park photo is.
+            this.Server.State.SetGeotag(this.Server.State.MediaBy(new[] { Alice })[0].Id, null, 47.615, -122.32);
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                phone.Tap("ProfileButton");
+                phone.Tap("PhotoMapsButton");
+                Assert.Equal(new[] { "[0] 47.615,-122.32", "[1] 38.7077,-9.1365" }, Items(phone, "MapControl"));
+
+                phone.Tap("MapControl", 1);
+                Assert.Contains("DisplayPhoto [Image]", Lines(phone));
+                phone.Back();
+
+                phone.Tap("MapControl", 0);
+                Assert.Contains("zoom 20 overlays 1", Line(phone, "MapControl"));
+                phone.Tap("MapControl", 0);
+                Assert.Equal("PhotoMapListPage", PageOf(phone));
+                Assert.Equal(2, Items(phone, "PhotoGrid").Length);
+            }
+        }
     }
 }
