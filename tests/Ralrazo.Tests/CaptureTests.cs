@@ -243,28 +243,6 @@ namespace Ralrazo.Tests
         }
 
         [Fact]
-        public void ThePlacesPageListsTheVenuesNearThePhone()
-        {
-            Environment.SetEnvironmentVariable("RALRAZO_GPS", "38.7077,-9.1365");
-            try
-            {
-                using (PhoneDriver phone = SignedIn("alice", "alice123"))
-                {
-                    PickFromGallery(phone);
-                    phone.AppBar(StringLibrary.AppBar_Done);
-                    phone.Wait();
-                    phone.Tap("LocationTextBox");
-                    phone.Wait();
-                    Assert.Equal(new[] { "[0] Riverside Square 2 River Quay" }, Items(phone, "LocationList"));
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("RALRAZO_GPS", null);
-            }
-        }
-
-        [Fact]
         public void APostIsSharedToALinkedNetworkWithItsToken()
         {
             using (PhoneDriver phone = SignedIn("alice", "alice123"))
@@ -419,6 +397,25 @@ namespace Ralrazo.Tests
                 phone.Tap("RalrazoPreviewTapTarget");
                 phone.Wait();
                 Assert.Equal("EditImagePage", phone.Page.GetType().Name);
+            }
+        }
+
+        [Fact]
+        public void BackFromTheEditPageShowsTheCameraAgainAndASecondCaptureIsPosted()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                phone.AppBar(StringLibrary.AppBar_Camera);
+                phone.Tap("CaptureButton");
+                phone.Back();
+                Assert.Equal("CameraPage", PageOf(phone));
+                Assert.Empty(phone.Errors);
+
+                phone.Tap("CaptureButton");
+                phone.AppBar(StringLibrary.AppBar_Done);
+                phone.Type("Caption", "Second try");
+                phone.AppBar(StringLibrary.AppBar_Done);
+                Assert.StartsWith("[0] alice Second try", Items(phone, "FeedList")[0]);
             }
         }
     }

@@ -24,17 +24,6 @@ namespace Ralrazo.Tests
         private const long Bob = 1002;
         private const long Carol = 1003;
 
-        private static PhoneDriver SignedIn(string username, string password)
-        {
-            PhoneDriver phone = PhoneDriver.Start(MessageBoxResult.OK);
-            phone.Tap("SignInButton");
-            phone.Type("UsernameTextBox", username);
-            phone.Type("Password", password);
-            phone.AppBar(Ralrazo.Localization.StringLibrary.SignIn_SignInAction);
-            phone.Wait();
-            return phone;
-        }
-
         private static string[] Items(PhoneDriver phone, string list)
         {
             string[] lines = Lines(phone);
@@ -51,8 +40,8 @@ namespace Ralrazo.Tests
         }
 
         /// <summary>
-        /// The counts the main page's unread banner was last given. The banner's storyboards
-        /// complete at once here, so it is hidden again by the time the screen is read.
+        /// The counts the main page's unread banner was last given; the banner itself hides again
+        /// 3.6 s after it shows.
         /// </summary>
         private static Notifications Banner(PhoneDriver phone)
         {
@@ -254,10 +243,7 @@ namespace Ralrazo.Tests
                 phone.Open("/views/settingspage.xaml");
                 phone.Select("UserListBox", 4);
                 phone.Tap("SignInButton");
-                phone.Type("UsernameTextBox", "bob");
-                phone.Type("Password", "bob12345");
-                phone.AppBar(Ralrazo.Localization.StringLibrary.SignIn_SignInAction);
-                phone.Wait();
+                SignIn(phone, "bob", "bob12345");
                 Assert.Equal("MainPage", phone.Page.GetType().Name);
                 Assert.Single(this.Server.State.PushDevices(Bob));
             }
@@ -373,6 +359,23 @@ namespace Ralrazo.Tests
             NewUser("dave");
             html = Fetch(SignedInModel("dave", "dave1234"), (model, done) => model.GetNewsFollowing(done));
             Assert.IsType<EmptyFollowNewsFeedItem>(HtmlParser.ParseFollowingNewsFeed(html, null, null).Single());
+        }
+
+        [Fact]
+        public void TheUnreadBannerShowsTheCountsAndHidesAgain()
+        {
+            this.Server.State.AddComment(Post("Harbour at dawn").Id, Bob, "lovely shot", ServerState.Now() - 10);
+            using (PhoneDriver phone = SignedIn("carol", "carol123"))
+            {
+                // bob's likes of carol's three posts and his two comments.
+                OpenNews(phone);
+                Assert.Contains("LikesTextBlock [TextBlock]: 3", Lines(phone));
+                Assert.Contains("CommentsTextBlock [TextBlock]: 2", Lines(phone));
+
+                Thread.Sleep(4000);
+                phone.Wait();
+                Assert.DoesNotContain(Lines(phone), line => line.StartsWith("NotificationsControl"));
+            }
         }
     }
 }
