@@ -92,6 +92,13 @@ namespace Ralrazo.Host
                 store.Remove();
             }
 
+            // A fresh phone's store has the start tiles' folder at once: work the last app left running
+            // (its tile agent) can still write there.
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                store.CreateDirectory("Shared/ShellContent");
+            }
+
             IsolatedStorageSettings.Reset();
         }
 
