@@ -991,8 +991,8 @@ namespace Ralrazo.NewCore.ViewModels
             {
                 Logger.Error("An error occured while removing tag: " + (e != null ? e.Message : "refused"));
                 UiOperations.ShowGenericError();
-                IsSelfTagged = true;
                 Item.UserTags.In.Add(taggedRemoved);
+                IsSelfTagged = true;
                 UpdateUi();
             }
 
