@@ -40,9 +40,9 @@ namespace Ralrazo.Server
             }
 
             long now = ServerState.Now();
-            long seen = state.MarkNewsSeen(user.Pk, now);
+            long seen;
             string mention = "@" + user.Username;
-            List<EventRecord> mine = state.Events()
+            List<EventRecord> mine = state.ReadNews(user.Pk, out seen)
                 .Where(e => e.ActorPk != user.Pk
                     && (e.TargetPk == user.Pk
                         || (e.Kind == EventKind.Comment && e.Text != null && e.Text.IndexOf(mention, StringComparison.OrdinalIgnoreCase) >= 0)))
@@ -126,7 +126,7 @@ namespace Ralrazo.Server
 
             html.Append("</ul>\n");
 
-            List<EventRecord> unseen = mine.Where(e => e.Time > seen).ToList();
+            List<EventRecord> unseen = mine.Where(e => e.Seq > seen).ToList();
             int likes = unseen.Count(e => e.Kind == EventKind.Like);
             int comments = unseen.Count(e => e.Kind == EventKind.Comment);
             int relationships = unseen.Count(e => e.Kind == EventKind.Follow) + requests.Count;

@@ -174,6 +174,11 @@ namespace Ralrazo.Server
         public string MediaId { get; set; }
         public string Text { get; set; }
         public long Time { get; set; }
+
+        /// <summary>
+        /// Place in the order the server recorded its events (1, 2, ...).
+        /// </summary>
+        public long Seq { get; set; }
     }
 
     /// <summary>
@@ -231,7 +236,7 @@ namespace Ralrazo.Server
         // user pk -> push preference key -> value
         private readonly Dictionary<long, Dictionary<string, string>> pushPreferences = new Dictionary<long, Dictionary<string, string>>();
 
-        // user pk -> unix seconds of the last news inbox read
+        // user pk -> Seq of the last event the user's previous news inbox read saw
         private readonly Dictionary<long, long> newsSeen = new Dictionary<long, long>();
         private readonly Dictionary<long, byte[]> avatars = new Dictionary<long, byte[]>();
 
@@ -242,6 +247,7 @@ namespace Ralrazo.Server
         // user pk -> the code the checkpoint page asks for, while the user is held at a checkpoint
         private readonly Dictionary<long, string> checkpoints = new Dictionary<long, string>();
 
+        private long nextEventSeq = 1;
         private long nextMediaPk = 1000000001;
         private long nextCommentPk = 2000000001;
         private long nextLocationPk = 3001;
@@ -1506,6 +1512,7 @@ namespace Ralrazo.Server
         /// </summary>
         private void AddEvent(EventRecord entry)
         {
+            entry.Seq = nextEventSeq++;
             if (entry.Kind != EventKind.FollowRequest)
             {
                 events.Add(entry);
@@ -1530,16 +1537,16 @@ namespace Ralrazo.Server
         }
 
         /// <summary>
-        /// When pk last read the news inbox (0 if never), and records now as the new value.
+        /// The activity log, newest first, as pk's news inbox read sees it, and the Seq of the last event
+        /// pk's previous read saw (0 if none): the events after it are unread.
         /// </summary>
-        public long MarkNewsSeen(long pk, long now)
+        public List<EventRecord> ReadNews(long pk, out long seen)
         {
             lock (Lock)
             {
-                long seen;
                 newsSeen.TryGetValue(pk, out seen);
-                newsSeen[pk] = now;
-                return seen;
+                newsSeen[pk] = nextEventSeq - 1;
+                return Events();
             }
         }
 

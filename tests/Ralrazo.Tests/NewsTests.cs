@@ -364,13 +364,19 @@ namespace Ralrazo.Tests
         [Fact]
         public void TheUnreadBannerShowsTheCountsAndHidesAgain()
         {
-            this.Server.State.AddComment(Post("Harbour at dawn").Id, Bob, "lovely shot", ServerState.Now() - 10);
             using (PhoneDriver phone = SignedIn("carol", "carol123"))
             {
-                // bob's likes of carol's three posts and his two comments.
-                OpenNews(phone);
+                // On Home, bob comments twice on a photo of carol's, in one second; each toast reads
+                // the news inbox, and the second read counts what came after the first.
+                long now = ServerState.Now();
+                this.Server.State.AddComment(Post("Harbour at dawn").Id, Bob, "lovely shot", now);
+                phone.Wait();
                 Assert.Contains("LikesTextBlock [TextBlock]: 3", Lines(phone));
                 Assert.Contains("CommentsTextBlock [TextBlock]: 2", Lines(phone));
+                this.Server.State.AddComment(Post("Harbour at dawn").Id, Bob, "and the colours", now);
+                phone.Wait();
+                Assert.Contains("CommentsTextBlock [TextBlock]: 1", Lines(phone));
+                Assert.DoesNotContain(Lines(phone), line => line.StartsWith("LikesTextBlock"));
 
                 Thread.Sleep(4000);
                 phone.Wait();
