@@ -87,16 +87,31 @@ namespace Ralrazo.Host
         /// </summary>
         public static void WipeStore()
         {
-            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            // The phone ends an app's work before it removes the app: what the last app left running
+            // (its tile agent's downloads and their writes) finishes first.
+            DateTime end = DateTime.UtcNow.AddSeconds(10);
+            for (int quietRounds = 0; quietRounds < 2 && DateTime.UtcNow < end; Thread.Sleep(100))
             {
-                store.Remove();
+                bool quiet = Volatile.Read(ref requestsInFlight) == 0 && ThreadPool.PendingWorkItemCount == 0
+                    && Stopwatch.GetElapsedTime(Interlocked.Read(ref lastAnswer)) > Quiet;
+                quietRounds = quiet ? quietRounds + 1 : 0;
             }
 
-            // A fresh phone's store has the start tiles' folder at once: work the last app left running
-            // (its tile agent) can still write there.
-            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            try
             {
-                store.CreateDirectory("Shared/ShellContent");
+                using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                {
+                    store.Remove();
+                }
+            }
+            finally
+            {
+                // A fresh phone's store has the start tiles' folder at once (also when a write kept
+                // the removal from ending and the caller tries again).
+                using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                {
+                    store.CreateDirectory("Shared/ShellContent");
+                }
             }
 
             IsolatedStorageSettings.Reset();
