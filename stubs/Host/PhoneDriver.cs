@@ -83,12 +83,11 @@ namespace Ralrazo.Host
         }
 
         /// <summary>
-        /// Removes this phone's store: a fresh phone.
+        /// Waits (10 s at most) until the work an app left running, such as its tile agent's downloads
+        /// and their writes, is over: no request in flight, no pool work queued, the last answer 300 ms old.
         /// </summary>
-        public static void WipeStore()
+        public static void WaitForLeftWork()
         {
-            // The phone ends an app's work before it removes the app: what the last app left running
-            // (its tile agent's downloads and their writes) finishes first.
             DateTime end = DateTime.UtcNow.AddSeconds(10);
             for (int quietRounds = 0; quietRounds < 2 && DateTime.UtcNow < end; Thread.Sleep(100))
             {
@@ -96,7 +95,13 @@ namespace Ralrazo.Host
                     && Stopwatch.GetElapsedTime(Interlocked.Read(ref lastAnswer)) > Quiet;
                 quietRounds = quiet ? quietRounds + 1 : 0;
             }
+        }
 
+        /// <summary>
+        /// Removes this phone's store: a fresh phone.
+        /// </summary>
+        public static void WipeStore()
+        {
             try
             {
                 using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())

@@ -21,7 +21,8 @@ namespace Ralrazo.Host
 
         /// <summary>
         /// Registers for the https scheme (the prefix WebRequest.CreateHttp looks up as well) and for
-        /// the server stand-in at api.
+        /// api's host on any port: a server stand-in started after this one (the next test's) is
+        /// met the same way, also by work an app left running.
         /// </summary>
         public static void Register(string api)
         {
@@ -32,7 +33,8 @@ namespace Ralrazo.Host
                     WebRequest.RegisterPrefix("https:", new PhoneNetwork(true));
                 }
 
-                string prefix = api.TrimEnd('/') + "/";
+                Uri server = new Uri(api);
+                string prefix = server.Scheme + "://" + server.Host + ":";
                 if (Registered.Add(prefix))
                 {
                     WebRequest.RegisterPrefix(prefix, new PhoneNetwork(false));

@@ -153,7 +153,9 @@ namespace Ralrazo.Tests
 
         public void Dispose()
         {
+            // What the app left running (its tile agent) ends against the stopped server, not the next test's.
             this.Server.Dispose();
+            PhoneDriver.WaitForLeftWork();
             Environment.SetEnvironmentVariable("RALRAZO_API", null);
         }
     }
