@@ -230,6 +230,7 @@ namespace Ralrazo.Host
         /// <summary>
         /// Taps the named element, item i of a named list, or the element named CHILD inside either;
         /// a CHILD that names nothing is the text of an element, link or run in it (a link is clicked).
+        /// A tap on a disabled control, or inside one, is refused.
         /// </summary>
         public void Tap(string name, int? index = null, string child = null)
         {
@@ -240,9 +241,9 @@ namespace Ralrazo.Host
                 {
                     ((Hyperlink)target).PerformClick();
                 }
-                else
+                else if (!((UIElement)target).PerformTap())
                 {
-                    ((UIElement)target).PerformTap();
+                    throw new InvalidOperationException((index == null ? name : name + "[" + index + "]") + (child == null ? string.Empty : " " + child) + " is disabled");
                 }
             });
         }

@@ -147,9 +147,8 @@ namespace Ralrazo.Tests
                 Assert.Null(this.Server.State.FindMedia(sunset.Id));
                 Assert.StartsWith("[0] bob Coffee and a good book", Items(phone, "FeedList")[0]);
 
-                // Another's post stays.
-                phone.Tap("FeedList", 0, "DeleteButton");
-                phone.Wait();
+                // Another's post stays: its Delete is disabled.
+                Assert.Throws<System.InvalidOperationException>(() => phone.Tap("FeedList", 0, "DeleteButton"));
                 Assert.NotNull(this.Server.State.FindMedia(Post("Coffee and a good book").Id));
             }
         }
@@ -210,6 +209,32 @@ namespace Ralrazo.Tests
                 phone.Wait();
                 Assert.DoesNotContain("lost words", Items(phone, "FeedList")[1]);
                 Assert.Single(this.Server.State.Comments(coffee));
+            }
+        }
+
+        [Fact]
+        public void ARefusedCommentIsPostedOnceOnRetryAndAPostedOnesRetryIsDisabled()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                string coffee = Post("Coffee and a good book").Id;
+                phone.Tap("FeedList", 1, "CommentsButton");
+                this.Server.State.FailNext("/api/v1/media/" + coffee + "/comment/");
+                phone.AutoAnswer = MessageBoxResult.Cancel;
+                phone.Type("CommentTextBox", "second try");
+                phone.AppBar(StringLibrary.AppBar_Post);
+                phone.Wait();
+                Assert.Single(this.Server.State.Comments(coffee));
+
+                phone.AutoAnswer = MessageBoxResult.OK;
+                phone.Tap("CommentsList", 2, "RetryButton");
+                phone.Wait();
+                Assert.Equal(new[] { "second try" }, this.Server.State.Comments(coffee).Skip(1).Select(c => c.Text));
+
+                // Posted now, as bob's comment before it: their Retry takes no tap.
+                Assert.Throws<System.InvalidOperationException>(() => phone.Tap("CommentsList", 2, "RetryButton"));
+                Assert.Throws<System.InvalidOperationException>(() => phone.Tap("CommentsList", 1, "RetryButton"));
+                Assert.Equal(2, this.Server.State.Comments(coffee).Count());
             }
         }
 

@@ -194,10 +194,20 @@ namespace System.Windows
         /// finger's touch starts a manipulation at the element's centre (ManipulationStarted here and
         /// on each parent until handled), then the tap focuses the nearest text box or button it is
         /// in, clicks the nearest enabled button or menu item it is in, then raises Tap here and on
-        /// each parent until handled (a list item it is in is selected by that).
+        /// each parent until handled (a list item it is in is selected by that). A disabled control,
+        /// and every element inside one, takes no input: the tap is refused (false) and raises nothing.
         /// </summary>
-        public void PerformTap()
+        public bool PerformTap()
         {
+            for (UIElement e = this; e != null; e = e.visualParent)
+            {
+                var control = e as Control;
+                if (control != null && !control.IsEnabled)
+                {
+                    return false;
+                }
+            }
+
             var sized = this as FrameworkElement;
             RaiseManipulationStarted(new ManipulationStartedEventArgs
             {
@@ -230,6 +240,7 @@ namespace System.Windows
             }
 
             RaiseTap(new GestureEventArgs());
+            return true;
         }
 
         /// <summary>Stand-in hook for the Host: two taps in quick succession on this element.</summary>
