@@ -193,7 +193,11 @@ namespace Windows.Phone.Apps
                 }
                 else
                 {
-                    InvokeError(new Exception("API call already in progress"));
+                    if (UpdateCheckError != null)
+                    {
+                        Deployment.Current.Dispatcher.BeginInvoke(() =>
+                            UpdateCheckError.Invoke(null, new UpdateEventArgs(new UpdateResponse { Message = "API call already in progress" })));
+                    }
                 }
             }
             catch (Exception e)
