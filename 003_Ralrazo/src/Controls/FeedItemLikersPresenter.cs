@@ -25,7 +25,7 @@ namespace Ralrazo.Controls
         private RichTextBox likersPanel;
         private Paragraph likersText;
         private double originalPanelHeight;
-        public static readonly DependencyProperty TotalLikesProperty = DependencyProperty.Register("TotalLikes", typeof(string), typeof(FeedItemLikersPresenter), new PropertyMetadata("0"));
+        public static readonly DependencyProperty TotalLikesProperty = DependencyProperty.Register("TotalLikes", typeof(string), typeof(FeedItemLikersPresenter), new PropertyMetadata("0", OnTotalLikesChanged));
         public static readonly DependencyProperty TotalLikesTextProperty = DependencyProperty.Register("TotalLikesText", typeof(string), typeof(FeedItemLikersPresenter), new PropertyMetadata("{0} likers"));
         public static readonly DependencyProperty UsernameButtonStyleProperty = DependencyProperty.Register("UsernameButtonStyle", typeof(Style), typeof(FeedItemLikersPresenter), null);
 
@@ -84,6 +84,11 @@ namespace Ralrazo.Controls
                     }
                 }
             }
+        }
+
+        private static void OnTotalLikesChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((FeedItemLikersPresenter) d).SetLikersText();
         }
 
         public override void OnApplyTemplate()
