@@ -33,10 +33,10 @@ namespace Ralrazo.Controls
       var adjustedWidth = containerWidth - 2 * Math.Max(Padding.Left,Padding.Right);
       if (textWidth > adjustedWidth)
       {
-        // Removes characters in proportion to the overflow plus 2 for the ellipsis; e.g. 480 wide,
+        // Removes characters in proportion to the overflow plus 2 for the ellipsis; e.g. 480 text width,
         // 100 overflow, 48 chars gives 12, leaving 36 chars and "...".
-        var ratio = ((textWidth - adjustedWidth) / containerWidth) * text.Length + 2;
-        Header = text.Substring(0, text.Length - (int)ratio) + "...";
+        var ratio = ((textWidth - adjustedWidth) / textWidth) * text.Length + 2;
+        Header = text.Substring(0, Math.Max(0, text.Length - (int)ratio)) + "...";
       }
     }
   }
