@@ -96,7 +96,7 @@ namespace Ralrazo.Models
             {
                 postDataBuilder.Append(pair.Key);
                 postDataBuilder.Append('=');
-                postDataBuilder.Append(pair.Value);
+                postDataBuilder.Append(System.Uri.EscapeDataString(pair.Value));
                 postDataBuilder.Append('&');
             }
             string retstr = postDataBuilder.ToString();
