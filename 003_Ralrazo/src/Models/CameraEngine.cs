@@ -223,12 +223,12 @@ namespace Ralrazo.Models
                                 // The region is a 100x100 box centred on the point, clipped at the
                                 // left and top edges and shrunk near the right and bottom. For
                                 // example, in a 640x480 preview a point at (620, 470) gives x 570,
-                                // y 420, width 20 and height 10.
+                                // y 420, width 70 and height 60.
                                 var focusRect = new Rect(
                                     Math.Max(0, previewSpace.X - 50),
                                     Math.Max(0, previewSpace.Y - 50),
-                                    Math.Min(100, camera.PreviewResolution.Width - previewSpace.X),
-                                    Math.Min(100, camera.PreviewResolution.Height - previewSpace.Y));
+                                    Math.Min(camera.PreviewResolution.Width, previewSpace.X + 50) - Math.Max(0, previewSpace.X - 50),
+                                    Math.Min(camera.PreviewResolution.Height, previewSpace.Y + 50) - Math.Max(0, previewSpace.Y - 50));
                                 camera.FocusRegion = focusRect;
                             }
                             focusTask = camera.FocusAsync().AsTask();
@@ -332,6 +332,7 @@ namespace Ralrazo.Models
                 if (status == CameraFocusStatus.NotLocked)
                 {
                     Ralrazo.NewCore.Logging.Logger.Warning("Focus failed. Aborting capture");
+                    capturing = false;
                     return null;
                 }
                 Ralrazo.NewCore.Logging.Logger.Info("Focus Aquired");
