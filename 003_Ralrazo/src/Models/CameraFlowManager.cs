@@ -183,7 +183,7 @@ namespace Ralrazo.Models
             WaitForInitialProcess();
 
             // Polls every 100 ms until the background rotations counted by Rotate have finished.
-            while (this.rotationsInProgress > 0)
+            while (Interlocked.CompareExchange(ref this.rotationsInProgress, 0, 0) > 0)
             {
                 Task.Delay(100).Wait();
             }
@@ -201,12 +201,12 @@ namespace Ralrazo.Models
             // counted in rotationsInProgress.
             this.processor.RotatePreview(amount);
 
+            // The counter is raised before the task starts and changed atomically.
+            Interlocked.Increment(ref this.rotationsInProgress);
             Task.Run(() =>
             {
-                // The counter is changed with ++ and -- on pool threads, which is not atomic.
-                this.rotationsInProgress++;
                 this.processor.Rotate(amount);
-                this.rotationsInProgress--;
+                Interlocked.Decrement(ref this.rotationsInProgress);
             });
         }
 
