@@ -92,7 +92,17 @@ namespace Ralrazo.Models
             {
                 WebResponse webResponse = webRequest.EndGetResponse(result);
                 var converter = new JsonConverter<FoursquareResponse>();
-                var foursquareResponse = converter.Convert(webResponse.GetResponseStream());
+                FoursquareResponse foursquareResponse;
+                try
+                {
+                    foursquareResponse = converter.Convert(webResponse.GetResponseStream());
+                }
+                catch (Exception parseEx)
+                {
+                    callback(null, parseEx);
+                    callback = null;
+                    return;
+                }
                 callback(foursquareResponse, null);
                 // Caching comes after the callback, so an exception thrown by the callback skips
                 // the cache update.
