@@ -380,8 +380,8 @@ namespace Ralrazo.Models
             var min = Math.Min(width, height);
             var max = Math.Max(width, height);
 
-            // Example for 640x480: min 480, max 640, m = 480 * 640 / 480 = 640, scale m / min ≈
-            // 1.33, TranslateX = 480 - 640 = -160. A square input gives scale 1 and no shift.
+            // Example for 640x480: min 480, max 640, m = 480 * 640 / 480 = 640, scale 480 / min =
+            // 1, TranslateX = (480 - 640) / 2 = -80. A square input gives scale 480 / min and no shift.
             var m = 480d * max / min;
 
 
@@ -396,19 +396,19 @@ namespace Ralrazo.Models
 
             var xformt = new CompositeTransform
             {
-                ScaleX = m / min,
-                ScaleY = m / min
+                ScaleX = 480d / min,
+                ScaleY = 480d / min
             };
 
 
             // The shift is applied along the longer side only.
             if (height < width)
             {
-                xformt.TranslateX = 480 - m;
+                xformt.TranslateX = (480 - m) / 2;
             }
             else
             {
-                xformt.TranslateY = 480 - m;
+                xformt.TranslateY = (480 - m) / 2;
             }
 
             
