@@ -213,12 +213,12 @@ namespace Ralrazo.Navigation
             // return the query string
             if (uri != null && uri.OriginalString.Contains("?"))
             {
-                string decodedUrl = HttpUtility.UrlDecode(uri.OriginalString);
+                string decodedUrl = uri.OriginalString;
 
                 string[] split = decodedUrl.Split('?');
 
-                // Only the text after the last '?' is parsed, and it is decoded before splitting,
-                // so an encoded '?' inside a value moves the split point.
+                // Only the text after the last '?' is parsed, and the parser decodes each value
+                // after splitting.
                 var qs = HttpUtility.ParseQueryString(split[split.Length - 1]);
 
                 // If there is exactly 1 query param, just send the text
@@ -354,6 +354,11 @@ namespace Ralrazo.Navigation
             var count = navigationParams.Count - 1;
             for (int i = 0; i < count; i++)
             {
+                if (navigationParams[0].CheckImagesCleared())
+                {
+                    numCleared--;
+                }
+
                 navigationParams[0].Clear();
                 navigationParams.RemoveAt(0);
             }
