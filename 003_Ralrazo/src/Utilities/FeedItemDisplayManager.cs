@@ -150,7 +150,8 @@ namespace Ralrazo.Utilities
 
         public void FeedList_ManipulationStateChanged(object sender, EventArgs e)
         {
-            // Calls the layout handler directly, so it is still subject to the 100 ms throttle.
+            // Calls the layout handler directly, clearing the 100 ms throttle so this pass always runs.
+            lastLayoutUpdateTick = Environment.TickCount - 100;
             FeedList_LayoutUpdated(this.FeedList, null);
         }
 
