@@ -598,17 +598,18 @@ namespace Ralrazo.ViewModels
 
                 Logger.Info("Captured");
 
-                // The camera roll save runs in the background and is not awaited, so it reads the
-                // same stream while the crop below reads its buffer. Seeking to the start matters
-                // because the capture left the position at the end.
+                // The camera roll save runs in the background and is not awaited, so it reads its
+                // own copy of the captured bytes while the crop below reads the stream's buffer.
+                // The copy starts at the beginning, whatever position the capture left.
+                var originalBytes = imgStream.ToArray();
                 var originalTask = Task.Run(() =>
                 {
                     if (SettingsModel.Instance.SaveOriginalPhotos)
                     {
-                        imgStream.Seek(0, SeekOrigin.Begin);
+                        var originalStream = new MemoryStream(originalBytes);
                         using (var cameraRollImageService = new CameraRollImageService())
                         {
-                            cameraRollImageService.SetImage(imgStream);
+                            cameraRollImageService.SetImage(originalStream);
                         }
                     }
                 });
