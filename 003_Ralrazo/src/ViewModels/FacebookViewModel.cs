@@ -97,8 +97,7 @@ namespace Ralrazo.ViewModels
                 }
                 else
                 {
-                    FacebookHelper.GetUserName(null);
-                    NavigateBack();
+                    CompleteLogin();
                 }
             }
         }
