@@ -22,7 +22,7 @@ namespace Ralrazo.ViewModels
         private bool noResults;
         /// <summary>
         /// Last known position; stays null until the location helper calls back, and FindLocation
-        /// and CreateLocation use it without a check.
+        /// and CreateLocation do nothing while it is null.
         /// </summary>
         GeoCoordinate Coordinate;
         /// <summary>
@@ -150,6 +150,8 @@ namespace Ralrazo.ViewModels
 
         public void FindLocation()
         { 
+             if (Coordinate == null)
+                 return;
              IsLoading = true;
              var model = new FoursquareModel();
              model.GetVenuesForCoordinate(Coordinate.Latitude.ToString(CultureInfo.InvariantCulture),
@@ -162,6 +164,8 @@ namespace Ralrazo.ViewModels
 
         public void CreateLocation()
         {
+            if (Coordinate == null)
+                return;
             // The source id marks the place as created by this user rather than taken from the
             // venue list.
             string sourceId = "user-" + App.ApiModel.GetCurrentUserInfo(false).Key;
