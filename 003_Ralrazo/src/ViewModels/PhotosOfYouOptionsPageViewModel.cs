@@ -35,17 +35,29 @@ namespace Ralrazo.ViewModels
         public bool AddTagsManually
         {
             get { return this.addManuallyIsChecked; }
-            set { this.SetProperty(ref this.addManuallyIsChecked, value, "AddTagsManually"); }
+            set
+            {
+                if (this.SetProperty(ref this.addManuallyIsChecked, value, "AddTagsManually"))
+                {
+                    this.OnPropertyChanged("AddTagsAutomatically");
+                }
+            }
         }
 
         /// <summary>
         /// Inverse view of the same field as AddTagsManually; setting either flips the other,
-        /// though each setter only names its own property in the change notification.
+        /// and each setter raises the change notification for both properties.
         /// </summary>
         public bool AddTagsAutomatically
         {
             get { return !this.addManuallyIsChecked; }
-            set { this.SetProperty(ref this.addManuallyIsChecked, !value, "AddTagsAutomatically"); }
+            set
+            {
+                if (this.SetProperty(ref this.addManuallyIsChecked, !value, "AddTagsAutomatically"))
+                {
+                    this.OnPropertyChanged("AddTagsManually");
+                }
+            }
         }
 
         public void UpdateTaggingSettings()
