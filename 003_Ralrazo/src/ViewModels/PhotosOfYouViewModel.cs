@@ -190,19 +190,28 @@ namespace Ralrazo.ViewModels
                     }
                 });
             }
+            else if (this.actionAfterMediaRefresh == null)
+            {
+                this.FeedLoadingFailed = true;
+            }
 
             // The field is cleared before the action runs, so an action that queues another
             // refresh is picked up by the next loop pass rather than lost.
+            bool refreshStarted = false;
             while (this.actionAfterMediaRefresh != null)
             {
                 Action actionToRun = this.actionAfterMediaRefresh;
                 this.actionAfterMediaRefresh = null;
+                refreshStarted = true;
                 actionToRun();
             }
 
-            // Cleared last, after any queued refresh has started, so the flag still reflects a
+            // Cleared only when no queued refresh has started, so the flag still reflects a
             // load in progress.
-            this.IsFeedLoading = false;
+            if (!refreshStarted)
+            {
+                this.IsFeedLoading = false;
+            }
         }
 
         public void RemoveDeletedPhotos()
