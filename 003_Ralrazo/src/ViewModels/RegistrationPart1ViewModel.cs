@@ -34,6 +34,7 @@ namespace Ralrazo.ViewModels
         private bool profilePictureUploading;
         private bool fbUserSupplied;
         private string password;
+        private EventHandler<RoutedEventArgs> profileImageOpenedHandler;
         private byte[] PictureBytes
         {
             get;
@@ -283,8 +284,8 @@ namespace Ralrazo.ViewModels
                     thumbnail.Pixels[i] = bitmap.Pixels[ry * bitmap.PixelWidth + rx];
                 }
 
-                // PictureBytes is left untouched here, so it still holds whatever the previous
-                // choice stored; the ImageOpened handler only encodes when PictureBytes is null.
+                // The cropped capture is encoded straight away, as it is already decoded.
+                PictureBytes = GetByteStreamFromBitmapImage(thumbnail);
                 ShowSelectedPhoto(thumbnail);
             }
         }
@@ -294,10 +295,13 @@ namespace Ralrazo.ViewModels
             var registerPage = UiOperations as RegisterPage;
             if (registerPage == null) return;
 
-            // A new handler is attached on every call and none is ever removed, so after several
-            // picks each open runs every earlier handler too; only the first one that sees
-            // PictureBytes null encodes, and it uses the image captured by that handler.
-            registerPage.ProfileImage.ImageOpened += (sender, args) =>
+            // The previous handler is removed before a new one is attached, so only the handler
+            // for the latest image runs; it encodes when PictureBytes is null.
+            if (profileImageOpenedHandler != null)
+            {
+                registerPage.ProfileImage.ImageOpened -= profileImageOpenedHandler;
+            }
+            profileImageOpenedHandler = (sender, args) =>
             {
                 ProfilePictureUploading = false;
                 if (PictureBytes == null)
@@ -305,6 +309,7 @@ namespace Ralrazo.ViewModels
                     PictureBytes = GetByteStreamFromBitmapImage(image);
                 }
             };
+            registerPage.ProfileImage.ImageOpened += profileImageOpenedHandler;
             registerPage.ProfileImage.Source = image;
             registerPage.ProfileImage.Visibility = Visibility.Visible;
         }
