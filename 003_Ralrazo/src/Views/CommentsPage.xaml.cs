@@ -49,6 +49,7 @@ namespace Ralrazo.Views
 
             if (!NavigationService.CanGoBack)
             {
+                e.Cancel = true;
                 GoToHome();
             }
         }
