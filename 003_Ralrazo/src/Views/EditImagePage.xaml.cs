@@ -589,7 +589,13 @@ namespace Ralrazo.Views
             double totalOffset = EditImagePage.CalculateOffset(FilterStrip.SelectedIndex);
 
             // Each tick moves 0.075 toward the target offset and stops once within that step.
-            this.animationTimer = new System.Windows.Threading.DispatcherTimer();
+            if (this.animationTimer != null)
+            {
+                this.animationTimer.Stop();
+            }
+
+            var timer = new System.Windows.Threading.DispatcherTimer();
+            this.animationTimer = timer;
             this.animationTimer.Interval = TimeSpan.FromMilliseconds(EditImagePage.minTiltShiftPointSeperation);
             this.animationTimer.Tick += (sender, args) =>
             {
@@ -599,8 +605,12 @@ namespace Ralrazo.Views
                 if (Math.Abs(currentOffset - totalOffset) <= EditImagePage.AnimationOffset ||
                     (currentOffset < totalOffset && currentOffset > this.FilterStrip.Items.Count - EditImagePage.MaxBoundOffset))
                 {
-                    this.animationTimer.Stop();
-                    this.animationTimer = null;
+                    timer.Stop();
+                    if (this.animationTimer == timer)
+                    {
+                        this.animationTimer = null;
+                    }
+
                     return;
                 }
 
