@@ -130,6 +130,8 @@ namespace Ralrazo.Views
                                             {
                                                 button.IsEnabled = true;
                                             }
+
+                                            this.ApplicationBar.IsVisible = true;
                                         });
         }
 
