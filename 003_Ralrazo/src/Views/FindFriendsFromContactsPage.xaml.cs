@@ -90,6 +90,7 @@ namespace Ralrazo.Views
             // thread.
             this.InvokeActionOnUiThread(() =>
                                         {
+                                            this.ApplicationBar.IsVisible = true;
                                             var button = this.ApplicationBar.Buttons[0] as ApplicationBarIconButton;
                                             if (button != null)
                                             {
