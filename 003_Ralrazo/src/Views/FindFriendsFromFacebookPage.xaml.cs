@@ -65,7 +65,8 @@ namespace Ralrazo.Views
         /// <param name="e">event args</param>
         protected override void OnBackKeyPress(CancelEventArgs e)
         {
-            // e.Cancel is not set, so the default back navigation may still run after going home.
+            // e.Cancel is set, so the default back navigation does not run after going home.
+            e.Cancel = true;
             this.GoToHome(false);
         }
     }
