@@ -48,11 +48,12 @@ namespace Ralrazo.Views
             // Taking focus off the text boxes closes the keyboard and commits any pending text
             // edit.
             Focus();
-            // With both fields empty it navigates to the find-friends page, but execution
-            // continues and SaveData still runs.
+            // With both fields empty it navigates to the find-friends page and skips
+            // saving.
             if (String.IsNullOrEmpty(FullName.Text) && String.IsNullOrEmpty(Phone.Text))
             {
                 NavigateTo(NavigationUtility.GetNavigationUri("/views/NuxFindFriendsPage.xaml"));
+                return;
             }
             var viewModel = GetViewModel();
             viewModel.Phone = Phone.Text;
