@@ -202,7 +202,14 @@ namespace Ralrazo.Views
             // The full encoded file is kept because it is sent to cameraFlowManager and saved
             // again when the user confirms. This needs a stream with a known Length.
             imageData = new byte[stream.Length];
-            stream.Read(imageData, 0, imageData.Length);
+            var totalRead = 0;
+            while (totalRead < imageData.Length)
+            {
+                var read = stream.Read(imageData, totalRead, imageData.Length - totalRead);
+                if (read <= 0)
+                    break;
+                totalRead += read;
+            }
             // The bytes were just read out, so the stream is rewound for SetSource to decode from
             // the start.
             stream.Seek(0, SeekOrigin.Begin);
