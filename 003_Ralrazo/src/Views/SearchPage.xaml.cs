@@ -169,9 +169,8 @@ namespace Ralrazo.Views
                 this.SearchText.TextBox.Text = viewModel.ClearUpCharacters(this.SearchText.TextBox.Text);
                 if (this.SearchText.TextBox.Text.Length != textLengthBeforeCheck)
                 {
-                    // Assumes exactly one character was removed, so if the caret was at 0 this
-                    // sets -1.
-                    this.SearchText.TextBox.SelectionStart = caretIndex - 1;
+                    // Assumes exactly one character was removed; the caret never goes below 0.
+                    this.SearchText.TextBox.SelectionStart = Math.Max(0, caretIndex - 1);
                 }
                 this.SearchText.Text = this.SearchText.TextBox.Text;
             }
