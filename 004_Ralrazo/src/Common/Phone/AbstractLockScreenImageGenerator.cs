@@ -188,7 +188,7 @@ namespace Ralrazo.Common.Phone
                 {
                     this.feedLoader.Execute(null, this.PhotosReturned, CacheAndCallbackBehaviour.NetworkOnly);
                 }
-                else
+                else if (this.photoUris.Count > 0)
                 {
                     // Runs off the callback thread; CreateImages hands the XAML work back to the
                     // UI thread.
