@@ -315,9 +315,8 @@ namespace Ralrazo.Helpers
             catch (Exception ex)
             {
                 Ralrazo.NewCore.Logging.Logger.Error(ex.Message);
-                // Failures outside IsolatedStorageException land here and return the initial true,
-                // so a failed write can report success.
-                return returnValue;
+                // Failures outside IsolatedStorageException land here and return false.
+                return false;
             }
 
             return returnValue;
