@@ -1936,10 +1936,17 @@ namespace Ralrazo.NewCore.API
         public void SetTaggingSettings(bool addTagsManually, Action<UserResponse, Exception> asyncCallback)
         {
             Uri uri = UriHelper.GetSetTaggingSettingsUri();
+            User currentUser = GetCurrentUserInfo();
+            if (currentUser == null)
+            {
+                asyncCallback(null, new InvalidOperationException("current user is not available"));
+                return;
+            }
+
             AsyncHttpJson<UserResponse> dataAccess = this.MakeJsonHelper<UserResponse>(CoreConstants.TaggingSettings, uri.OriginalString);        
             SetTaggingSettingsRequest request = new SetTaggingSettingsRequest() 
             { 
-               Uid = GetCurrentUserInfo().Key.ToString(CultureInfo.InvariantCulture),
+               Uid = currentUser.Key.ToString(CultureInfo.InvariantCulture),
                Enabled = addTagsManually ? "1" : "0"
             };
             dataAccess.PostSigned<SetTaggingSettingsRequest>(uri, request, asyncCallback);
@@ -1954,13 +1961,20 @@ namespace Ralrazo.NewCore.API
         public void SetUserTagReview(bool approve, string mediaId, Action<ResponseBase, Exception> asyncCallback)
         {
             Uri uri = UriHelper.GetUserTagReviewUri();
+            User currentUser = GetCurrentUserInfo();
+            if (currentUser == null)
+            {
+                asyncCallback(null, new InvalidOperationException("current user is not available"));
+                return;
+            }
+
             AsyncHttpJson<ResponseBase> dataAccess = this.MakeJsonHelper<ResponseBase>(CoreConstants.TaggingSettings, uri.OriginalString);
 
             if (approve == true)
             {
                 UserTagReviewApproveRequest request = new UserTagReviewApproveRequest()
                 {
-                    Uid = GetCurrentUserInfo().Key.ToString(CultureInfo.InvariantCulture),
+                    Uid = currentUser.Key.ToString(CultureInfo.InvariantCulture),
                     Approve = mediaId,
                 };
                 dataAccess.PostSigned<UserTagReviewApproveRequest>(uri, request, asyncCallback);
@@ -1969,7 +1983,7 @@ namespace Ralrazo.NewCore.API
             {
                 UserTagReviewRemoveRequest request = new UserTagReviewRemoveRequest()
                 {
-                    Uid = GetCurrentUserInfo().Key.ToString(CultureInfo.InvariantCulture),
+                    Uid = currentUser.Key.ToString(CultureInfo.InvariantCulture),
                     Remove = mediaId,
                 };
                 dataAccess.PostSigned<UserTagReviewRemoveRequest>(uri, request, asyncCallback);
@@ -1998,6 +2012,13 @@ namespace Ralrazo.NewCore.API
         public void SetUserTagUpdate(string mediaId, List<UserTagItemResponse> userTagItems, List<UserTagItemResponse> removedItems, Action<ConfirmTagResponse, Exception> asyncCallback)
         {
             Uri uri = UriHelper.GetUserTagUpdateUri(mediaId);
+            User currentUser = GetCurrentUserInfo();
+            if (currentUser == null)
+            {
+                asyncCallback(null, new InvalidOperationException("current user is not available"));
+                return;
+            }
+
             AsyncHttpJson<ConfirmTagResponse> dataAccess = this.MakeJsonHelper<ConfirmTagResponse>(CoreConstants.TaggingUpdate, uri.OriginalString);
             UserTagData userTagDataInstance = new UserTagData();
             userTagDataInstance.In = new List<UserTagItemRequest>();
@@ -2027,7 +2048,7 @@ namespace Ralrazo.NewCore.API
 
             UserTagsUpdateRequest request = new UserTagsUpdateRequest() 
             { 
-               Uid = GetCurrentUserInfo().Key.ToString(CultureInfo.InvariantCulture), 
+               Uid = currentUser.Key.ToString(CultureInfo.InvariantCulture), 
                Usertags = usertags,
             };
 
