@@ -32,9 +32,9 @@ namespace Ralrazo.NewCore
                 // Matches either one char or a two-char pair against the table.
                 if (singleBytes.Contains(len) || doubleBytes.Contains(len2))
                 {
-                    // Always removes two chars, covering a surrogate pair; i-- rechecks the char
+                    // Removes two chars for a surrogate pair and one otherwise; i-- rechecks the char
                     // that moves into position i.
-                    input = input.Remove(i, 2);
+                    input = input.Remove(i, char.IsHighSurrogate(input[i]) ? 2 : 1);
                     i--;
                 }
             }
