@@ -20,9 +20,8 @@ namespace Ralrazo.NewCore
         {
             get
             {
-                // Succeeds only when the group holds exactly one item; both empty and multi-item
-                // groups throw.
-                if (Count != 1)
+                // Returns the first item; an empty group throws.
+                if (Count == 0)
                 {
                     throw new System.InvalidOperationException("The FeedItemGroup is empty for key:" + Key);
                 }
