@@ -27,6 +27,7 @@ namespace Ralrazo.NewCore
             StringBuilder sBuilder = new StringBuilder();
             StringBuilder eBuilder = new StringBuilder();
 
+            sBuilder.Append(Prefix + BoundaryString);
             foreach (var buildDataElement in buildData)
             {
                 sBuilder.Append(Environment.NewLine);
