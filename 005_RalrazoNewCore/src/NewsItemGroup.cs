@@ -25,8 +25,8 @@ namespace Ralrazo.NewCore
         {
             get
             {
-                // Throws unless the group holds exactly one item, whether it has none or several.
-                if (Count != 1)
+                // Throws when the group holds no items.
+                if (Count == 0)
                     throw new InvalidOperationException("The NewsItemGroup is empty for key:" + Key);
                 return this[0];
             }
