@@ -329,6 +329,11 @@ namespace Ralrazo.NewCore.ViewModels
         /// </summary>
         private void LoadAllComments(object obj)
         {
+            if (item == null)
+            {
+                return;
+            }
+
             LoadingAll = true;
             apiModel.GetCommentsForMedia(item.Id, (CommentResponse response, Exception ex) =>
             {
@@ -347,6 +352,7 @@ namespace Ralrazo.NewCore.ViewModels
                 if (response.Comments.Count > 0)
                 {
                     AllCommentsLoaded = true;
+                    LoadingAll = false;
 
                     var tempItem = new FeedItem
                                    {
@@ -433,7 +439,7 @@ namespace Ralrazo.NewCore.ViewModels
         private void PostCommentAction(object obj)
         {
             var text = obj as string;
-            if (text == null)
+            if (text == null || item == null)
             {
                 return;
             }
