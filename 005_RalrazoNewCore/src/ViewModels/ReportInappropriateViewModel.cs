@@ -79,7 +79,11 @@ namespace Ralrazo.NewCore.ViewModels
                                                       // An empty reply means the captcha was accepted. Any
                                                       // other reply is the next page to show, for example
                                                       // a retry, so it is stored again.
-                                                      if (string.IsNullOrEmpty(response))
+                                                      if (e != null)
+                                                      {
+                                                          Logger.Error("Server error not handled");
+                                                      }
+                                                      else if (string.IsNullOrEmpty(response))
                                                       {
                                                           CaptchaPassed = true;
                                                           UiOperations.InvokeActionOnUiThread(() =>
