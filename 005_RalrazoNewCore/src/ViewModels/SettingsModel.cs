@@ -29,8 +29,8 @@ namespace Ralrazo.NewCore.ViewModels
             if (Instance == null)
             {
                 Instance = this;
-                // Writes are off while loading, so the first-run defaults below stay in memory
-                // only. They reach storage the next time each property is set.
+                // Writes are off while loading. The first-run defaults below are written to
+                // storage as soon as they are applied.
                 saveToIsolatedStorage = false;
                 ReadSettingsFromIsolatedStorage();
                 // Defaults apply only when no key at all was loaded with the expected type. If
@@ -38,6 +38,7 @@ namespace Ralrazo.NewCore.ViewModels
                 if (!ReadSettingsFromIsolatedStorage())
                 {
                     // settings are first time only
+                    saveToIsolatedStorage = true;
                     SaveOriginalPhotos = true;
                     LiveTileEnabled = true;
                     SoundEnabled = true;
@@ -569,7 +570,7 @@ namespace Ralrazo.NewCore.ViewModels
                     }
                     else
                     {
-                        Logger.Critical("SettingsModel wrong type in local storage. Key = " + key + ", Expected Type = " + value.GetType() + ", Found Type = " + localStorage.GetValue(key).GetType());
+                        Logger.Critical("SettingsModel wrong type in local storage. Key = " + key + ", Expected Type = " + typeof(T) + ", Found Type = " + localStorage.GetValue(key).GetType());
                         localStorage.RemoveValue(key);
                     }
                 }
@@ -602,6 +603,7 @@ namespace Ralrazo.NewCore.ViewModels
             FetchValue("FacebookPageAccessToken", ref facebookPageAccessToken);
             FetchValue("FacebookPageId", ref facebookPageId);
             FetchValue("FacebookUserName", ref facebookUserName);
+            FetchValue("FacebookEmail", ref facebookEmail);
             FetchValue("FacebookPageName", ref facebookPageName);
             FetchValue("FacebookShareLikes", ref facebookShareLikes);
 
@@ -817,8 +819,7 @@ namespace Ralrazo.NewCore.ViewModels
             Task.Run(() =>
                 {
                     var empty = string.Empty;
-                    // Empties the search lists in memory only. The stored copies are not rewritten
-                    // here.
+                    // Empties the search lists in memory and rewrites the stored copies.
                     ClearSearchHistory();
                     TwitterUserName = empty;
                     TwitterAccessToken = empty;
@@ -940,15 +941,17 @@ namespace Ralrazo.NewCore.ViewModels
         /// </summary>
         public void ClearSearchHistory()
         {
-            // Storage keeps the old entries until a list is saved again.
+            // The emptied lists are written to storage as well.
             if (UserSearchHistoryList != null)
             {
                 UserSearchHistoryList.Clear();
+                SaveValue(CoreConstants.UserSearchHistory, UserSearchHistoryList);
             }
 
             if (TagSearchHistoryList != null)
             {
                 TagSearchHistoryList.Clear();
+                SaveValue(CoreConstants.TagSearchHistory, TagSearchHistoryList);
             }
 
             SearchHistoryCleared = true;
