@@ -255,6 +255,7 @@ namespace Ralrazo.NewCore.ViewModels
                 // A synchronous UploadException is matched by the failed upload's id instead of
                 // the async state.
                 SetUploadOutcome(UploadItemStateEnum.Fail, e.FailedUploadId);
+                DecrementRunningOperationCount();
             }
         }
 
