@@ -127,19 +127,28 @@ namespace Ralrazo.NewCore.ViewModels
                         }
                     });
             }
+            else if (actionAfterMediaRefresh == null)
+            {
+                FeedLoadingFailed = true;
+            }
 
             // Runs queued refreshes one at a time; clearing the field first lets an action queue
             // another without being lost or run twice.
+            bool refreshStarted = false;
             while (actionAfterMediaRefresh != null)
             {
                 var actionForNextPage = actionAfterMediaRefresh;
                 actionAfterMediaRefresh = null;
                 actionForNextPage();
+                refreshStarted = true;
             }
             
-            // Cleared last so a refresh started above sees the feed as loading until its own
+            // Left set when a refresh started above, so the feed stays loading until its own
             // response arrives.
-            IsFeedLoading = false;
+            if (!refreshStarted)
+            {
+                IsFeedLoading = false;
+            }
         }
 
         public UserLikedViewModel(IRalrazoModel apiModel)
