@@ -66,6 +66,11 @@ namespace Ralrazo.NewCore.ViewModels
             this.apiModel.PostCaptcha(this.validationEndpoint, postbody, (response, e) =>
             {
                 this.DecrementRunningOperationCount("PostCaptcha", 100, "c:\\Open\\norrovio\\ralrazo\\Ralrazo.NewCore\\ViewModels\\ValidateUserViewModel.cs");
+                if (e != null)
+                {
+                    Logger.Error("Server error not handled", "PostCaptcha", "c:\\Open\\norrovio\\ralrazo\\Ralrazo.NewCore\\ViewModels\\ValidateUserViewModel.cs", 100);
+                    return;
+                }
                 // An empty reply ends the flow, and the screen closes on the UI thread. Only
                 // Canceled passes true to the callback, so false here reports completion.
                 if (string.IsNullOrEmpty(response))
