@@ -60,7 +60,7 @@ namespace Ralrazo.Views
             appBarButton.Click += (sender, args) => SaveData();
         }
 
-        private void SaveData()
+        private async void SaveData()
         {
             // Taking focus away from the text box first makes sure its latest text is read below.
             Focus();
@@ -97,15 +97,13 @@ namespace Ralrazo.Views
 
             // The lock screen is rebuilt on a worker thread without waiting, so the page can close
             // at once; any failure there goes unseen by this page.
-            Task.Run(() =>
-            {
-                var generator = new Common.Phone.LiveTilePhotoMosaicLockScreenGenerator(App.ApiModel);
-                generator.GenerateLockScreen(App.SettingsModel.LockScreenFeed, parameters);
-            });
+            var generator = new Common.Phone.LiveTilePhotoMosaicLockScreenGenerator(App.ApiModel);
+            Task.Run(() => generator.GenerateLockScreen(App.SettingsModel.LockScreenFeed, parameters));
 
-            // When there is no page to go back to, the app is closed instead.
+            // When there is no page to go back to, the app is closed instead once the rebuild ends.
             if (!GoBack())
             {
+                await generator.Completion;
                 Application.Current.Terminate();
             }
         }

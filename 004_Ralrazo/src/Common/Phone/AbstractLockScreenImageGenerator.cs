@@ -53,6 +53,16 @@ namespace Ralrazo.Common.Phone
 
         private bool imageSuccessful;
 
+        private readonly TaskCompletionSource<bool> completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+        /// <summary>
+        /// Ends when the run has set the lock screen or has stopped without it.
+        /// </summary>
+        public Task Completion
+        {
+            get { return this.completion.Task; }
+        }
+
         /// <summary>
         /// The type of lock screen
         /// </summary>
@@ -99,6 +109,10 @@ namespace Ralrazo.Common.Phone
             {
                 // Nothing is generated unless this app is the current lock screen provider.
                 this.GenerateCustomLockScreen(this.lockScreenParameters);
+            }
+            else
+            {
+                this.completion.TrySetResult(true);
             }
         }
 
@@ -156,6 +170,10 @@ namespace Ralrazo.Common.Phone
                 // PhotosReturned.
                 this.feedLoader.Execute(null, this.PhotosReturned, CacheAndCallbackBehaviour.NetworkOnly);
             }
+            else
+            {
+                this.completion.TrySetResult(true);
+            }
         }
 
         /// <summary>
@@ -177,6 +195,7 @@ namespace Ralrazo.Common.Phone
                     //error handling
                     Logger.Error("Server error not handled", "PhotosReturned");
                     Logger.Warning("No data received", "PhotosReturned");
+                    this.completion.TrySetResult(true);
                     return;
                 }
 
@@ -193,6 +212,10 @@ namespace Ralrazo.Common.Phone
                     // Runs off the callback thread; CreateImages hands the XAML work back to the
                     // UI thread.
                     Task.Run(() => this.CreateImages());
+                }
+                else
+                {
+                    this.completion.TrySetResult(true);
                 }
             }
         }
@@ -258,6 +281,7 @@ namespace Ralrazo.Common.Phone
         {
             this.ClearImages();
             this.LockScreenFrameworkElement = null;
+            this.completion.TrySetResult(true);
         }
 
         private void BuildTemplate()
