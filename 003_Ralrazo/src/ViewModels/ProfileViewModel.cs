@@ -559,14 +559,20 @@ namespace Ralrazo.ViewModels
                 this.FeedLoadingFailed = true;
             }
 
+            bool refreshStarted = false;
             while (this.actionAfterMediaRefresh != null)
             {
                 Action actionToRun = this.actionAfterMediaRefresh;
                 this.actionAfterMediaRefresh = null;
+                refreshStarted = true;
                 actionToRun();
             }
 
-            this.IsFeedLoading = false;
+            // A queued refresh that has started keeps the flag set until its own response.
+            if (!refreshStarted)
+            {
+                this.IsFeedLoading = false;
+            }
         }
 
         /// <summary>
