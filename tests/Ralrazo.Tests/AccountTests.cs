@@ -36,6 +36,9 @@ namespace Ralrazo.Tests
                 Assert.Equal(StringLibrary.ERROR_ChangePassword_PasswordTooShort, phone.Messages.Last());
                 Assert.Equal("RegisterPage", PageOf(phone));
 
+                // The picture is taken with the camera.
+                phone.Tap("ChangeProfilePicCamera");
+                phone.Wait();
                 phone.Type("Password", "abcdef");
                 phone.AppBar(StringLibrary.AppBar_Done);
                 Assert.Equal("OptionalRegisterPage", PageOf(phone));
@@ -47,6 +50,7 @@ namespace Ralrazo.Tests
                 UserRecord user = this.Server.State.FindUserByName("newbie");
                 Assert.Equal("New Bie", user.FullName);
                 Assert.Equal("555 1234", user.PhoneNumber);
+                Assert.Equal(1, user.ProfilePicVersion);
             }
         }
 

@@ -57,6 +57,7 @@ namespace Ralrazo.Tests
                 phone.Tap("FeedList", 1, "LikeButton");
                 phone.Wait();
                 Assert.Contains("1 likes liked: True", Items(phone, "FeedList")[1]);
+                Assert.Contains("1 likers", Items(phone, "FeedList")[1]);
                 Assert.True(this.Server.State.HasLiked(Alice, coffee));
                 Assert.Null(this.Server.State.LikeSource(Alice, coffee));
 
@@ -167,6 +168,23 @@ namespace Ralrazo.Tests
                 Assert.Equal(StringLibrary.Thank_You, phone.Messages.Last());
                 Assert.Equal("MainPage", phone.Page.GetType().Name);
                 Assert.Equal("spam", this.Server.State.Reports().Single().Reason);
+            }
+        }
+
+        [Fact]
+        public void AReportOnAPostDeletedMeanwhileIsRefusedAndTheFormStays()
+        {
+            using (PhoneDriver phone = SignedIn("alice", "alice123"))
+            {
+                phone.Tap("FeedList", 1, "ReportButton");
+                phone.Wait();
+                this.Server.State.DeleteMedia(Post("Coffee and a good book").Id);
+
+                phone.Browse("ValidateUserWebBrowser", "PostCaptcha?reason=spam");
+                phone.Wait();
+                Assert.DoesNotContain(StringLibrary.Thank_You, phone.Messages);
+                Assert.Equal("ReportCommentPage", phone.Page.GetType().Name);
+                Assert.Empty(this.Server.State.Reports());
             }
         }
 

@@ -219,12 +219,12 @@ namespace Ralrazo.Tests
                 phone.Tap("SupportListBox", 0);
                 Assert.Equal("RageShakePage", PageOf(phone));
 
-                phone.Type("DescriptionTextBoxControl", "The feed does not refresh");
+                phone.Type("DescriptionTextBoxControl", "Likes & comments do not refresh");
                 phone.AppBar("report");
                 phone.Wait();
                 Assert.Equal("Bug successfully reported", phone.Messages.Last());
                 BugReportRecord report = this.Server.State.BugReports().Single();
-                Assert.Equal("The feed does not refresh", report.Fields["desc"]);
+                Assert.Equal("Likes & comments do not refresh", report.Fields["desc"]);
                 Assert.Equal("fb-token-alice", report.Fields["access_token"]);
                 Assert.Contains("\"alice\"", report.Fields["info"]);
             }
@@ -359,6 +359,16 @@ namespace Ralrazo.Tests
                 phone.AppBar(StringLibrary.AppBar_Done);
                 phone.Wait();
                 Assert.Equal(last, LockScreen.GetImageUri());
+
+                // So does a hashtag whose one post has no picture large enough, without an error.
+                this.Server.State.AddMedia(Bob, "Words only #wordsonly", ServerState.Now()).Widths.Clear();
+                phone.Tap("LockScreenButton");
+                phone.Wait();
+                phone.Type("HashtagTextBoxControl", "#wordsonly");
+                phone.AppBar(StringLibrary.AppBar_Done);
+                phone.Wait();
+                Assert.Equal(last, LockScreen.GetImageUri());
+                Assert.Empty(phone.Errors);
             }
         }
 
