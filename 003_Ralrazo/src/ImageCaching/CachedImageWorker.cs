@@ -187,13 +187,13 @@ namespace Ralrazo.ImageCaching
                                 Logger.Info("saving " + filePath);
                                 using (IsolatedStorageFileStream file = storage.CreateFile(filePath))
                                 {
-                                    var result1 = new BitmapImage();
-                                    result1.SetSource(imageStream);
-                                    var bitmap = new WriteableBitmap(result1);
+                                    var image = new BitmapImage();
+                                    image.SetSource(imageStream);
+                                    var bitmap = new WriteableBitmap(image);
                                     // The downloaded image is stored re-encoded as JPEG at quality
                                     // 85, at its full pixel size.
                                     bitmap.SaveJpeg(file, bitmap.PixelWidth, bitmap.PixelHeight, 0, 85);
-                                    control.Source = result1;
+                                    control.Source = image;
                                 }
                             }
                             else

@@ -121,9 +121,9 @@ namespace Ralrazo.Models
         {
             // This blocks the calling thread until the device opens. OpenAsync failures surface
             // here as an exception from Wait.
-            var cto = PhotoCaptureDevice.OpenAsync(cameraSensorLocation, captureResolution).AsTask();
-            cto.Wait();
-            camera = cto.Result;
+            var openTask = PhotoCaptureDevice.OpenAsync(cameraSensorLocation, captureResolution).AsTask();
+            openTask.Wait();
+            camera = openTask.Result;
             // The capture shutter sound follows the user's system setting. This must run after the
             // camera is assigned, because the getter reads from the camera.
             camera.SetProperty(

@@ -394,7 +394,7 @@ namespace Ralrazo.Models
 
             // rescale
 
-            var xformt = new CompositeTransform
+            var transform = new CompositeTransform
             {
                 ScaleX = 480d / min,
                 ScaleY = 480d / min
@@ -404,17 +404,17 @@ namespace Ralrazo.Models
             // The shift is applied along the longer side only.
             if (height < width)
             {
-                xformt.TranslateX = (480 - m) / 2;
+                transform.TranslateX = (480 - m) / 2;
             }
             else
             {
-                xformt.TranslateY = (480 - m) / 2;
+                transform.TranslateY = (480 - m) / 2;
             }
 
             
             var bitmap = new WriteableBitmap(480, 480);
 
-            bitmap.Render(original_image, xformt);
+            bitmap.Render(original_image, transform);
             // Render takes effect only after Invalidate, so this must come before the pixel copy.
             bitmap.Invalidate();
 

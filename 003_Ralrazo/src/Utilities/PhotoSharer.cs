@@ -25,13 +25,13 @@ namespace Ralrazo.Utilities
             bmpImage.CreateOptions = BitmapCreateOptions.None;
             bmpImage.ImageOpened += (o, e) =>
                                  {
-                                     var blah = new WriteableBitmap((BitmapImage) o);
+                                     var bitmap = new WriteableBitmap((BitmapImage) o);
                                      // Starting capacity is the raw pixel size at 4 bytes per
                                      // pixel, which is an upper bound for the JPEG.
-                                     using (MemoryStream pictureStream = new MemoryStream(blah.PixelHeight*blah.PixelWidth*4))
+                                     using (MemoryStream pictureStream = new MemoryStream(bitmap.PixelHeight*bitmap.PixelWidth*4))
                                      {
                                          // Encodes at the full pixel size with quality 100.
-                                         blah.SaveJpeg(pictureStream, blah.PixelWidth, blah.PixelHeight, 0, 100);
+                                         bitmap.SaveJpeg(pictureStream, bitmap.PixelWidth, bitmap.PixelHeight, 0, 100);
                                          // Rewinds the stream so SavePicture reads the JPEG from
                                          // its first byte.
                                          pictureStream.Position = 0;

@@ -71,8 +71,8 @@ namespace Ralrazo.Views
             }
             MapControl.Center = new GeoCoordinate(locationItemResult.Latitude, locationItemResult.Longitude);
 
-            var mylayer = new MapLayer();
-            MapControl.Layers.Add(mylayer);
+            var layer = new MapLayer();
+            MapControl.Layers.Add(layer);
 
             var pushpin = new Pushpin
             {
@@ -86,7 +86,7 @@ namespace Ralrazo.Views
                 PositionOrigin = new Point(0.5, 1)
             };
 
-            mylayer.Add(mapOverlay);
+            layer.Add(mapOverlay);
         }
 
         protected override void OnNavigatedFrom(NavigationEventArgs e)

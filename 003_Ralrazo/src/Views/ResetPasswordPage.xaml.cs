@@ -69,14 +69,14 @@ namespace Ralrazo.Views
         long ConvertFromBase36(string base36Number)
         {
             base36Number = base36Number.ToLower();
-            var productofdigits = 0L;
+            var value = 0L;
             foreach (var c in base36Number)
             {
-                productofdigits *= 36;
-                productofdigits += "0123456789abcdefghijklmnopqrstuvwxyz".IndexOf(c);
+                value *= 36;
+                value += "0123456789abcdefghijklmnopqrstuvwxyz".IndexOf(c);
             }
 
-            return productofdigits;
+            return value;
 
         }
 

@@ -59,8 +59,8 @@ namespace Ralrazo.Views
         private bool scaleInProgress;
         private Point screenMidpoint;
 
-        //manage UI
-        private PropertyChangedEventHandler ui;
+        // Handlers of PropertyChanged
+        private PropertyChangedEventHandler propertyChanged;
 
         public bool AllowBackNavigation
         {
@@ -68,8 +68,8 @@ namespace Ralrazo.Views
             private set
             {
                 allowBackNavigation = value;
-                if (ui != null)
-                    ui(this, new PropertyChangedEventArgs("AllowBackNavigation"));
+                if (propertyChanged != null)
+                    propertyChanged(this, new PropertyChangedEventArgs("AllowBackNavigation"));
             }
         }
 
@@ -92,27 +92,27 @@ namespace Ralrazo.Views
         {
             add
             {
-                PropertyChangedEventHandler handler = ui;
+                PropertyChangedEventHandler handler = propertyChanged;
                 PropertyChangedEventHandler previousHandler;
-                // This is a lock-free update. It retries if another thread replaced ui between the
-                // read and the swap.
+                // This is a lock-free update. It retries if another thread replaced propertyChanged
+                // between the read and the swap.
                 do
                 {
                     previousHandler = handler;
                     PropertyChangedEventHandler newHandler = (PropertyChangedEventHandler) Delegate.Combine(previousHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref ui, newHandler, previousHandler);
+                    handler = System.Threading.Interlocked.CompareExchange(ref propertyChanged, newHandler, previousHandler);
                 }
                 while (handler != previousHandler);
             }
             remove
             {
-                PropertyChangedEventHandler handler = ui;
+                PropertyChangedEventHandler handler = propertyChanged;
                 PropertyChangedEventHandler previousHandler;
                 do
                 {
                     previousHandler = handler;
                     PropertyChangedEventHandler newHandler = (PropertyChangedEventHandler) Delegate.Remove(previousHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref ui, newHandler, previousHandler);
+                    handler = System.Threading.Interlocked.CompareExchange(ref propertyChanged, newHandler, previousHandler);
                 }
                 while (handler != previousHandler);
             }
@@ -357,12 +357,12 @@ namespace Ralrazo.Views
                                      ForegroundColor = Colors.White
                                  };
 
-            var btn3 = CreateApplicationBarIconButton(StringLibrary.AppBar_Done, MultiResImageChooserUri.CheckUri);
+            var doneButton = CreateApplicationBarIconButton(StringLibrary.AppBar_Done, MultiResImageChooserUri.CheckUri);
             // Stays disabled until LoadImage calls EnableAppBar.
-            btn3.IsEnabled = false;
-            btn3.Click += CheckButtonOnClick;
+            doneButton.IsEnabled = false;
+            doneButton.Click += CheckButtonOnClick;
 
-            ApplicationBar.Buttons.Add(btn3);
+            ApplicationBar.Buttons.Add(doneButton);
         }
 
         private async void CheckButtonOnClick(object sender, EventArgs eventArgs)

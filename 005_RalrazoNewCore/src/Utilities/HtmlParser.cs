@@ -144,9 +144,9 @@ namespace Ralrazo.NewCore.Utilities {
                             // changes how items are sorted. Anything left over falls through to
                             // the single-like parser.
                             if (node.Attributes["class"] != null && node.Attributes["class"].Value.Contains("has-grid")) {
-                                var hasGridItem = ParseHasGridFollowingNews(node);
-                                hasGridItem.UserNameCommand = usernameCommand;
-                                newsFeedItems.Add(hasGridItem);
+                                var gridItem = ParseHasGridFollowingNews(node);
+                                gridItem.UserNameCommand = usernameCommand;
+                                newsFeedItems.Add(gridItem);
                             } else if (node.Attributes["class"] != null && node.Attributes["class"].Value.Contains("follow")) {
                                 var followingItem = ParseUserFollowNews(node);
                                 followingItem.UserNameCommand = usernameCommand;
@@ -302,7 +302,7 @@ namespace Ralrazo.NewCore.Utilities {
         }
 
         static MultipleLikeFollowingItem ParseHasGridFollowingNews(HtmlNode liNode) {
-            var hasGridItem = new MultipleLikeFollowingItem();
+            var gridItem = new MultipleLikeFollowingItem();
             foreach (var node in liNode.ChildNodes) {
                 if (node.Name.Equals("span")) {
                     var spanAttribute = node.Attributes["class"];
@@ -310,26 +310,26 @@ namespace Ralrazo.NewCore.Utilities {
                         if (spanAttribute.Value.Contains("avatar")) {
                             var username = ParseUsernameFromHtml(node);
                             var imageUri = ParseImageUri(node);
-                            hasGridItem.UserName = username;
-                            hasGridItem.AvatarUri = imageUri;
+                            gridItem.UserName = username;
+                            gridItem.AvatarUri = imageUri;
                         } else if (spanAttribute.Value.Contains("description")) {
                             string innerHtml = node.InnerHtml;
                             innerHtml = innerHtml.Trim();
                             string removedAnchorTag = AddAtsToUserNames(innerHtml);
                             removedAnchorTag = StripHtmlTags(removedAnchorTag);
-                            hasGridItem.Description = removedAnchorTag;
+                            gridItem.Description = removedAnchorTag;
                         } else if (spanAttribute.Value.Contains("timestamp")) {
-                            hasGridItem.TimestampString = node.InnerText;
+                            gridItem.TimestampString = node.InnerText;
                         }
                     }
                 } else if (node.Name.Equals("ul")) {
                     // A direct ul child holds the grid of liked photos. If there are several, the
                     // last one wins.
                     var photoList = ParseLikePhotoList(node);
-                    hasGridItem.LikedPhotos = photoList;
+                    gridItem.LikedPhotos = photoList;
                 }
             }
-            return hasGridItem;
+            return gridItem;
         }
 
         /// <summary>

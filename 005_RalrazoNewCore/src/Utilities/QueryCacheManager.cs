@@ -122,7 +122,7 @@ namespace Ralrazo.NewCore.Utilities
 
         public static bool CompareStreams(Stream stream1, Stream stream2)
         {
-            var same = false;
+            var different = false;
 
             var bytes1 = new byte[2 * 1024];
             var bytes2 = new byte[2 * 1024];
@@ -142,7 +142,7 @@ namespace Ralrazo.NewCore.Utilities
 
                 if (read1 != read2)
                 {
-                    same = true;
+                    different = true;
                     break;
                 }
 
@@ -150,14 +150,14 @@ namespace Ralrazo.NewCore.Utilities
                 {
                     if (bytes1[i] != bytes2[i])
                     {
-                        same = true;
+                        different = true;
                         break;
                     }
                 }
             }
-            while (read1 == bytes1.Length && !same);
+            while (read1 == bytes1.Length && !different);
 
-            return same;
+            return different;
         }
 
         /// <summary>

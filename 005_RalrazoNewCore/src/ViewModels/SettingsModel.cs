@@ -966,11 +966,11 @@ namespace Ralrazo.NewCore.ViewModels
         public void RemoveIncompleteUpload(IncompleteMediaUpload incompleteMediaUpload)
         {
             // Entries are matched by DeviceTimestamp, and only the first match is removed.
-            foreach (IncompleteMediaUpload iMU in this.IncompleteMediaUploads)
+            foreach (IncompleteMediaUpload upload in this.IncompleteMediaUploads)
             {
-                if (iMU.MediaRequest.DeviceTimestamp.Equals(incompleteMediaUpload.MediaRequest.DeviceTimestamp))
+                if (upload.MediaRequest.DeviceTimestamp.Equals(incompleteMediaUpload.MediaRequest.DeviceTimestamp))
                 {
-                    this.IncompleteMediaUploads.Remove(iMU);
+                    this.IncompleteMediaUploads.Remove(upload);
                     // The break is required because changing a list during foreach makes the next
                     // iteration throw.
                     break;
