@@ -171,8 +171,7 @@ namespace Ralrazo.NewCore
 
 			UiOperations.InvokeActionOnUiThread (() => {
 
-				foreach (var fi in response.Items) {
-					FeedItem item = fi;
+				foreach (var item in response.Items) {
 					// Items whose id is already in the feed are skipped, so a repeated or
 					// overlapping page adds nothing twice.
 					if (!feedItems.Any(i => i.FirstItem.Item.Id.Equals(item.Id))) {

@@ -258,7 +258,7 @@ namespace Ralrazo.Views
         }
         private void PhotoSettingsMenuClick(object sender, EventArgs e)
         {
-            var task = Launcher.LaunchUriAsync(new Uri("ms-settings-camera:")).AsTask();
+            Launcher.LaunchUriAsync(new Uri("ms-settings-camera:"));
         }
         private async void GDR2CameraBack_Click(object sender, RoutedEventArgs e)
         {

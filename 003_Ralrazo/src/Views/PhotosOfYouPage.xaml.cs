@@ -136,7 +136,7 @@ namespace Ralrazo.Views
             PhotosOfYouViewModel viewModel = ViewModel as PhotosOfYouViewModel;
             // Retry reloads the feed; nothing happens when the view model is missing.
             if (viewModel != null)
-                ((PhotosOfYouViewModel) viewModel).RetryCommand.Execute(null);
+                viewModel.RetryCommand.Execute(null);
         }
 
         public override void FeedLoadingStarted(MainPageFeeds feed = MainPageFeeds.All)

@@ -33,7 +33,7 @@ namespace Ralrazo.Common.Phone
                 var uri = file + filePathOfImage;
                 //Set the image as the lock screen background
                 LockScreen.SetImageUri(new Uri(uri, UriKind.Absolute));
-                var uri2 = LockScreen.GetImageUri();
+                LockScreen.GetImageUri();
                 // True means the URI was set without an exception. Any exception, including a
                 // malformed URI, ends in false.
                 return true;
