@@ -17,7 +17,6 @@ using Ralrazo.Common;
 using Ralrazo.Utilities;
 using Ralrazo.NewCore.Logging;
 using System.Windows.Media;
-using System.Collections.Generic;
 
 namespace Ralrazo.Views
 {
@@ -49,10 +48,10 @@ namespace Ralrazo.Views
             this.ApplicationBar = new ApplicationBar
             {
                 Mode = ApplicationBarMode.Minimized,
-                Opacity = .9,
+                Opacity = Constants.ApplicationBarOpacity,
                 IsVisible = true,
                 IsMenuEnabled = false,
-                BackgroundColor = Color.FromArgb(255, 51, 51, 51),
+                BackgroundColor = Constants.ApplicationBarBackgroundColor,
                 ForegroundColor = Colors.White   
             };
 

@@ -37,10 +37,10 @@ namespace Ralrazo.Views
             this.ApplicationBar = new ApplicationBar()
                                   {
                                       Mode = ApplicationBarMode.Minimized, 
-                                      Opacity = 0.9, 
+                                      Opacity = Common.Constants.ApplicationBarOpacity, 
                                       IsVisible = true, 
                                       IsMenuEnabled = false, 
-                                      BackgroundColor = Color.FromArgb(255, 51, 51, 51), 
+                                      BackgroundColor = Common.Constants.ApplicationBarBackgroundColor, 
                                       ForegroundColor = Colors.White
                                   };
 

@@ -350,10 +350,10 @@ namespace Ralrazo.Views
             ApplicationBar = new ApplicationBar
                                  {
                                      Mode = ApplicationBarMode.Default,
-                                     Opacity = 0.9,
+                                     Opacity = Common.Constants.ApplicationBarOpacity,
                                      IsVisible = true,
                                      IsMenuEnabled = false,
-                                     BackgroundColor = Color.FromArgb(255, 51, 51, 51),
+                                     BackgroundColor = Common.Constants.ApplicationBarBackgroundColor,
                                      ForegroundColor = Colors.White
                                  };
 

@@ -169,8 +169,8 @@ namespace Ralrazo.Common.Phone
         {
             for (var i = 0; i < array.Length; i++)
             {
-                // Width 4 matches ColumnCount; the caller sizes the outer array to RowCount (8).
-                array[i] = new int[4];
+                // The caller sizes the outer array to RowCount.
+                array[i] = new int[ColumnCount];
                 for (var j = 0; j < array[i].Length; j++)
                 {
                     array[i][j] = -1;
@@ -184,7 +184,7 @@ namespace Ralrazo.Common.Phone
         public static void GenerateMosaic()
         {
             /* Create grid array */
-            var gridArray = new int[8][];
+            var gridArray = new int[RowCount][];
 
             /* Populate grid array with -1's (Indicates to fill in things)  */
             FillGrid(gridArray);
