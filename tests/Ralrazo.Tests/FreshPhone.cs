@@ -95,7 +95,7 @@ namespace Ralrazo.Tests
             return new ConcreteRalrazoModel(new LocalStorageHelper(), new ConcreteModelHelper());
         }
 
-        // The screen helpers the job tests share.
+        // The screen helpers the tests share.
 
         protected static PhoneDriver SignedIn(string username, string password)
         {

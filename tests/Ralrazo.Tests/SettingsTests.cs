@@ -17,7 +17,8 @@ namespace Ralrazo.Tests
 {
     /// <summary>
     /// Settings, push settings, finding friends, the problem report, about, the lock screen and live
-    /// tile, the update check and crash reports, from the app's screen; then the slips.
+    /// tile, the update check and crash reports, from the app's screen, and a suggested user in two
+    /// groups listed once.
     /// </summary>
     public class SettingsTests : FreshPhone
     {
