@@ -120,6 +120,7 @@ namespace Ralrazo.Host
             }
 
             IsolatedStorageSettings.Reset();
+            Microsoft.Phone.Scheduler.ScheduledActionService.Reset();
         }
 
         /// <summary>

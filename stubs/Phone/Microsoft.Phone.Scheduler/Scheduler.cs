@@ -1,7 +1,8 @@
 // Stand-in for Microsoft.Phone.Scheduler: the scheduled action service keeps what was added, and runs
 // the app's scheduled task agent (named in WMAppManifest.xml) once for a periodic task after it is
-// added, as the phone runs it later: one run at a time, a run ending at NotifyComplete or after the
-// 25 seconds the phone gives a periodic agent.
+// added, as the phone runs it later: a new run only 25 seconds (the time the phone gives a periodic
+// agent) after the last one started. The phone runs one at most every half hour, and what an agent left
+// going after NotifyComplete (its downloads) cannot be stopped here, so a second run waits it out.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,19 +54,19 @@ namespace Microsoft.Phone.Scheduler
 
         protected abstract void OnInvoke(ScheduledTask task);
 
-        /// <summary>The agent has done its work.</summary>
+        /// <summary>The agent has done its work; the next run still waits for the 25 seconds.</summary>
         protected void NotifyComplete()
         {
-            Finish();
         }
 
-        private static void Finish()
+        /// <summary>The next run starts at once: on a new phone, or after the agent failed.</summary>
+        internal static void Finish()
         {
             Interlocked.Exchange(ref runStarted, 0);
         }
 
-        /// <summary>Runs the manifest's ScheduledTaskAgent for the task on a worker thread, unless a run
-        /// is going on.</summary>
+        /// <summary>Runs the manifest's ScheduledTaskAgent for the task on a worker thread, unless the last
+        /// run started less than 25 seconds ago.</summary>
         internal static void Run(ScheduledTask task)
         {
             XElement agent = XDocument.Load("WMAppManifest.xml").Descendants("BackgroundServiceAgent")
@@ -107,6 +108,17 @@ namespace Microsoft.Phone.Scheduler
     public static class ScheduledActionService
     {
         private static readonly Dictionary<string, ScheduledAction> Actions = new Dictionary<string, ScheduledAction>();
+
+        /// <summary>A new phone has no scheduled actions and no agent run behind it.</summary>
+        public static void Reset()
+        {
+            lock (Actions)
+            {
+                Actions.Clear();
+            }
+
+            ScheduledTaskAgent.Finish();
+        }
 
         public static ScheduledAction Find(string name)
         {
