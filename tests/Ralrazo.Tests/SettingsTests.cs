@@ -294,6 +294,10 @@ namespace Ralrazo.Tests
         /// </summary>
         private static PhoneDriver SignedInAfterTheAgent()
         {
+            // The last test's sign-in may start its agent 2 s later, here: that run is let pass, so the
+            // scheduler runs this sign-in's agent.
+            System.Threading.Thread.Sleep(2000);
+            Microsoft.Phone.Scheduler.ScheduledActionService.Reset();
             ShellTile.ActiveTiles.First().Update(new CycleTileData { CycleImages = new Uri[0] });
             PhoneDriver phone = SignedIn("alice", "alice123");
             for (int i = 0; i < 100 && !((CycleTileData)ShellTile.ActiveTiles.First().Data).CycleImages.Any(); i++)
