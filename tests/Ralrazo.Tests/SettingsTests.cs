@@ -356,23 +356,20 @@ namespace Ralrazo.Tests
                     Assert.InRange(drawn[c], photo[c] - 12, photo[c] + 6);
                 }
 
-                // A hashtag nobody has used leaves nothing to draw: the lock screen stays.
-                Uri last = LockScreen.GetImageUri();
-                phone.Tap("LockScreenButton");
-                phone.Wait();
-                phone.Type("HashtagTextBoxControl", "#nobodyusesthis");
-                phone.AppBar(StringLibrary.AppBar_Done);
-                phone.Wait();
-                Assert.Equal(last, LockScreen.GetImageUri());
-
-                // So does a hashtag whose one post has no picture large enough, without an error.
+                // A hashtag nobody has used, or whose one post has no picture large enough, leaves
+                // nothing to draw: the lock screen stays, without an error.
                 this.Server.State.AddMedia(Bob, "Words only #wordsonly", ServerState.Now()).Widths.Clear();
-                phone.Tap("LockScreenButton");
-                phone.Wait();
-                phone.Type("HashtagTextBoxControl", "#wordsonly");
-                phone.AppBar(StringLibrary.AppBar_Done);
-                phone.Wait();
-                Assert.Equal(last, LockScreen.GetImageUri());
+                Uri last = LockScreen.GetImageUri();
+                foreach (string tag in new[] { "#nobodyusesthis", "#wordsonly" })
+                {
+                    phone.Tap("LockScreenButton");
+                    phone.Wait();
+                    phone.Type("HashtagTextBoxControl", tag);
+                    phone.AppBar(StringLibrary.AppBar_Done);
+                    phone.Wait();
+                    Assert.Equal(last, LockScreen.GetImageUri());
+                }
+
                 Assert.Empty(phone.Errors);
             }
         }
