@@ -79,13 +79,18 @@ namespace Ralrazo.Helpers
 
                                     foreach (ImageVersion version in item.Images)
                                     {
-                                        // Takes the first version at least 612 wide; if none is, a
-                                        // null entry is still added.
+                                        // Takes the first version at least 612 wide; if none is, the
+                                        // item is skipped, as it has nothing to download.
                                         if (version.Width >= 612)
                                         {
                                             imageUrl = new Uri(version.ImageUrl, UriKind.Absolute);
                                             break;
                                         }
+                                    }
+
+                                    if (imageUrl == null)
+                                    {
+                                        continue;
                                     }
 
                                     this.photoUri.Add(imageUrl);
