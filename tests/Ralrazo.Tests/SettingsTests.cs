@@ -194,6 +194,7 @@ namespace Ralrazo.Tests
                 phone.Tap("FindContactsButton");
                 phone.Wait();
                 Assert.Equal(new[] { "[0] alice Follow", "[1] bob Follow", "[2] carol Follow" }, Items(phone, "ListSelector"));
+                Assert.Equal(0, ((ViewModelBase)phone.Page.DataContext).RunningOperationCount);
                 long newbie = this.Server.State.FindUserByName("newbie").Pk;
 
                 phone.Tap("ListSelector", 1, "FollowButton");
@@ -377,14 +378,15 @@ namespace Ralrazo.Tests
         [Fact]
         public void AfterSignInTheAgentCyclesTheFeedsPhotosOnTheTile()
         {
-            // The newest post has no image versions of its own: the tile takes the next ones.
+            // The newest posts have no image versions of their own, or none 612 wide: the tile takes the next ones.
             MediaRecord bare = this.Server.State.AddMedia(Bob, "Words only", ServerState.Now());
             bare.Widths.Clear();
+            this.Server.State.AddMedia(Bob, "Small only", ServerState.Now()).Widths.Remove(640);
 
             // The agent runs once after sign-in registers it, as the phone runs it later.
             using (PhoneDriver phone = SignedInAfterTheAgent())
             {
-                int photos = this.Server.State.Timeline(Alice).Count(m => m.Widths.Count > 0);
+                int photos = this.Server.State.Timeline(Alice).Count(m => m.Widths.Any(width => width >= 612));
                 CycleTileData tile = (CycleTileData)ShellTile.ActiveTiles.First().Data;
                 Assert.Equal(photos, tile.CycleImages.Count());
                 Assert.Contains(Lines(phone), line => line.StartsWith("tile: Ralrazo BETA, cycling isostore:/Shared/ShellContent/Ralrazo_0.jpg"));

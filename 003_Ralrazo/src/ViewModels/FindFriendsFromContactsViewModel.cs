@@ -277,8 +277,7 @@ namespace Ralrazo.ViewModels
 
         private void MapFollowersFollowing(NuxFindAddressBookContactsResponse followListResponse)
         {
-            // Decrements once on entry, and the non-empty branch decrements a second time further
-            // down.
+            // Decrements once on entry, for the count Initialize raised, as in the settings flow.
             DecrementRunningOperationCount();
 
             // With no matches the register page moves on through OnNoContacts. The settings flow
@@ -311,8 +310,6 @@ namespace Ralrazo.ViewModels
                 // The count is formatted into the localized template, so with 3 suggestions the
                 // text carries the number 3.
                 FollowFriendsCount = string.Format(StringLibrary.FriendsOnRalrazo, SuggestedFriends.Count());
-
-                DecrementRunningOperationCount();
 
                 var page = UiOperations as NuxFindContactsPage;
                 if (page != null)
