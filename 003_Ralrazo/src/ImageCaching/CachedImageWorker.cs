@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Windows;
@@ -88,12 +89,13 @@ namespace Ralrazo.ImageCaching
         }
 
         /// <summary>
-        /// The file name comes from the string's hash code plus the URL's extension, e.g.
+        /// The file name comes from a hash of the string's characters plus the URL's extension, e.g.
         /// "Shared\ShellContent\cache.12345.png" when the hash is 12345 and the URL ends in ".png".
+        /// The same URL gives the same name in every run of the app.
         /// </summary>
         private static string GetCachedFilePath(string sourcePath)
         {
-            var filePath = "Shared\\ShellContent\\cache." + sourcePath.GetHashCode() + Path.GetExtension(sourcePath);
+            var filePath = "Shared\\ShellContent\\cache." + sourcePath.Aggregate(0, (hash, c) => hash * 31 + c) + Path.GetExtension(sourcePath);
 
             Logger.Info(string.Format("\"{0}\" cached at \"{1}\"", sourcePath, filePath));
 
@@ -141,8 +143,9 @@ namespace Ralrazo.ImageCaching
                     try
                     {
                         var result = new BitmapImage();
-                        // A zero-length cache file leaves the current Source as it is.
-                        if (ms.Length > 0)
+                        // A zero-length cache file, or an address the image no longer shows, leaves the
+                        // current Source as it is.
+                        if (ms.Length > 0 && Cached.GetSource(control) == source.OriginalString)
                         {
                             result.SetSource(ms);
                             control.Source = result;
@@ -185,15 +188,20 @@ namespace Ralrazo.ImageCaching
                             if (!storage.FileExists(filePath))
                             {
                                 Logger.Info("saving " + filePath);
+                                // Decoded before the file is made, so an answer that is no image
+                                // leaves no cache file that a later load would take for a hit.
+                                var image = new BitmapImage();
+                                image.SetSource(imageStream);
+                                var bitmap = new WriteableBitmap(image);
                                 using (IsolatedStorageFileStream file = storage.CreateFile(filePath))
                                 {
-                                    var image = new BitmapImage();
-                                    image.SetSource(imageStream);
-                                    var bitmap = new WriteableBitmap(image);
                                     // The downloaded image is stored re-encoded as JPEG at quality
                                     // 85, at its full pixel size.
                                     bitmap.SaveJpeg(file, bitmap.PixelWidth, bitmap.PixelHeight, 0, 85);
-                                    control.Source = image;
+                                    // An answer for an address the image no longer shows is stored
+                                    // but not shown.
+                                    if (Cached.GetSource(control) == source.OriginalString)
+                                        control.Source = image;
                                 }
                             }
                             else
@@ -202,7 +210,8 @@ namespace Ralrazo.ImageCaching
                                 {
                                     var bit = new BitmapImage();
                                     bit.SetSource(file);
-                                    control.Source = bit;
+                                    if (Cached.GetSource(control) == source.OriginalString)
+                                        control.Source = bit;
                                 }
                             }
                         }
