@@ -1,6 +1,7 @@
 using Ralrazo.NewCore.Logging;
 using System;
 using System.IO;
+using System.Linq;
 
 namespace Ralrazo.NewCore.Utilities
 {
@@ -402,8 +403,9 @@ namespace Ralrazo.NewCore.Utilities
         {
             // Every query string under one query name maps to a file named by its hash in hex. A
             // hash of 255 gives "FF" and a hash of -1 gives "FFFFFFFF". Two strings with the same
-            // hash share one file.
-            return string.Format("{0:X}", queryString.GetHashCode());
+            // hash share one file. The hash is worked out from the characters, so a later run of
+            // the app finds the same file.
+            return string.Format("{0:X}", queryString.Aggregate(0, (hash, c) => hash * 31 + c));
         }
 
         /// <summary>
