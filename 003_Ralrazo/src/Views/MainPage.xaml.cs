@@ -113,10 +113,9 @@ namespace Ralrazo.Views
 
             CheckForPreviousNotifications();
 
-            // Back and forward navigations end here, before the view model is created and before
-            // any tab index is applied.
-            if (e.NavigationMode == NavigationMode.Back || e.NavigationMode == NavigationMode.Forward)
-                return;
+            // Back and forward navigations apply no tab index. A new page reached by Back, when the
+            // app comes back after it was tombstoned, still gets its view model.
+            var applyTabIndex = e.NavigationMode != NavigationMode.Back && e.NavigationMode != NavigationMode.Forward;
 
             if (App.MainPageViewModel == null)
                 App.MainPageViewModel = new MainPageViewModel(App.ApiModel);
@@ -134,7 +133,7 @@ namespace Ralrazo.Views
             }
 
             // Only an int param selects a tab; any other value leaves the current selection.
-            if (param is int)
+            if (param is int && applyTabIndex)
                 MainPivot.SelectedIndex = (int)param;
 
             UserProfileFeedControl.CheckRefresh();
