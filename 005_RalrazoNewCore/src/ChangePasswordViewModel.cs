@@ -138,7 +138,11 @@ namespace Ralrazo.NewCore
             ExecuteModelAction<ResponseBase>(
                 response =>
                 {
-                    apiModel.ChangePassword(clientHelper, NewPassword, ConfirmPassword, userId, token, response);
+                    // Without a token the change is verified by the old password.
+                    if (Token == null)
+                        apiModel.ChangePassword(clientHelper, OldPassword, NewPassword, ConfirmPassword, response);
+                    else
+                        apiModel.ChangePassword(clientHelper, NewPassword, ConfirmPassword, userId, token, response);
                 },
 
                 response =>
