@@ -93,11 +93,11 @@ namespace Ralrazo.Controls
             }
         }
 
-        public double Source
+        public BitmapImage Source
         {
             get
             {
-                return (double) this.GetValue(CircularImage.SourceProperty);
+                return (BitmapImage) this.GetValue(CircularImage.SourceProperty);
             }
             set
             {
